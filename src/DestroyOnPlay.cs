@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public class DestroyOnPlay : MonoBehaviour
+{
+    private void Awake()
+    {
+        if (Application.isPlaying)
+        {
+            DestroyImmediate(gameObject);
+        }
+    }
+}

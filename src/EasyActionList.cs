@@ -1,0 +1,8 @@
+using System;
+using Malee;
+using UnityEngine;
+
+[Serializable]
+public class EasyActionList : ReorderableArray<EasyAction>
+{
+}

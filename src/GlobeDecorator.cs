@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class GlobeDecorator : MonoSingleton<GlobeDecorator> {
+
+    void Start() {
+        gameObject.SetActive(false);
+    }
+}

@@ -1,0 +1,1033 @@
+using I2.Loc;
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+[Serializable]
+public class LineSettings
+{
+	[Range(0f, 30f)]
+	public float duration;
+
+	[Range(0f, 1f)]
+	public float arcElevation;
+
+	public ELineStyle style;
+
+	public Color color = Color.white;
+
+	[Range(0f, 0.01f)]
+	public float width = 0.001f;
+
+	public LineSettings()
+	{
+	}
+
+	public LineSettings(LineSettings _settings)
+	{
+		color = _settings.color;
+		width = _settings.width;
+		duration = _settings.duration;
+		arcElevation = _settings.arcElevation;
+		style = _settings.style;
+	}
+
+	public void Parse(string arg, string value)
+	{
+		arg = arg.Trim().ToLower();
+		if (arg == "color")
+		{
+			color = value.ToColor();
+			return;
+		}
+		if (arg == "width")
+		{
+			width = float.Parse(value, System.Globalization.CultureInfo.InvariantCulture);
+			return;
+		}
+		if (arg == "arc")
+		{
+			arcElevation = float.Parse(value, System.Globalization.CultureInfo.InvariantCulture);
+			return;
+		}
+		if (arg == "duration")
+		{
+			string[] array = value.Split(new char[]
+			{
+				','
+			});
+			if (array.Length == 1)
+			{
+				duration = float.Parse(value, System.Globalization.CultureInfo.InvariantCulture);
+				return;
+			}
+			if (array.Length == 2)
+			{
+				duration = float.Parse(array[0], System.Globalization.CultureInfo.InvariantCulture) + float.Parse(array[1], System.Globalization.CultureInfo.InvariantCulture) / 60f;
+				return;
+			}
+		}
+		else if (arg == "style")
+		{
+			style = (ELineStyle)Enum.Parse(typeof(ELineStyle), value);
+		}
+	}
+}
+
+[Serializable]
+public class PathDesc
+{
+	public PathDesc(LineSettings _settings, LatLon[] _latlons, GameObject _object)
+	{
+		settings = _settings;
+		latlons = _latlons;
+		widgets = new List<DescriptionWidget>();
+		length = 0f;
+		gameObject = _object;
+		segmentDistance = new float[latlons.Length];
+		for (int i = 0; i < latlons.Length - 1; i++)
+		{
+			segmentDistance[i] = LatLon.Distance(latlons[i], latlons[i + 1]);
+			length += (float)segmentDistance[i];
+		}
+	}
+
+	public float GetFractionOfPath(string coords)
+	{
+		Vector2 latLonFromString = GameState.GetLatLonFromString(coords, true);
+		return GetFractionOfPath(latLonFromString);
+	}
+
+	private float GetStep()
+	{
+		float num = 100f;
+		if ((double)length > 10000.0)
+		{
+			num = 1000f;
+		}
+		return num;
+	}
+
+	public float GetFractionOfPath(Vector2 pos)
+	{
+		float num = 3.40282347E+38f;
+		float num2 = 0f;
+		float step = GetStep();
+		float num3 = 0f;
+		for (int i = 0; i < latlons.Length - 1; i++)
+		{
+			float num4 = segmentDistance[i];
+			float num5 = num3 + num4;
+			float j = 0f;
+			while (j <= num4)
+			{
+				float t = j / num4;
+				if (Vector2.Distance((Vector2)(latlons[i] + (latlons[i + 1] - latlons[i]) * t), pos) < num)
+				{
+					num = Vector2.Distance((Vector2)(latlons[i] + (latlons[i + 1] - latlons[i]) * t), pos);
+					num2 = num3 + j;
+				}
+				if (j == num4)
+				{
+					break;
+				}
+				j += Mathf.Min(step, num4 - j);
+			}
+			num3 = num5;
+		}
+		return num2 / length;
+	}
+
+	public float GetDistanceOnPath(Vector2 pos)
+	{
+		float num = length;
+		float num2 = 3.40282347E+38f;
+		float result = 0f;
+		float step = GetStep();
+		float num3 = 0f;
+		while (num3 <= num)
+		{
+			float num4 = Vector2.Distance(GetPositionOnPath(num3 / num), pos);
+			if (num4 < num2)
+			{
+				num2 = num4;
+				result = num3;
+			}
+			num3 += step;
+		}
+		return result;
+	}
+
+	public float GetDistanceOnPath(float pos)
+	{
+		if (pos == 0f)
+		{
+			return 0f;
+		}
+		if (pos == 1f)
+		{
+			return length;
+		}
+		float num = 0f;
+		for (int i = 0; i < latlons.Length - 1; i++)
+		{
+			float num2 = num;
+			float num3 = segmentDistance[i];
+			float num4 = num + num3;
+			if (pos <= num4 / length)
+			{
+				float num5 = (pos * length - num2) / num3;
+				return num2 + num3 * num5;
+			}
+			num = num4;
+		}
+		return length;
+	}
+
+	public Vector2 GetPositionOnPath(float perc)
+	{
+		if (latlons.Length == 0)
+		{
+			return Vector2.zero;
+		}
+		if (latlons.Length == 1)
+		{
+			return latlons[0];
+		}
+		float num = length * perc;
+		float num2 = 0f;
+		for (int i = 0; i < latlons.Length - 1; i++)
+		{
+			float num3 = num2;
+			float num4 = segmentDistance[i];
+			float num5 = num2 + num4;
+			if (num <= num5)
+			{
+				float t = (num - num3) / num4;
+				return latlons[i] + (latlons[i + 1] - latlons[i]) * t;
+			}
+			num2 = num5;
+		}
+		return latlons[latlons.Length - 1];
+	}
+
+	public Vector2 GetDirectionOnPath(float perc)
+	{
+		if (latlons.Length == 1)
+		{
+			return new Vector2(1f, 0f);
+		}
+		float num = length * perc;
+		float num2 = 0f;
+		for (int i = 0; i < latlons.Length - 1; i++)
+		{
+			float num3 = segmentDistance[i];
+			float num4 = num2 + num3;
+			if (num <= num4)
+			{
+				return (latlons[i + 1] - latlons[i]).normalized;
+			}
+			num2 = num4;
+		}
+		return (latlons[latlons.Length - 1] - latlons[latlons.Length - 2]).normalized;
+	}
+
+	public Vector2 GetPositionOnPathUsingDistance(float myDist)
+	{
+		WPM.WorldMapCalculator calc = WPM.WorldMapGlobe.instance.calc;
+		if (latlons.Length == 1)
+		{
+			return latlons[0];
+		}
+		float num = 0f;
+		for (int i = 0; i < latlons.Length - 1; i++)
+		{
+			float num2 = num;
+			float num3 = segmentDistance[i];
+			float num4 = num + num3;
+			if (myDist <= num4)
+			{
+				float t = (myDist - num2) / num3;
+				return latlons[i] + (latlons[i + 1] - latlons[i]) * t;
+			}
+			num = num4;
+		}
+		return latlons[latlons.Length - 1];
+	}
+
+	public LineSettings settings;
+
+	public LatLon[] latlons;
+
+	public List<DescriptionWidget> widgets;
+
+	public GameObject gameObject;
+
+	public float length;
+
+	public float[] segmentDistance;
+}
+
+public struct MovementEventData
+{
+	public MovementEventData(MovementEventType _type, Vector2 _loc, float _dist, Action _action)
+	{
+		type = _type;
+		locArg = _loc;
+		floatArg = _dist;
+		action = _action;
+		kind = MovementEventKind.standard;
+		stringArg = null;
+	}
+
+	public MovementEventType type;
+
+	public Vector2 locArg;
+
+	public float floatArg;
+
+	public string stringArg;
+
+	public Action action;
+
+	public MovementEventKind kind;
+}
+
+public class PathMovement : MonoBehaviour
+{
+	public PathDesc path;
+
+	public float numoftexts;
+
+	public string onComplete;
+
+	public string onChoices;
+
+	public string onTravelText;
+
+	public bool pausedByScript;
+
+	public bool pausedByChevron;
+
+	public bool flowPaused;
+
+	public bool lockCamera;
+
+	public float from;
+
+	private GameState myState;
+
+	private WPM.WorldMapCalculator calc;
+
+	private DateTime startTime;
+
+	private float currentT;
+
+	private DateTime lastTime;
+
+	public float CurrentPos
+	{
+		get
+		{
+			return currentT;
+		}
+	}
+
+	public float CurrentDist
+	{
+		get
+		{
+			return path.length * currentT;
+		}
+	}
+
+	public void Serialize(Serializer s)
+	{
+		s.BeginGroup("PathMovement");
+		s.Serialize<PathDesc>("path", ref path);
+		s.Serialize("speed", ref speed);
+		s.Serialize("numoftexts", ref numoftexts);
+		s.Serialize("onComplete", ref onComplete);
+		s.Serialize("onCompleteChoice", ref onCompleteChoice);
+		s.Serialize("onChoices", ref onChoices);
+		s.Serialize("onTravelText", ref onTravelText);
+		s.Serialize("from", ref from);
+		s.Serialize("to", ref to);
+		s.Serialize("duration", ref duration);
+		s.Serialize("startTime", ref startTime);
+		s.Serialize("currentT", ref currentT);
+		s.Serialize("lastTime", ref lastTime);
+		s.Serialize("choicesBlockedUntilTravelText", ref choicesBlockedUntilTravelText);
+		s.Serialize<List<CameraKey>>("camParams", ref camParams);
+		s.Serialize("textsPlayed", ref textsPlayed);
+		s.Serialize("pausedByScript", ref pausedByScript);
+		s.Serialize("posTween", ref posTween, MonoSingleton<Prefabs>.Instance.movementCurve);
+		if (s.IsLoading)
+		{
+			OnDeserialize();
+		}
+		s.EndGroup();
+	}
+
+	private void Awake()
+	{
+		posTween.OnChange += OnChange;
+		posTween.OnComplete += OnComplete;
+		myState = MonoSingleton<Main>.Instance.gameState;
+		calc = myState.map.calc;
+		globeCam = myState.worldCamera.GetComponent<GlobeCamera>();
+	}
+
+	public void Init()
+	{
+		if (path == null)
+		{
+			Exit();
+			return;
+		}
+		Debug.Log("path init " + from + " " + to);
+		Reinit();
+		lastChoiceUpdate = 0f;
+		lastTravelTextUpdate = 0f;
+	}
+
+	public void Reinit()
+	{
+		posTween.Stop();
+		float num2 = (to - from) * path.length / 1000f;
+		float num3 = 0f;
+		if (numoftexts > 0f)
+		{
+			num3 = (numoftexts + 1f) * travelTextUpdateInterval + myState.pathMovement_standardDelayForTraveltext;
+			Debug.Log("Reinit: text2time = " + num3);
+			speed = num2 / num3;
+		}
+		else
+		{
+			num3 = num2 / speed;
+		}
+		lastTime = (startTime = MonoSingleton<Player>.Instance.playerState.GetDateTime());
+		if (startNow)
+		{
+			Debug.Log("STARTING MOVEMENT");
+			currentTime = Time.time;
+			myState.story.EvaluateFunction("ON_START_MOVEMENT", new object[] { });
+			if (from < to)
+			{
+				InitOverlappingGuard();
+				posTween.Tween(from, to, num3, MonoSingleton<Prefabs>.Instance.movementCurve, null, null, null);
+				currentT = from;
+				lastTime = (startTime = MonoSingleton<Player>.Instance.playerState.GetDateTime());
+				InitCamParams();
+				myState.SetStateOfComponentsInTravel(true);
+			}
+			else
+			{
+				posTween.Tween(to, to, 0f, MonoSingleton<Prefabs>.Instance.movementCurve, null, null, null);
+				currentT = to;
+				lastTime = (startTime = MonoSingleton<Player>.Instance.playerState.GetDateTime());
+				InitCamParams();
+				OnChange(to);
+				OnComplete();
+			}
+			delayLocChange = 3;
+		}
+	}
+
+	internal void InitOverlappingGuard()
+	{
+		DescriptionWidget[] componentsInChildren = myState.mapChoicesManager.transform.parent.GetComponentsInChildren<DescriptionWidget>();
+		RecalculatePathPosition(componentsInChildren);
+		myState.mapChoicesManager.overlappingGuard?.Initialize(componentsInChildren, from);
+	}
+
+	private void RecalculatePathPosition(DescriptionWidget[] widgets)
+	{
+		foreach (DescriptionWidget descriptionWidget in widgets)
+		{
+			descriptionWidget.pathPositionNormalized = path.GetFractionOfPath(descriptionWidget.latlon);
+		}
+	}
+
+	public void OnDeserialize()
+	{
+		InitOverlappingGuard();
+		myState.SetStateOfComponentsInTravel(true);
+		currentTime = Time.time;
+	}
+
+	private void InitCamParams()
+	{
+		for (int i = 0; i < camParams.Count; i++)
+		{
+			CameraKey cameraKey = camParams[i];
+			if (cameraKey.t < 0f)
+			{
+				cameraKey.t = path.GetFractionOfPath(cameraKey.loc);
+				camParams[i] = cameraKey;
+			}
+		}
+		camParams = (from v in camParams
+		orderby v.t
+		select v).ToList<CameraKey>();
+	}
+
+	public bool IsRunning { get; private set; }
+
+	public void DelayTravelTextAtLeast(float delay)
+	{
+		lastTravelTextUpdate = Mathf.Max(lastTravelTextUpdate, currentTime + delay - travelTextUpdateInterval);
+	}
+
+	private void DelayChoicesAtLeast(float delay)
+	{
+		lastChoiceUpdate = Mathf.Max(lastChoiceUpdate, currentTime + delay - choiceUpdateInterval);
+	}
+
+	private void Update()
+	{
+		if (exited)
+		{
+			return;
+		}
+		IsRunning = false;
+		if (pausedByChevron)
+		{
+			return;
+		}
+		if (pausedByScript || myState.storyBlockedByUI ||  MonoSingleton<FadePanel>.Instance.IsFadeEnabled)
+		{
+			DelayChoicesAtLeast(myState.pathMovement_standardDelayForChoices);
+			DelayTravelTextAtLeast(myState.pathMovement_standardDelayForTraveltext);
+			choicesBlockedUntilTravelText = 0;
+			return;
+		}
+		IsRunning = true;
+		float num = currentTime;
+		currentTime += Time.deltaTime;
+		float num2 = currentTime - num;
+		if (num2 == 0f)
+		{
+			return;
+		}
+		DateTime dateTime = MonoSingleton<Player>.Instance.playerState.GetDateTime();
+		if (lastTime.Year != 0 && lastTime != dateTime)
+		{
+			TimeSpan timeSpan = dateTime - lastTime;
+			startTime += timeSpan;
+			Debug.Log("Moved time forward by " + timeSpan.ToString());
+		}
+		if (posTween.tweening)
+		{
+			posTween.Loop(num2);
+		}
+		if (updateChoicesCoroutineRunning)
+		{
+			return;
+		}
+		if (updateTravelTextCoroutineRunning)
+		{
+			return;
+		}
+		if (myState.IsRunningInk)
+		{
+			return;
+		}
+		if (completed)
+		{
+			exited = true;
+			myState.story.EvaluateFunction("ON_COMPLETE_MOVEMENT", new object[] { onCompleteChoice ? 0 : 1 });
+			Exit();
+			if (onComplete != null)
+			{
+				Debug.Log("OnComplete: Advance story to " + onComplete);
+				myState.AdvanceStory(onComplete);
+				return;
+			}
+		}
+		else
+		{
+			if (CurrentPos >= to)
+			{
+				OnComplete();
+				return;
+			}
+			if (flowPaused)
+			{
+				DelayChoicesAtLeast(myState.pathMovement_standardDelayForChoices);
+				DelayTravelTextAtLeast(myState.pathMovement_standardDelayForTraveltext);
+				choicesBlockedUntilTravelText = 0;
+				return;
+			}
+			if (choicesBlockedUntilTravelText <= myState.CurrentTravelTextNumber)
+			{
+				if (currentTime > lastChoiceUpdate + choiceUpdateInterval)
+				{
+					lastChoiceUpdate = currentTime;
+					StartCoroutine(UpdateChoices());
+					return;
+				}
+			}
+			else
+			{
+				lastChoiceUpdate = currentTime - choiceUpdateInterval + 1f;
+			}
+			float num3 = travelTextUpdateInterval;
+			if (numoftexts > 0f)
+			{
+				if (posTween.tweenTimer == null)
+				{
+					num3 = 0f;
+				}
+				else if (textsPlayed < (int)numoftexts)
+				{
+					num3 = Mathf.Min(travelTextUpdateInterval, (posTween.tweenTimer.targetTime - posTween.tweenTimer.currentTime) / (numoftexts - (float)textsPlayed + 1f));
+				}
+				else
+				{
+					num3 = 0f;
+				}
+			}
+			if (num3 > 0f && currentTime > lastTravelTextUpdate + num3)
+			{
+				Debug.LogFormat("This is {2} text out of {3}, update interval was {0}, standard is {1}, texts left {4}, time left {5}", new object[]
+				{
+					num3,
+					travelTextUpdateInterval,
+					1 + textsPlayed,
+					numoftexts,
+					numoftexts - (float)textsPlayed - 1f,
+					posTween.tweenTimer.targetTime - posTween.tweenTimer.currentTime
+				});
+				lastTravelTextUpdate = currentTime;
+				StartCoroutine(UpdateTravelText());
+				return;
+			}
+		}
+	}
+
+	private IEnumerator UpdateChoices()
+	{
+		updateChoicesCoroutineRunning = true;
+		if (string.IsNullOrWhiteSpace(onChoices))
+		{
+			updateChoicesCoroutineRunning = false;
+			yield break;
+		}
+		if (currentT < GetPathStartFraction())
+		{
+			updateChoicesCoroutineRunning = false;
+			yield break;
+		}
+		if (currentT > GetPathFinishFraction())
+		{
+			UpdateAllChoices(null);
+			updateChoicesCoroutineRunning = false;
+			yield break;
+		}
+		while (myState.inkRunningCounter.Count > 0)
+		{
+			Debug.Log("UpdateChoices waiting");
+			yield return null;
+		}
+		string stackTrace = Environment.StackTrace;
+		myState.inkRunningCounter.Add(stackTrace);
+		myState.story.ResetCallstack();
+		Ink.Runtime.Choice[] array = myState.GetChoicesFromDivert(onChoices);
+		myState.inkRunningCounter.Remove(stackTrace);
+		if (array == null)
+		{
+			array = new Ink.Runtime.Choice[0];
+		}
+		UpdateAllChoices(array);
+		updateChoicesCoroutineRunning = false;
+		yield break;
+	}
+
+	private IEnumerator UpdateTravelText()
+	{
+		updateTravelTextCoroutineRunning = true;
+		if (string.IsNullOrWhiteSpace(onTravelText))
+		{
+			updateTravelTextCoroutineRunning = false;
+			yield break;
+		}
+		if (currentT < GetPathStartFraction())
+		{
+			updateTravelTextCoroutineRunning = false;
+			yield break;
+		}
+		if (currentT > GetPathFinishFraction())
+		{
+			updateTravelTextCoroutineRunning = false;
+			yield break;
+		}
+		if (numoftexts > 0f && (float)textsPlayed >= numoftexts)
+		{
+			updateTravelTextCoroutineRunning = false;
+			yield break;
+		}
+		while (myState.inkRunningCounter.Count > 0)
+		{
+			Debug.Log("UpdateTravelText waiting");
+			yield return null;
+		}
+		string stackTrace = Environment.StackTrace;
+		myState.inkRunningCounter.Add(stackTrace);
+		this.textsPlayed++;
+		myState.story.ResetCallstack();
+		string text = myState.GetTextFromDivert(onTravelText, false);
+		myState.inkRunningCounter.Remove(stackTrace);
+		ContentManager contentManager = myState.storyLayout.contentManager;
+		ContentView lastContentView = null;
+		if (text != null && text.Trim() != "")
+		{
+			DecipheredChoiceOrContent decipheredChoiceOrContent;
+			GameState.ParseChoiceOrContent(text, out decipheredChoiceOrContent);
+			string[] lines = decipheredChoiceOrContent.content.Split(new char[]
+			{
+				'\n'
+			});
+			ContentView cv;
+			if (lines.Length == 1)
+			{
+				myState.CurrentTravelTextNumber++;
+				cv = myState.CreateContentView(lines[0], false);
+				if (cv)
+				{
+					cv.blocked = true;
+					yield return wait;
+					yield return contentManager.ContinueThread(false);
+					cv.blocked = false;
+					lastContentView = cv;
+				}
+			}
+			else if (lines.Length > 1)
+			{
+				myState.CurrentTravelTextNumber++;
+				cv = myState.CreateContentView(lines[0], false);
+				if (cv)
+				{
+					cv.blocked = true;
+					yield return wait;
+					yield return contentManager.ContinueThread(false);
+					cv.blocked = false;
+					lastContentView = cv;
+				}
+				for (int i = 1; i < lines.Length; i++)
+				{
+					if (!myState.printAllAtOnce)
+					{
+						yield return new WaitForSeconds(0.3f);
+					}
+					cv = myState.CreateContentView(lines[i], false);
+					if (cv)
+					{
+						cv.blocked = true;
+						yield return wait;
+						yield return contentManager.ContinueThread(false);
+						cv.blocked = false;
+						lastContentView = cv;
+					}
+				}
+			}
+			yield return wait;
+			myState.storyLayout.contentManager.UpdateAutoScroll();
+			while (contentManager.tween.tweening)
+			{
+				yield return wait;
+			}
+		}
+		MonoSingleton<Main>.Instance.SaveGame("");
+		if (lastContentView != null)
+		{
+			yield return new WaitWhile(() => lastContentView.isTyping);
+		}
+		updateTravelTextCoroutineRunning = false;
+		yield break;
+	}
+
+	private void UpdateAllChoices(Ink.Runtime.Choice[] enabledChoices)
+	{
+		List<ChoiceView> list = myState.UpdateChoiceGroupViews(enabledChoices);
+		myState.RenderChoices(list);
+	}
+
+	public float GetPathStartFraction()
+	{
+		return from + speed * 3f / (path.length / 1000f);
+	}
+
+	public float GetPathFinishFraction()
+	{
+		return to - speed * 3f / (path.length / 1000f);
+	}
+
+	private void OnChange(float t)
+	{
+		if (completed)
+		{
+			return;
+		}
+		if (!startNow)
+		{
+			return;
+		}
+		if (lockCamera)
+		{
+			return;
+		}
+		Vector2 positionOnPath = path.GetPositionOnPath(t);
+		ProcessEvents((Vector2)myState.playerLocation, currentT, positionOnPath, t);
+		currentT = t;
+		if (delayLocChange != 0)
+		{
+			delayLocChange--;
+		}
+		else
+		{
+			myState.mapCenter = (LatLon)positionOnPath;
+			SetFollowingCamera();
+			myState.mapChoicesManager.overlappingGuard?.UpdatePlayerLocation(currentT);
+			if (path.settings.arcElevation > 0f)
+			{
+				Vector3 spherePointFromLatLon = WPM.Conversion.GetSpherePointFromLatLon(path.GetPositionOnPath(from));
+				Vector3 spherePointFromLatLon2 = WPM.Conversion.GetSpherePointFromLatLon(path.GetPositionOnPath(to));
+				float magnitude = spherePointFromLatLon.magnitude;
+				float magnitude2 = spherePointFromLatLon2.magnitude;
+				float num = Mathf.Sin(t * 3.1415927f) * path.settings.arcElevation;
+				float d = Mathf.Lerp(magnitude, magnitude2, t);
+				Vector3 loc = Vector3.Lerp(spherePointFromLatLon, spherePointFromLatLon2, t).normalized * d * (1f + num);
+				myState.SetPlayerLocation(positionOnPath, loc, true, true);
+			}
+			else
+			{
+				myState.SetPlayerLocation(positionOnPath, true, true);
+			}
+		}
+		float num2 = (t - posTween.startValue) / (posTween.targetValue - posTween.startValue) * duration;
+		if (posTween.targetValue <= posTween.startValue)
+		{
+			Debug.LogWarning("Something wrong here with values.");
+			num2 = 0f;
+			return;
+		}
+		TimeSpan timeSpan = new TimeSpan(0, Mathf.FloorToInt(num2 * 60f), 0);
+		MonoSingleton<Player>.Instance.playerState.AdvanceToTime(startTime + timeSpan);
+		lastTime = MonoSingleton<Player>.Instance.playerState.GetDateTime();
+	}
+
+	private void SetFollowingCamera()
+	{
+		if (lockCamera)
+		{
+			return;
+		}
+		if (!startNow)
+		{
+			return;
+		}
+		if (delayFollowingCamera > 0)
+		{
+			delayFollowingCamera--;
+			return;
+		}
+		if (camParams.Count == 1)
+		{
+			CameraKey cameraKey = camParams[0];
+			globeCam.SetParameters(cameraKey.camparams, true, true);
+			return;
+		}
+		if (camParams.Count > 1)
+		{
+			for (int i = 0; i < camParams.Count - 1; i++)
+			{
+				CameraKey cameraKey2 = camParams[i];
+				CameraKey cameraKey3 = camParams[i + 1];
+				debug_key1 = ((cameraKey2.camparams != null) ? cameraKey2.camparams.name : "");
+				debug_key2 = ((cameraKey3.camparams != null) ? cameraKey3.camparams.name : "");
+				if (currentT >= cameraKey2.t && currentT <= cameraKey3.t)
+				{
+					float t = (currentT - cameraKey2.t) / (cameraKey3.t - cameraKey2.t);
+					NewGlobeCameraParams newGlobeCameraParams = NewGlobeCameraParams.Lerp(cameraKey2.camparams, cameraKey3.camparams, t);
+					newGlobeCameraParams.allowAutoCorrection = false;
+					globeCam.SetParameters(newGlobeCameraParams, true, true);
+					return;
+				}
+			}
+		}
+	}
+
+	private void OnComplete()
+	{
+		if (completed)
+		{
+			return;
+		}
+		completed = true;
+		Debug.LogFormat("PathMovement.OnComplete: duration {0} currentdist {1} currentloc {2} from {3} to {4}", new object[]
+		{
+			duration,
+			CurrentDist,
+			CurrentPos,
+			from,
+			to
+		});
+	}
+
+	private void Exit()
+	{
+		myState.map.GetComponent<Collider>().enabled = true;
+		UnityEngine.Object.Destroy(this);
+	}
+
+	public void RegisterToEvent(MovementEventData eventData)
+	{
+		events.Add(eventData);
+	}
+
+	public void DeleteTravelEvents()
+	{
+		events.RemoveAll((MovementEventData ev) => ev.kind == MovementEventKind.traveltext);
+	}
+
+	private void ProcessEvents(Vector2 oldPos, float oldT, Vector2 newPos, float newT)
+	{
+		foreach (KeyValuePair<string, ChoiceGroupContainerView> keyValuePair in myState.choiceContainerViews)
+		{
+			ChoiceGroupView groupView = keyValuePair.Value.groupView;
+			if (groupView != null)
+			{
+				groupView.eventsFrameDelay = 0.3f;
+			}
+		}
+		for (int i = 0; i < events.Count; i++)
+		{
+			if (events[i].type == MovementEventType.Reaches)
+			{
+				bool flag = calc.Distance(oldPos, events[i].locArg) < (double)events[i].floatArg;
+				bool flag2 = calc.Distance(newPos, events[i].locArg) < (double)events[i].floatArg;
+				if (!flag && flag2)
+				{
+					events[i].action();
+				}
+			}
+			else if (events[i].type == MovementEventType.FurtherThan)
+			{
+				bool flag3 = calc.Distance(oldPos, events[i].locArg) < (double)events[i].floatArg;
+				bool flag4 = calc.Distance(newPos, events[i].locArg) < (double)events[i].floatArg;
+				if (flag3 && !flag4)
+				{
+					events[i].action();
+				}
+			}
+			else if (events[i].type == MovementEventType.MovedPast)
+			{
+				if (newT > events[i].floatArg)
+				{
+					Action action = events[i].action;
+					events.RemoveAt(i);
+					i--;
+					action();
+				}
+			}
+			else if (events[i].type == MovementEventType.WaitForEvent && myState.story.state.VisitCountAtPathString(events[i].stringArg) > 0)
+			{
+				Action action2 = events[i].action;
+				events.RemoveAt(i);
+				i--;
+				action2();
+			}
+		}
+	}
+
+	public void DelayTravelChoices()
+	{
+		choicesBlockedUntilTravelText = myState.CurrentTravelTextNumber + myState.pathMovement_standardTraveltextsSkippedBeforeChoice;
+	}
+
+	public Vector2 GetProperTravelTextOffsetBasedOnPath(Vector2 pos, Rect contentRect)
+	{
+		Vector2 vector = path.GetDirectionOnPath(CurrentPos);
+		Vector2 vector2 = GameState.LatlonToScreenpos(pos);
+		Vector2 normalized = (GameState.LatlonToScreenpos(pos + vector) - vector2).normalized;
+		Vector2 vector3 = new Vector2(normalized.y, -normalized.x);
+		return new Vector2(vector3.x * contentRect.width * 0.9f, vector3.y * contentRect.height * 0.9f);
+	}
+
+	internal int GetTextsLeft()
+	{
+		return (int)numoftexts - textsPlayed;
+	}
+
+	private void OnEnable()
+	{
+		myState.mapChoicesManager.ToggleAutoMapCameraManagement(false);
+	}
+
+	private void OnDisable()
+	{
+		myState.mapChoicesManager.ToggleAutoMapCameraManagement(true);
+	}
+
+	internal void ForceFinish()
+	{
+		OnComplete();
+	}
+
+	public float speed = 1f;
+
+	public bool onCompleteChoice = true;
+
+	public bool startNow = true;
+
+	public float to = 1f;
+
+	public float duration = 1f;
+
+	private FloatTween posTween = new FloatTween();
+
+	public List<CameraKey> camParams = new List<CameraKey>();
+
+	private WaitForEndOfFrame wait = new WaitForEndOfFrame();
+
+	private int delayLocChange = 3;
+
+	private int delayFollowingCamera = 3;
+
+	private List<MovementEventData> events = new List<MovementEventData>();
+
+	private const float choiceUpdateInterval = 1.33f;
+
+	private float lastChoiceUpdate;
+
+	private float lastTravelTextUpdate;
+
+	public static float travelTextUpdateInterval = 5f;
+
+	private int textsPlayed;
+
+	public int choicesBlockedUntilTravelText;
+
+	private GlobeCamera globeCam;
+
+	private bool updateChoicesCoroutineRunning;
+
+	private bool updateTravelTextCoroutineRunning;
+
+	private float currentTime;
+
+	private bool exited;
+
+	private const float TIME_WITHOUT_OPTIONS = 3f;
+
+	public string debug_key1;
+
+	public string debug_key2;
+
+	private bool completed;
+}

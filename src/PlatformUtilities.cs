@@ -1,0 +1,5 @@
+public static class PlatformUtilities {
+    public static void RequestRating() {
+        
+    }
+}

@@ -1,0 +1,6 @@
+using SteamworksWrapper;
+using UnityEngine;
+using UnityEngine.Networking;
+
+public class SteamWrapper : MonoSingleton<SteamWrapper> {
+}
