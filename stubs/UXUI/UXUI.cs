@@ -1,0 +1,6 @@
+// Stand-in for the UXUI namespace: the game imports it and uses nothing from it.
+// A namespace is seen from another assembly only through a type in it, hence the marker.
+namespace UXUI
+{
+    internal static class NamespaceMarker { }
+}
