@@ -2,6 +2,7 @@
 // is drawn. A CanvasGroup's interactable reaches the Selectables below it (Selectable.IsInteractable).
 namespace UnityEngine
 {
+    [RequireComponent(typeof(RectTransform))]
     public class Canvas : Behaviour
     {
         [SerializeField] Camera m_Camera;

@@ -12,6 +12,7 @@ namespace UnityEngine.UI
 
     public interface ILayoutSelfController : ILayoutController { }
 
+    [RequireComponent(typeof(RectTransform))]
     public abstract class LayoutGroup : UIBehaviour, ILayoutController
     {
         [SerializeField] protected RectOffset m_Padding = new RectOffset();
@@ -41,6 +42,7 @@ namespace UnityEngine.UI
 
     public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
 
+    [RequireComponent(typeof(RectTransform))]
     public class LayoutElement : UIBehaviour
     {
         [SerializeField] float m_PreferredWidth = -1f, m_PreferredHeight = -1f;
@@ -49,6 +51,7 @@ namespace UnityEngine.UI
         public virtual float preferredHeight { get => m_PreferredHeight; set => m_PreferredHeight = value; }
     }
 
+    [RequireComponent(typeof(RectTransform))]
     public class AspectRatioFitter : UIBehaviour
     {
         [SerializeField] float m_AspectRatio = 1f;
@@ -56,6 +59,7 @@ namespace UnityEngine.UI
         public float aspectRatio { get => m_AspectRatio; set => m_AspectRatio = value; }
     }
 
+    [RequireComponent(typeof(Canvas))]
     public class CanvasScaler : UIBehaviour
     {
         public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize, ConstantPhysicalSize }
