@@ -1,0 +1,49 @@
+// Stand-in for Unity's Component and Behaviour (UnityEngine): a part of a GameObject; Behaviour adds `enabled`.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public partial class Component : Object
+    {
+        internal GameObject go;
+        // Message state kept by the host.
+        internal bool awoken, enableSent, started;
+
+        public GameObject gameObject => go;
+        public Transform transform => go?.transform;
+        public override string name { get => go?.name; set => go.name = value; }
+        public string tag { get => go.tag; set => go.tag = value; }
+        public bool CompareTag(string tag) => go.CompareTag(tag);
+
+        public T GetComponent<T>() => go.GetComponent<T>();
+        public Component GetComponent(Type type) => go.GetComponent(type);
+        public bool TryGetComponent<T>(out T component) => go.TryGetComponent(out component);
+        public T[] GetComponents<T>() => go.GetComponents<T>();
+        public void GetComponents<T>(List<T> results) => go.GetComponents(results);
+        public T GetComponentInChildren<T>() => go.GetComponentInChildren<T>();
+        public T GetComponentInChildren<T>(bool includeInactive) => go.GetComponentInChildren<T>(includeInactive);
+        public T[] GetComponentsInChildren<T>() => go.GetComponentsInChildren<T>();
+        public T[] GetComponentsInChildren<T>(bool includeInactive) => go.GetComponentsInChildren<T>(includeInactive);
+        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) => go.GetComponentsInChildren(includeInactive, results);
+        public void GetComponentsInChildren<T>(List<T> results) => go.GetComponentsInChildren(results);
+        public T GetComponentInParent<T>() => go.GetComponentInParent<T>();
+        public T GetComponentInParent<T>(bool includeInactive) => go.GetComponentInParent<T>(includeInactive);
+        public T[] GetComponentsInParent<T>() => go.GetComponentsInParent<T>();
+        public T[] GetComponentsInParent<T>(bool includeInactive) => go.GetComponentsInParent<T>(includeInactive);
+        public void SendMessage(string methodName) => go.SendMessage(methodName);
+        public void SendMessage(string methodName, object value) => go.SendMessage(methodName, value);
+        public void BroadcastMessage(string methodName) => go.BroadcastMessage(methodName);
+    }
+
+    public partial class Behaviour : Component
+    {
+        internal bool isEnabled = true;
+        public bool enabled
+        {
+            get => isEnabled;
+            set { if (isEnabled == value) return; isEnabled = value; UnityHost.EnabledChanged(this); }
+        }
+        public bool isActiveAndEnabled => isEnabled && go != null && go.activeInHierarchy;
+    }
+}

@@ -1,0 +1,109 @@
+// Stand-in for Unity's GameObject (UnityEngine): components, active state, Find by name or path, tag and layer.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public sealed partial class GameObject : Object
+    {
+        internal readonly List<Component> components = new List<Component>();
+        internal bool active = true;
+
+        public GameObject() : this("New Game Object") { }
+        public GameObject(string name, params Type[] components)
+        {
+            this.name = name;
+            UnityHost.Register(this);
+            UnityHost.Attach(this, new Transform());
+            foreach (var t in components) AddComponent(t);
+        }
+
+        public Transform transform => (Transform)components[0];
+        public GameObject gameObject => this;
+        public string tag { get; set; } = "Untagged";
+        public int layer { get; set; }
+        public bool CompareTag(string tag) => this.tag == tag;
+        public bool activeSelf => active;
+        public bool activeInHierarchy => !destroyed && active && (transform.parent is null || transform.parent.gameObject.activeInHierarchy);
+        public SceneManagement.Scene scene => SceneManagement.SceneManager.GetActiveScene();
+
+        public void SetActive(bool value)
+        {
+            if (active == value) return;
+            bool was = activeInHierarchy;
+            active = value;
+            if (was != activeInHierarchy) UnityHost.ActivationChanged(this, !was);
+        }
+
+        public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
+        public Component AddComponent(Type type)
+        {
+            foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true))
+                foreach (var t in new[] { r.m_Type0, r.m_Type1, r.m_Type2 })
+                    if (t != null && GetComponent(t) is null) AddComponent(t);
+            if (type == typeof(Transform)) return transform;
+            if (type == typeof(RectTransform) && transform is RectTransform) return transform;
+            var c = (Component)Activator.CreateInstance(type, true);
+            UnityHost.Attach(this, c);
+            return c;
+        }
+
+        public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
+        public Component GetComponent(Type type) => components.FirstOrDefault(type.IsInstanceOfType);
+        public Component GetComponent(string type) => components.FirstOrDefault(c => c.GetType().Name == type);
+        public bool TryGetComponent<T>(out T component) => (component = GetComponent<T>()) != null;
+        public T[] GetComponents<T>() => components.OfType<T>().ToArray();
+        public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(components.OfType<T>()); }
+        public Component[] GetComponents(Type type) => components.Where(type.IsInstanceOfType).ToArray();
+
+        // This object and its children, depth first; inactive branches only with includeInactive.
+        internal IEnumerable<GameObject> Tree(bool includeInactive)
+        {
+            if (!includeInactive && !activeInHierarchy) yield break;
+            yield return this;
+            foreach (var child in transform.children.ToArray())
+                foreach (var g in child.gameObject.Tree(includeInactive)) yield return g;
+        }
+        internal IEnumerable<GameObject> Ancestry(bool includeInactive)
+        {
+            for (var t = transform; t != null; t = t.parent)
+                if (includeInactive || t.gameObject.activeInHierarchy) yield return t.gameObject;
+        }
+
+        public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
+        public T GetComponentInChildren<T>(bool includeInactive) => Tree(includeInactive).SelectMany(g => g.components.OfType<T>()).FirstOrDefault();
+        public Component GetComponentInChildren(Type type, bool includeInactive = false) => Tree(includeInactive).SelectMany(g => g.components).FirstOrDefault(type.IsInstanceOfType);
+        public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
+        public T[] GetComponentsInChildren<T>(bool includeInactive) => Tree(includeInactive).SelectMany(g => g.components.OfType<T>()).ToArray();
+        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { results.Clear(); results.AddRange(GetComponentsInChildren<T>(includeInactive)); }
+        public void GetComponentsInChildren<T>(List<T> results) => GetComponentsInChildren(false, results);
+        public T GetComponentInParent<T>() => GetComponentInParent<T>(false);
+        public T GetComponentInParent<T>(bool includeInactive) => Ancestry(includeInactive).SelectMany(g => g.components.OfType<T>()).FirstOrDefault();
+        public T[] GetComponentsInParent<T>() => GetComponentsInParent<T>(false);
+        public T[] GetComponentsInParent<T>(bool includeInactive) => Ancestry(includeInactive).SelectMany(g => g.components.OfType<T>()).ToArray();
+
+        public void SendMessage(string methodName) => UnityHost.SendMessage(this, methodName, null);
+        public void SendMessage(string methodName, object value) => UnityHost.SendMessage(this, methodName, value);
+        public void BroadcastMessage(string methodName) { foreach (var g in Tree(false).ToList()) g.SendMessage(methodName); }
+
+        // By name among the active objects, or by path ("a/b/c", "/root/child") from a root.
+        public static GameObject Find(string name)
+        {
+            if (name.Contains('/'))
+            {
+                var parts = name.TrimStart('/').Split('/', 2);
+                foreach (var root in UnityHost.Roots().Where(g => g.name == parts[0] && g.activeInHierarchy))
+                {
+                    var t = parts.Length == 1 ? root.transform : root.transform.Find(parts[1]);
+                    if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
+                }
+                return null;
+            }
+            return UnityHost.AllObjects.FirstOrDefault(g => g.name == name && g.activeInHierarchy);
+        }
+        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
+        public static GameObject FindGameObjectWithTag(string tag) => FindGameObjectsWithTag(tag).FirstOrDefault();
+        public static GameObject[] FindGameObjectsWithTag(string tag) => UnityHost.AllObjects.Where(g => g.tag == tag && g.activeInHierarchy).ToArray();
+    }
+}

@@ -1,0 +1,19 @@
+// Stand-in for Unity's ScriptableObject (UnityEngine): a data object; CreateInstance sends Awake and OnEnable.
+using System;
+
+namespace UnityEngine
+{
+    public partial class ScriptableObject : Object
+    {
+        public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
+        public static ScriptableObject CreateInstance(Type type)
+        {
+            var so = (ScriptableObject)Activator.CreateInstance(type, true);
+            UnityHost.Register(so);
+            UnityHost.Send(so, "Awake");
+            UnityHost.Send(so, "OnEnable");
+            return so;
+        }
+        public static ScriptableObject CreateInstance(string className) => CreateInstance(UnityHost.FindType(className));
+    }
+}
