@@ -4,6 +4,7 @@ public class BasicPanel : MonoBehaviour {
     public string Name;
 
     void Start () {
+        MonoSingleton<Main>.Instance.gameState.RegisterBasicPanel(this, Name);
     }
 
     public void Show() {

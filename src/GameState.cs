@@ -150,7 +150,7 @@ public class GameState : MainState
 
     public bool chevronButtonClicked;
 
-    List<WaitForTraveltextData> waitForTraveltextList = new List<WaitForTraveltextData>();
+    internal List<WaitForTraveltextData> waitForTraveltextList = new List<WaitForTraveltextData>();
 
     internal List<string> storyBuffer = new List<string>();
 
@@ -2477,6 +2477,7 @@ public class GameState : MainState
         RegisterCommand("easy-anim", cmdEasyAnim);
         RegisterCommand("openlink", cmdOpenLink);
         RegisterCommand("openad", cmdOpenAd);
+        RegisterCommand("changezoom", cmdChangeZoom);
     }
 
     IEnumerator cmdLoadTiles(string[] words) {

@@ -741,6 +741,7 @@ public class PathMovement : MonoBehaviour
 			{
 				yield return wait;
 			}
+			myState.waitForTraveltextList.ForEach(w => w.waitComplete = true);
 		}
 		MonoSingleton<Main>.Instance.SaveGame("");
 		if (lastContentView != null)

@@ -167,7 +167,7 @@ public class Player  : MonoSingleton<Player> {
 		story.BindExternalFunction<int, int>( "getHoursTo", ((int h, int m) => { return playerState.GetHoursTo( h, m ); }) );
 
 		story.BindExternalFunction<string>( "inBackpack", ((id) => { return playerState.backpackList.Contains( id ); }) );
-		story.BindExternalFunction<string>( "inInventoryList", ((id) => { return playerState.inventoryList.Find( x=>x.id == id ); }) );
+		story.BindExternalFunction<string>( "inInventoryList", ((id) => { return playerState.inventoryList.Exists( x=>x.id == id ); }) );
 		story.BindExternalFunction( "getBackpackSize", (() => { return playerState.currentBackpackSize; }) );
 		story.BindExternalFunction( "getMaxBackpackSize", (() => { return playerState.maxBackpackSize; }) );
 		story.BindExternalFunction<bool>( "allowCredit", ((b) => { return playerState.allowCredit = b; }) );

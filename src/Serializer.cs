@@ -46,6 +46,7 @@ public class Serializer
 		get
 		{
 			return PlayerSaveManager.HasSave() && (WanderlustEditorSetup.GetDebugEditorGameMode() == DebugEditorGameMode.None
+													|| WanderlustEditorSetup.GetDebugEditorGameMode() == DebugEditorGameMode.SimulateBuild
 													|| WanderlustEditorSetup.GetDebugEditorGameMode() == DebugEditorGameMode.SimulateBuildIgnoringSave
 													|| WanderlustEditorSetup.GetDebugEditorGameMode() == DebugEditorGameMode.SimulateBuildButUseSelectedStoryAsMain
 													|| WanderlustEditorSetup.GetDebugEditorGameMode() == DebugEditorGameMode.ContinueFromSave);
@@ -438,7 +439,7 @@ public class Serializer
 			StringBuilder sb = new StringBuilder();
 			foreach (InventoryItem item in val)
 			{
-				sb.AppendFormat("{0}|{1}|{2}|{3}|{4}|{5}|{6}\n", item.id, item.name, item.onAcquired, item.price, item.required?"1":"0",item.size,item.timeRequired);
+				sb.AppendFormat("{0}|{1}|{2}|{3}|{4}|{5}|{6}|{7}|{8}|{9}\n", item.id, item.name, item.onAcquired, item.price, item.required?"1":"0",item.size,item.timeRequired,item.categoryId,item.extraDescription?"1":"0",item.inactive?"1":"0");
 			}
 			PlayerSaveManager.SetString(GetPath(id), sb.ToString());
 		}
@@ -463,6 +464,9 @@ public class Serializer
 					item.required = itemData[4]=="1";
 					item.size = int.Parse(itemData[5]);
 					item.timeRequired = int.Parse(itemData[6]);
+					item.categoryId = itemData[7];
+					item.extraDescription = itemData[8]=="1";
+					item.inactive = itemData[9]=="1";
 					val.Add(item);
 				}
 			}

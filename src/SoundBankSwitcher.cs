@@ -89,5 +89,6 @@ public class SoundBankSwitcher : MonoBehaviour
 		}
 		
 		RuntimeManager.WaitForAllLoads();
+		currentSwitch = id;
 	}
 }

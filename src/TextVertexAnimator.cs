@@ -86,6 +86,7 @@ public class TextVertexAnimator : MonoBehaviour
 		UpdateText ();
 	}
 
+	float endTime;
 	bool CanAnimate() {
         if (contentView && contentView.blocked) { return false; }
         if (waitForPreviousLine )
@@ -97,7 +98,6 @@ public class TextVertexAnimator : MonoBehaviour
 				var cv = prevText.GetComponent<ContentView>();
 				if (cv)
 				{
-					var endTime = 0f;
 					if (cv.isTyping) {
 						endTime = Time.time;
 						return false;
