@@ -56,6 +56,8 @@ namespace FMOD.Studio
 
         public RESULT getValue(out float value)
         {
+            value = 0;
+            if (state == null) return RESULT.ERR_INVALID_HANDLE;
             state.parameters.TryGetValue(name, out value);
             return RESULT.OK;
         }
@@ -189,14 +191,15 @@ namespace FMOD.Studio
 
         public RESULT setVolume(float volume)
         {
+            if (state == null) return RESULT.ERR_INVALID_HANDLE;
             state.volume = volume;
             return RESULT.OK;
         }
 
         public RESULT getVolume(out float volume)
         {
-            volume = state.volume;
-            return RESULT.OK;
+            volume = state?.volume ?? 0f;
+            return state == null ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
         }
     }
 }
