@@ -36,14 +36,8 @@ namespace WPM
             }
         }
 
-        [SerializeField] Camera _mainCamera;
-
-        /// The camera looking at the globe: the one set here, else Camera.main.
-        public Camera mainCamera
-        {
-            get { return _mainCamera != null ? _mainCamera : Camera.main; }
-            set { _mainCamera = value; }
-        }
+        /// The camera looking at the globe (with the GlobeCamera); set by the scene.
+        public Camera mainCamera;
 
         public bool allowUserRotation;
         public bool keepStraight;
