@@ -13,9 +13,8 @@ namespace UnityEngine
             Vector3 origin = new Vector3(screenPoint.x, screenPoint.y, -100f), direction = Vector3.forward;
             if (cam != null)
             {
-                Ray ray = cam.ScreenPointToRay(screenPoint);
-                origin = ray.origin;
-                direction = ray.direction;
+                origin = cam.ScreenToWorldPoint(new Vector3(screenPoint.x, screenPoint.y, cam.nearClipPlane));
+                direction = (cam.ScreenToWorldPoint(new Vector3(screenPoint.x, screenPoint.y, cam.nearClipPlane + 1f)) - origin).normalized;
             }
             Vector3 normal = rect.rotation * Vector3.back;
             float facing = Vector3.Dot(direction, normal);
