@@ -1,0 +1,14 @@
+// Stand-in for Unity's Rigidbody and Animator (UnityEngine): state only; no physics or animation is simulated.
+namespace UnityEngine
+{
+    public enum ForceMode { Force = 0, Impulse = 1, VelocityChange = 2, Acceleration = 5 }
+
+    public partial class Rigidbody : Component
+    {
+        public float maxAngularVelocity { get; set; } = 7f;
+        public Vector3 angularVelocity { get; set; }
+        public void AddRelativeTorque(Vector3 torque, ForceMode mode) { }
+    }
+
+    public partial class Animator : Behaviour { }
+}
