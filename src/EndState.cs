@@ -41,7 +41,7 @@ public class EndState : MainState
         completed = false;
 
         Main.Instance.AudioPlayer.PlayFModEvent("event:/ambience/stop");
-        if (Main.Instance.playingSpecialStory != Main.SpecialStory.None ||
+        if (Main.Instance.playingSpecialStory != SpecialStory.NotPlaying ||
             !showEndPanel)
         {
             Complete();

@@ -43,7 +43,7 @@ public class GameIntro : MonoBehaviour {
         Debug.Log("GameIntro.Init(), newGame=" + isNewGame);
 
         IsNewGame = isNewGame;
-        Main.Instance.playingSpecialStory = SpecialStory.None;
+        Main.Instance.playingSpecialStory = SpecialStory.NotPlaying;
 
         Texture2D logo = InitializerData.Instance.product.mainGameLogo;
         gameLogo.sprite = Sprite.Create(logo, new Rect(0f, 0f, logo.width, logo.height), new Vector2(0.5f, 0.5f), 100f);
@@ -276,7 +276,7 @@ public class GameIntro : MonoBehaviour {
             yield return StoryPackChooser.Show();
         }
 
-        Main.Instance.playingSpecialStory = SpecialStory.None;
+        Main.Instance.playingSpecialStory = SpecialStory.NotPlaying;
         Main.Instance.introState.Continue();
         playingOnContinue = false;
     }

@@ -2710,7 +2710,7 @@ public class GameState : MainState
                 yield return StartCoroutine(WanderlustAssets.ChangeBundle(ResourceGroup.ArtBackgrounds, vv));
             }
              else if(kk == "tiles") {
-                yield return StartCoroutine(WanderlustAssets.ChangeBundle(ResourceGroup.MapTiles, vv));
+                yield return StartCoroutine(WanderlustAssets.ChangeBundle(ResourceGroup.Maptiles, vv));
             }
         }
     }

@@ -81,7 +81,7 @@ public class LineSettings
 [Serializable]
 public class PathDesc
 {
-	public PathDesc(LineSettings _settings, LatLon[] _latlons, GameObject _object)
+	public PathDesc(LineSettings _settings, LatLon[] _latlons, GameObject _object = null)
 	{
 		settings = _settings;
 		latlons = _latlons;
@@ -348,7 +348,7 @@ public class PathMovement : MonoBehaviour
 	public void Serialize(Serializer s)
 	{
 		s.BeginGroup("PathMovement");
-		s.Serialize<PathDesc>("path", ref path);
+		s.Serialize("path", ref path);
 		s.Serialize("speed", ref speed);
 		s.Serialize("numoftexts", ref numoftexts);
 		s.Serialize("onComplete", ref onComplete);
@@ -362,7 +362,7 @@ public class PathMovement : MonoBehaviour
 		s.Serialize("currentT", ref currentT);
 		s.Serialize("lastTime", ref lastTime);
 		s.Serialize("choicesBlockedUntilTravelText", ref choicesBlockedUntilTravelText);
-		s.Serialize<List<CameraKey>>("camParams", ref camParams);
+		s.Serialize("camParams", ref camParams);
 		s.Serialize("textsPlayed", ref textsPlayed);
 		s.Serialize("pausedByScript", ref pausedByScript);
 		s.Serialize("posTween", ref posTween, MonoSingleton<Prefabs>.Instance.movementCurve);
@@ -907,7 +907,7 @@ public class PathMovement : MonoBehaviour
 		}
 		for (int i = 0; i < events.Count; i++)
 		{
-			if (events[i].type == MovementEventType.Reaches)
+			if (events[i].type == MovementEventType.CloserThan)
 			{
 				bool flag = calc.Distance(oldPos, events[i].locArg) < (double)events[i].floatArg;
 				bool flag2 = calc.Distance(newPos, events[i].locArg) < (double)events[i].floatArg;

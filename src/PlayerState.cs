@@ -402,7 +402,7 @@ public struct PlayerState {
 	}
 
 
-	public bool TakeItem( string id, bool playTakeDivert ){
+	public bool TakeItem( string id, bool playTakeDivert = true ){
 		if( backpackList.Count >= PackingPanel.Instance.backpackItemCountLimit ){
 			// max item count reached
 			return false;
@@ -434,7 +434,7 @@ public struct PlayerState {
 		return true;
 	}
 
-	public void RemoveItem( string id, bool playRemoveDivert ){
+	public void RemoveItem( string id, bool playRemoveDivert = true ){
 		if( backpackList.Contains( id ) ){
 			var item = inventoryList.Find( i=>i.id == id );
 			if( item.required ) return;

@@ -42,7 +42,7 @@ public class PlayerViewerDebugPanel : DebugPanel
 												return pathMovement != null ? pathMovement.debug_key1 + " -> " + pathMovement.debug_key2 : MonoSingleton<Main>.Instance.gameState.LastUICommands("centermap");
 											});
 		AddViewer("_BUNDLE-TITLES", ()=> string.Format("{0} {1}",WanderlustAssets.GetBundleName(ResourceGroup.ArtTitles), WanderlustAssets.IsBundleLoaded(ResourceGroup.ArtTitles))); 
-		AddViewer("_BUNDLE-TILES",  ()=> string.Format("{0} {1}",WanderlustAssets.GetBundleName(ResourceGroup.MapTiles), WanderlustAssets.IsBundleLoaded(ResourceGroup.MapTiles))); 
+		AddViewer("_BUNDLE-TILES",  ()=> string.Format("{0} {1}",WanderlustAssets.GetBundleName(ResourceGroup.Maptiles), WanderlustAssets.IsBundleLoaded(ResourceGroup.Maptiles))); 
 		AddViewer("_BUNDLE-BKG",    ()=> string.Format("{0} {1}",WanderlustAssets.GetBundleName(ResourceGroup.ArtBackgrounds), WanderlustAssets.IsBundleLoaded(ResourceGroup.ArtBackgrounds)));
     	AddViewer("TILES STATUS", ()=> WPM.WorldMapGlobe.instance != null ? WPM.WorldMapGlobe.instance.tilesStatus : "WPM NOT INITIALIZED");
     	AddViewer("CAMERA STATUS", ()=> WPM.WorldMapGlobe.instance != null ? WPM.WorldMapGlobe.instance.mainCamera.GetComponent<GlobeCamera>().ToString() : "WPM NOT INITIALIZED");

@@ -324,7 +324,7 @@ public class Serializer
 				var data = splt[i];
 				if ( val[i].bundleName != data && data != "")
 				{
-					if (val[i].status != AssetBundleStatus.Unloaded)
+					if (val[i].status != AssetBundleStatus.unloaded)
 					{
 						Debug.Log("SERIALIZEBUNDLE Unload " + val[i].bundleName + " " + data);
 						WanderlustAssets.UnloadBundle((ResourceGroup) i);

@@ -68,7 +68,7 @@ public class StoryChooserState : MainState {
             case SpecialStory.Ad: lookup = InitializerData.Instance.product.stories.adStory; break;
             default: lookup = id; break;
         }
-        if (Main.Instance.playingSpecialStory == SpecialStory.None)
+        if (Main.Instance.playingSpecialStory == SpecialStory.NotPlaying)
             InitializerData.Instance.chosenStoryId = id;
         var sd = InitializerData.Instance.storyDefinitionsDict[lookup];
 

@@ -38,7 +38,7 @@ public static class TransformExtensions {
             transform.localPosition == Vector3.zero;
     }
 
-    public static Rect GetRectInViewportSpace(this RectTransform transform, Camera camera, Vector3[] buffer, bool isBufferEmpty) {
+    public static Rect GetRectInViewportSpace(this RectTransform transform, Camera camera, Vector3[] buffer, bool isBufferEmpty = true) {
 
         // When false, the buffer is taken to hold viewport points already and is reused without
         // recomputing.

@@ -1,0 +1,5 @@
+public enum AssetBundleStatus {
+    unloaded,
+    loading,
+    loaded
+}

@@ -1,0 +1,5 @@
+public enum CursorType {
+    standard,
+    button_over,
+    button_pressed
+}

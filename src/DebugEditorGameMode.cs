@@ -1,0 +1,8 @@
+public enum DebugEditorGameMode {
+    None,
+    SimulateBuild,
+    SimulateBuildIgnoringSave,
+    SimulateBuildButUseSelectedStoryAsMain,
+    ContinueFromSave,
+    PlaySelectedStoryIgnoringSave
+}

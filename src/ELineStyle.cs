@@ -1,0 +1,5 @@
+// Route line style; ink names it in `style:`.
+public enum ELineStyle {
+    solid,
+    dotted
+}

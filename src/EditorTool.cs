@@ -1,0 +1,3 @@
+// Editor-only setting kept by WanderlustEditorSetup; the game reads no value of it.
+public enum EditorTool {
+}

@@ -1,0 +1,11 @@
+public enum Platform {
+    Win,
+    Mac,
+    UWP,
+    Linux,
+    iOS,
+    Android,
+    tvOS,
+    Switch,
+    PS4
+}

@@ -1,0 +1,7 @@
+public enum PlatformModifierType {
+    height,
+    layoutGroupPaddingBottom,
+    layoutGroupPaddingTop,
+    layoutGroupPaddingLeft,
+    layoutGroupPaddingRight
+}

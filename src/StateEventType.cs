@@ -1,0 +1,6 @@
+public enum StateEventType {
+    ChangeTime,
+    ChangeMoney,
+    ChangeStress,
+    ChangeEnergy
+}
