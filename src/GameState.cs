@@ -14,6 +14,7 @@ using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using TMPro;
 using WPM;
+using StoryViewElementType = ContentManager.StoryElementType;
 
 public class GameState : MainState
 {
@@ -1872,7 +1873,7 @@ public class GameState : MainState
             storyLayout.contentManager.SetLastStoryElement(StoryViewElementType.Content);
         }
 
-        storyContentCount++;
+        if(!instant) storyContentCount++;
         lastChosenChoice = "";
 
         return element;
