@@ -61,7 +61,7 @@ public class ChoiceGroupView : UIMonoBehaviour, IPoolable
 	}
 
 	/// <summary>
-	/// Returns the views made for choices that were not in the group yet.
+	/// Returns the group's views of the given choices, the kept ones and the new ones.
 	/// </summary>
 	public List<ChoiceView> LayoutChoices(IList<Choice> choices)
 	{
@@ -72,6 +72,7 @@ public class ChoiceGroupView : UIMonoBehaviour, IPoolable
 			var same = choices.FirstOrDefault(c => c.text == cv.choice.text);
 			if (same != null) {
 				cv.choice = same;
+				laidOut.Add(cv);
 			} else if (cv.gameObject.activeInHierarchy) {
 				cv.StartCoroutine(cv.FadeOut(FADE_OUT_TIME, true));
 			} else {
@@ -84,10 +85,10 @@ public class ChoiceGroupView : UIMonoBehaviour, IPoolable
 		foreach (var choice in choices) {
 			DecipheredChoiceOrContent parsed;
 			GameState.ParseChoiceOrContent(choice.text, out parsed);
-			if (!IsRoutedHere(parsed.outputTag) || choiceViews.Any(v => v.choice == choice))
+			if (!IsRoutedHere(parsed.outputTag) || laidOut.Any(v => v.choice == choice))
 				continue;
 
-			int childIndex = choiceViews.Count(v => v.choice.index < choice.index);
+			int childIndex = laidOut.Count(v => v.choice.index < choice.index);
 			var cv = ChoiceViewFactory.Make(gameState.storyLayout.id, choice, parsed.content, transform, childIndex, GetChoiceViewType(parsed.outputTag));
 			cv.choiceGroupView = this;
 			if (!cv.ApplyBehaviour(parsed.outputTag, parsed.outputTagParams, ref priceChoices, ref priceChoicesRemoved)) {
