@@ -1,0 +1,85 @@
+// The rules the story views carry: tweens step to their target and complete once, a curve eases
+// the fraction (or holds the values against time), and the typing thread holds a line until the
+// line before it has ended.
+using UnityEngine;
+using Xunit;
+
+[Collection("Unity")]
+public class ViewsTests
+{
+	[Fact]
+	public void TweenStepsToTargetAndCompletesOnce()
+	{
+		var tween = new FloatTween(0f, 10f, 1f);
+		var values = new List<float>();
+		int completed = 0;
+		tween.OnChange += v => values.Add(v);
+		tween.OnComplete += () => completed++;
+
+		for (int i = 0; i < 5; i++)
+			tween.Loop(.25f);
+
+		Assert.Equal(new[] { 2.5f, 5f, 7.5f, 10f }, values);
+		Assert.Equal(1, completed);
+		Assert.False(tween.tweening);
+	}
+
+	[Fact]
+	public void CurveEasesTheFractionBetweenTheValues()
+	{
+		// FadePanel's fade-out: 0 to 1 along a curve that carries the alpha from .8 down to 0.
+		var tween = new FloatTween();
+		tween.Tween(0f, 1f, 1f, AnimationCurve.EaseInOut(0f, .8f, 1f, 0f));
+
+		Assert.Equal(.4f, tween.Loop(.5f), 3);
+		Assert.Equal(0f, tween.Loop(.5f), 3);
+	}
+
+	[Fact]
+	public void CurveOfValuesHoldsThenMoves()
+	{
+		// GameState's delayed background move: hold at 5 for one second, then move to 9.
+		var tween = new FloatTween();
+		tween.Tween(9f, 2f, new AnimationCurve(new Keyframe(0f, 5f), new Keyframe(1f, 5f), new Keyframe(2f, 9f)));
+
+		Assert.Equal(5f, tween.Loop(1f), 3);
+		Assert.Equal(9f, tween.Loop(1f), 3);
+		Assert.False(tween.tweening);
+	}
+
+	[Fact]
+	public void ThreadHoldsALineUntilTheLineBeforeItEnds()
+	{
+		UnityHost.Reset();
+		var viewport = new GameObject("Viewport", typeof(RectTransform));
+		((RectTransform)viewport.transform).sizeDelta = new Vector2(400f, 1000f);
+		var column = new GameObject("Content", typeof(RectTransform));
+		column.transform.SetParent(viewport.transform, false);
+		var manager = column.AddComponent<ContentManager>();
+		new GameObject("Content bottom", typeof(RectTransform)).transform.SetParent(column.transform, false);
+
+		manager.StartThread();
+		var first = Line(column.transform, "The train leaves at dawn.");
+		Assert.True(manager.EndsWithHeaderOrFirstLine());
+		Line(column.transform, "We wait on the platform.");
+		Assert.False(manager.EndsWithHeaderOrFirstLine());
+
+		var thread = manager.ContinueThread(false);
+		Assert.True(thread.MoveNext());
+		Assert.True(thread.MoveNext());
+		Assert.True(first.isTyping);
+
+		manager.OnLineEnded();
+		Assert.False(thread.MoveNext());
+	}
+
+	// Adds a line as GameState does: above the bottom buffer, laid out and typing.
+	static ContentView Line(Transform column, string text)
+	{
+		var line = new GameObject(text, typeof(RectTransform)).AddComponent<ContentView>();
+		line.transform.SetParent(column, false);
+		line.transform.SetSiblingIndex(column.childCount - 2);
+		line.LayoutText(text);
+		return line;
+	}
+}
