@@ -10,5 +10,10 @@ namespace UnityEngine
         public void AddRelativeTorque(Vector3 torque, ForceMode mode) { }
     }
 
+    public partial class Collider : Component
+    {
+        public bool enabled { get; set; } = true;
+    }
+
     public partial class Animator : Behaviour { }
 }

@@ -6,6 +6,8 @@ namespace UnityEngine
     {
         public enum Axis { Horizontal = 0, Vertical = 1 }
         public enum Edge { Left = 0, Right = 1, Top = 2, Bottom = 3 }
+        // Indices into the corners GetWorldCorners gives.
+        public enum Corner { BottomLeft = 0, TopLeft = 1, TopRight = 2, BottomRight = 3 }
 
         public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
         public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
@@ -66,6 +68,7 @@ namespace UnityEngine
             pos[axis] = fromMax ? -inset - size * (1 - pivot[axis]) : inset + size * pivot[axis];
             sizeDelta = delta; anchoredPosition = pos;
         }
+        public void ForceUpdateRectTransforms() { }
         public void GetLocalCorners(Vector3[] corners)
         {
             var r = rect;

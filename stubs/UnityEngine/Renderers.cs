@@ -1,5 +1,10 @@
 // Stand-in for Unity's rendering components (UnityEngine): Renderer, MeshRenderer, MeshFilter, SpriteRenderer and
 // Gizmos as state only; nothing is drawn.
+namespace UnityEngine.Rendering
+{
+    public enum ShadowCastingMode { Off = 0, On = 1, TwoSided = 2, ShadowsOnly = 3 }
+}
+
 namespace UnityEngine
 {
     public partial class Renderer : Component
@@ -7,6 +12,8 @@ namespace UnityEngine
         Material instance;
         public bool enabled { get; set; } = true;
         public Material sharedMaterial { get; set; }
+        public Rendering.ShadowCastingMode shadowCastingMode { get; set; } = Rendering.ShadowCastingMode.On;
+        public bool receiveShadows { get; set; } = true;
         // Like Unity, reading `material` makes this renderer's own copy of the shared material.
         public Material material
         {
