@@ -63,6 +63,14 @@ namespace TMPro
         public TMP_TextInfo textInfo => info != null && infoWidth == WrapWidth() ? info : ForceMeshUpdateInfo();
 
         public void ForceMeshUpdate() => ForceMeshUpdateInfo();
+        /// The text as shown: rich-text tags taken out (what the host prints).
+        public string GetParsedText()
+        {
+            var ti = textInfo;
+            var chars = new char[ti.characterCount];
+            for (int i = 0; i < chars.Length; i++) chars[i] = ti.characterInfo[i].character;
+            return new string(chars);
+        }
         public void UpdateVertexData(TMP_VertexDataUpdateFlags flags) { }
 
         float CharWidth => m_fontSize * 0.5f;
