@@ -36,8 +36,14 @@ namespace WPM
             }
         }
 
-        /// The camera looking at the globe (with the GlobeCamera); set by the scene.
-        public Camera mainCamera;
+        [SerializeField] Camera _mainCamera;
+
+        /// The camera looking at the globe (the one with the GlobeCamera): the one set, else Camera.main.
+        public Camera mainCamera
+        {
+            get { return _mainCamera != null ? _mainCamera : Camera.main; }
+            set { _mainCamera = value; }
+        }
 
         public bool allowUserRotation;
         public bool keepStraight;
