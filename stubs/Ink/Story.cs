@@ -36,6 +36,18 @@ namespace Ink.Runtime
                 St.PassArgumentsToEvaluationStack = function (args) {
                     for (var v of args || []) this.PushEvaluationStack(A.Create(v));
                 };
+                // a saved whole float is written "2.0", as inkjs reads floats back, not "2"
+                var writeJson = St.WriteJson, W;
+                St.WriteJson = function (w) { W = Object.getPrototypeOf(w); };
+                s.state.ToJson();
+                St.WriteJson = writeJson;
+                var writeFloat = W.WriteFloat, toString = W.toString;
+                W.WriteFloat = function (v) {
+                    if (!Number.isSafeInteger(v) || v < 0) return writeFloat.call(this, v);
+                    this.StartNewObject(false);
+                    this._addToCurrentObject("\u0001" + v);
+                };
+                W.toString = function () { return toString.call(this).replace(/"\\u0001(\d+)"/g, "$1.0"); };
                 // a bound function is called at once inside a string (choice text, "…{f()}…"), else never while
                 // ink looks ahead past a newline, so that it runs once
                 S.CallExternalFunction = function (name, n) {
