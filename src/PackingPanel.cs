@@ -457,7 +457,7 @@ public class PackingPanel : MonoSingleton<PackingPanel>
 			if (removeButton)
 				bkgItem.Action = () =>
 				{
-					MonoSingleton<Player>.Instance.playerState.RemoveItem(item.id);
+					MonoSingleton<Player>.Instance.playerState.RemoveItem(item.id, true);
 					MonoSingleton<Main>.Instance.AudioPlayer.PlayFModEvent("event:/UI/packing-remove");
 				};
 		}
@@ -536,7 +536,7 @@ public class PackingPanel : MonoSingleton<PackingPanel>
 						bkgItem.SetButton(true);
 						bkgItem.Action = () =>
 						{
-							if (!MonoSingleton<Player>.Instance.playerState.TakeItem(item.id))
+							if (!MonoSingleton<Player>.Instance.playerState.TakeItem(item.id, true))
 							{
 								var layout = backpackBkg.GetComponent<SLayout>();
 								layout.Animate(.1f, () => { layout.scale = 1.2f; }, () => { layout.Animate(.1f, () => { layout.scale = 1f; }); });

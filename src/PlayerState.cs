@@ -402,7 +402,7 @@ public struct PlayerState {
 	}
 
 
-	public bool TakeItem( string id, bool playTakeDivert = true ){
+	public bool TakeItem( string id, bool playTakeDivert = false ){
 		if( backpackList.Count >= PackingPanel.Instance.backpackItemCountLimit ){
 			// max item count reached
 			return false;
@@ -434,7 +434,7 @@ public struct PlayerState {
 		return true;
 	}
 
-	public void RemoveItem( string id, bool playRemoveDivert = true ){
+	public void RemoveItem( string id, bool playRemoveDivert = false ){
 		if( backpackList.Contains( id ) ){
 			var item = inventoryList.Find( i=>i.id == id );
 			if( item.required ) return;
