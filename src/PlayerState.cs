@@ -126,7 +126,7 @@ public struct PlayerState {
 	public void Init(){
 
 		SetDate( 1, 6, 1 );
-		SetTime( 8 );
+		SetTime( 8f );
 		stress = 0f;
 		energy = 100f;
 
