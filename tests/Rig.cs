@@ -15,6 +15,7 @@ static class Rig
         UnityHost.Reset();
         if (!restart)
         {
+            if (dataPath != null) Directory.Delete(dataPath, true);
             dataPath = Directory.CreateTempSubdirectory("rules").FullName;
             Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", dataPath);
         }
