@@ -88,20 +88,17 @@ namespace UnityEngine
         public void SendMessage(string methodName, object value) => UnityHost.SendMessage(this, methodName, value);
         public void BroadcastMessage(string methodName) { foreach (var g in Tree(false).ToList()) g.SendMessage(methodName); }
 
-        // By name among the active objects, or by path ("a/b/c", "/root/child") from a root.
+        // An active object by name, or by path: "a/b/c" starts at any object named a, "/a/b" at a root.
         public static GameObject Find(string name)
         {
-            if (name.Contains('/'))
+            var parts = name.TrimStart('/').Split('/', 2);
+            var starts = name.StartsWith("/") ? UnityHost.Roots() : UnityHost.AllObjects;
+            foreach (var start in starts.Where(g => g.name == parts[0] && g.activeInHierarchy))
             {
-                var parts = name.TrimStart('/').Split('/', 2);
-                foreach (var root in UnityHost.Roots().Where(g => g.name == parts[0] && g.activeInHierarchy))
-                {
-                    var t = parts.Length == 1 ? root.transform : root.transform.Find(parts[1]);
-                    if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
-                }
-                return null;
+                var t = parts.Length == 1 ? start.transform : start.transform.Find(parts[1]);
+                if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
             }
-            return UnityHost.AllObjects.FirstOrDefault(g => g.name == name && g.activeInHierarchy);
+            return null;
         }
         public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
         public static GameObject FindGameObjectWithTag(string tag) => FindGameObjectsWithTag(tag).FirstOrDefault();

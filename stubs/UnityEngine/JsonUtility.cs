@@ -79,7 +79,7 @@ namespace UnityEngine
                 if (node is JsonObject o)
                 {
                     if (o.ContainsKey("instanceID")) { int id = o["instanceID"].GetValue<int>(); return UnityHost.LiveObjects().FirstOrDefault(x => x.GetInstanceID() == id && id != 0); }
-                    if (typeof(ScriptableObject).IsAssignableFrom(t)) { var so = ScriptableObject.CreateInstance(t); Read(o, so, depth + 1); return so; }
+                    if (typeof(ScriptableObject).IsAssignableFrom(t)) return ScriptableObject.Create(t, so => Read(o, so, depth + 1));
                 }
                 return null;
             }

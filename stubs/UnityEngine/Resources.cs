@@ -22,6 +22,7 @@ namespace UnityEngine
             if (asset != null) loaded[(path, type)] = asset;
             return asset;
         }
+        internal static void Clear() => loaded.Clear();
         public static AsyncOperation UnloadUnusedAssets() => UnityHost.NextFrame(new AsyncOperation());
 
         // Reads the asset `path` (without extension) below `folder`; with placeholders, missing art is a blank placeholder.
@@ -39,13 +40,14 @@ namespace UnityEngine
             {
                 var file = files.FirstOrDefault(f => f.EndsWith(".json"));
                 if (file == null && !placeholders) return null;
-                var so = ScriptableObject.CreateInstance(type);
-                so.name = name;
-                if (file != null) JsonUtility.FromJsonOverwrite(File.ReadAllText(file), so);
-                else foreach (var f in SerializedData.Fields(type).Where(f => f.GetValue(so) == null))
-                    if (f.FieldType == typeof(Sprite)) f.SetValue(so, Sprite.Blank(name));
-                    else if (f.FieldType == typeof(Texture2D)) f.SetValue(so, new Texture2D(1, 1) { name = name });
-                return so;
+                return ScriptableObject.Create(type, so =>
+                {
+                    so.name = name;
+                    if (file != null) JsonUtility.FromJsonOverwrite(File.ReadAllText(file), so);
+                    else foreach (var f in SerializedData.Fields(type).Where(f => f.GetValue(so) == null))
+                        if (f.FieldType == typeof(Sprite)) f.SetValue(so, Sprite.Blank(name));
+                        else if (f.FieldType == typeof(Texture2D)) f.SetValue(so, new Texture2D(1, 1) { name = name });
+                });
             }
             if (type == typeof(TextAsset) || type == typeof(Object))
             {

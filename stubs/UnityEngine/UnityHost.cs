@@ -48,6 +48,9 @@ namespace UnityEngine
 
             foreach (var b in behaviours.ToList())
                 if (!b.started && b.awoken && b.isActiveAndEnabled) { b.started = true; Send(b, "Start"); }
+            // The player has the focus from its first frame on.
+            if (Time.frameCount == 1)
+                foreach (var b in behaviours.Where(b => b.isActiveAndEnabled).ToList()) Call(b, FindMethod(b.GetType(), "OnApplicationFocus", 1), new object[] { true });
             foreach (var b in behaviours.ToList())
                 if (b.started && b.isActiveAndEnabled) Send(b, "Update");
             foreach (var c in coroutines.ToList())
@@ -77,6 +80,8 @@ namespace UnityEngine
             objects.Clear(); assets.Clear(); behaviours.Clear(); coroutines.Clear(); pendingDestroys.Clear(); invokes.Clear(); pollers.Clear();
             Time.time = Time.deltaTime = Time.unscaledTime = Time.unscaledDeltaTime = 0; Time.timeScale = 1; Time.frameCount = 0;
             Input.Clear();
+            Resources.Clear();
+            Debug.unityLogger.logEnabled = true;
             SceneManagement.SceneManager.Clear();
             quitRequested = false;
         }
