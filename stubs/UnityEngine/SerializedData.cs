@@ -40,7 +40,7 @@ namespace UnityEngine
                 .SelectMany(t => t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 .Where(f => all && f.DeclaringType.Assembly == typeof(Object).Assembly
                     ? !typeof(Delegate).IsAssignableFrom(f.FieldType)
-                    : !f.IsInitOnly && !f.IsNotSerialized && (f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && IsSerializableType(f.FieldType))
+                    : !f.IsInitOnly && !f.Attributes.HasFlag(FieldAttributes.NotSerialized) && (f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && IsSerializableType(f.FieldType))
                 .ToArray();
         }
 

@@ -302,11 +302,11 @@ namespace UnityEngine
         {
             while (!c.done)
             {
-                if (c.stack.Count == 0) { c.done = true; coroutines.Remove(c); return; }
+                if (c.stack.Count == 0) { Finish(c); return; }
                 var top = c.stack.Peek();
                 bool more;
                 try { more = top.MoveNext(); }
-                catch (Exception e) { Debug.LogException(e); c.done = true; coroutines.Remove(c); return; }
+                catch (Exception e) { Debug.LogException(e); Finish(c); return; }
                 if (!more) { c.stack.Pop(); continue; }
                 if (top.Current is IEnumerator nested) { c.stack.Push(nested); continue; }
                 c.waitingOn = top.Current;
@@ -323,6 +323,14 @@ namespace UnityEngine
             int frame = Time.frameCount;
             Poll(() => Time.frameCount > frame && (op.isDone = true));
             return op;
+        }
+
+        // A coroutine waiting on this one goes on at once, as in Unity.
+        static void Finish(Coroutine c)
+        {
+            c.done = true;
+            coroutines.Remove(c);
+            foreach (var w in coroutines.Where(w => w.waitingOn == c && w.yieldFrame < Time.frameCount).ToList()) Advance(w);
         }
 
         internal static void AddInvoke(MonoBehaviour target, string method, float time, float rate) =>
