@@ -18,7 +18,6 @@ namespace UnityEngine.Events
         internal readonly List<Delegate> runtime = new List<Delegate>();
 
         public void RemoveAllListeners() => runtime.Clear();
-        public int GetPersistentEventCount() => persistent.Count;
 
         // The calls to make now: a listener whose target object was destroyed is skipped, as in Unity.
         protected IEnumerable<Delegate> Calls() => persistent.Concat(runtime).ToList().Where(d => !(d.Target is Object o) || o);
@@ -74,6 +73,5 @@ namespace UnityEditor.Events
     {
         public static void AddPersistentListener(UnityEvent unityEvent, UnityAction call) => unityEvent.persistent.Add(call);
         public static void AddPersistentListener<T0>(UnityEvent<T0> unityEvent, UnityAction<T0> call) => unityEvent.persistent.Add(call);
-        public static void AddVoidPersistentListener(UnityEventBase unityEvent, UnityAction call) => unityEvent.persistent.Add(call);
     }
 }

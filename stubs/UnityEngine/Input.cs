@@ -15,7 +15,7 @@ namespace UnityEngine
     public static class Input
     {
         static HashSet<KeyCode> pendingKeys = new HashSet<KeyCode>(), keys = new HashSet<KeyCode>(), keysUp = new HashSet<KeyCode>();
-        static HashSet<string> pendingButtons = new HashSet<string>(), buttons = new HashSet<string>(), buttonsUp = new HashSet<string>();
+        static HashSet<string> pendingButtons = new HashSet<string>(), buttons = new HashSet<string>();
         static Dictionary<string, float> pendingAxes = new Dictionary<string, float>(), axes = new Dictionary<string, float>();
 
         public static Vector3 mousePosition { get; internal set; }
@@ -24,10 +24,7 @@ namespace UnityEngine
         public static bool GetKeyUp(KeyCode key) => keysUp.Contains(key);
         public static bool GetButton(string name) => buttons.Contains(name);
         public static bool GetButtonDown(string name) => buttons.Contains(name);
-        public static bool GetButtonUp(string name) => buttonsUp.Contains(name);
         public static float GetAxis(string name) => axes.TryGetValue(name, out var v) ? v : 0f;
-        public static float GetAxisRaw(string name) => GetAxis(name);
-        public static bool anyKeyDown => keys.Count > 0 || buttons.Count > 0;
         public static void ResetInputAxes() { keys.Clear(); buttons.Clear(); axes.Clear(); }
 
         internal static void Press(KeyCode key) => pendingKeys.Add(key);
@@ -38,14 +35,14 @@ namespace UnityEngine
         internal static void BeginFrame()
         {
             keysUp = keys; keys = pendingKeys; pendingKeys = new HashSet<KeyCode>();
-            buttonsUp = buttons; buttons = pendingButtons; pendingButtons = new HashSet<string>();
+            buttons = pendingButtons; pendingButtons = new HashSet<string>();
             axes = pendingAxes; pendingAxes = new Dictionary<string, float>();
         }
         internal static void EndFrame() => axes.Clear();
         internal static void Clear()
         {
             pendingKeys.Clear(); keys.Clear(); keysUp.Clear();
-            pendingButtons.Clear(); buttons.Clear(); buttonsUp.Clear();
+            pendingButtons.Clear(); buttons.Clear();
             pendingAxes.Clear(); axes.Clear();
             mousePosition = Vector3.zero;
         }

@@ -7,27 +7,16 @@ namespace UnityEngine
 {
     public partial class MonoBehaviour : Behaviour
     {
-        public Coroutine StartCoroutine(IEnumerator routine) => UnityHost.StartCoroutine(this, routine, null);
-        public Coroutine StartCoroutine(string methodName) => StartCoroutine(methodName, null);
-        public Coroutine StartCoroutine(string methodName, object value)
-        {
-            var m = UnityHost.FindMethod(GetType(), methodName, value == null ? 0 : 1);
-            if (m == null) { Debug.LogError($"Coroutine '{methodName}' couldn't be started!"); return null; }
-            return UnityHost.StartCoroutine(this, (IEnumerator)m.Invoke(this, value == null ? null : new[] { value }), methodName);
-        }
+        public Coroutine StartCoroutine(IEnumerator routine) => UnityHost.StartCoroutine(this, routine);
         public void StopCoroutine(Coroutine routine) => UnityHost.StopCoroutines(this, c => c == routine);
         public void StopCoroutine(IEnumerator routine) => UnityHost.StopCoroutines(this, c => c.routine == routine);
-        public void StopCoroutine(string methodName) => UnityHost.StopCoroutines(this, c => c.methodName == methodName);
+        // Stops only coroutines started by name, and the game starts none by name.
+        public void StopCoroutine(string methodName) { }
         public void StopAllCoroutines() => UnityHost.StopCoroutines(this, c => true);
 
-        public void Invoke(string methodName, float time) => UnityHost.AddInvoke(this, methodName, time, -1);
-        public void InvokeRepeating(string methodName, float time, float repeatRate) => UnityHost.AddInvoke(this, methodName, time, repeatRate);
+        public void Invoke(string methodName, float time) => UnityHost.AddInvoke(this, methodName, time);
         public void CancelInvoke() => UnityHost.invokes.RemoveAll(i => i.target == this);
         public void CancelInvoke(string methodName) => UnityHost.invokes.RemoveAll(i => i.target == this && i.method == methodName);
-        public bool IsInvoking() => UnityHost.invokes.Any(i => i.target == this);
-        public bool IsInvoking(string methodName) => UnityHost.invokes.Any(i => i.target == this && i.method == methodName);
-
-        public static void print(object message) => Debug.Log(message);
     }
 
     // Yield instructions understood by the coroutine runner in UnityHost.
@@ -37,7 +26,6 @@ namespace UnityEngine
     {
         internal MonoBehaviour owner;
         internal IEnumerator routine;
-        internal string methodName;
         internal readonly System.Collections.Generic.Stack<IEnumerator> stack = new System.Collections.Generic.Stack<IEnumerator>();
         internal object waitingOn;
         internal int yieldFrame;
@@ -99,8 +87,6 @@ namespace UnityEngine
         bool finished;
         public bool isDone { get => finished; internal set { if (finished || !value) return; finished = true; completed?.Invoke(this); } }
         public float progress => finished ? 1f : 0f;
-        public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
         public event Action<AsyncOperation> completed;
     }
 }

@@ -37,7 +37,6 @@ namespace UnityEngine
         }
         public static void DestroyImmediate(Object obj) => UnityHost.DestroyNow(obj);
         public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) => UnityHost.DestroyNow(obj);
-        public static void DontDestroyOnLoad(Object target) { }
 
         public static T Instantiate<T>(T original) where T : Object => (T)UnityHost.Clone(original, null, false);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)UnityHost.Clone(original, parent, false);

@@ -8,7 +8,6 @@ namespace UnityEngine.Playables
     public struct PlayableBinding
     {
         public Object sourceObject { get; set; }
-        public string streamName { get; set; }
     }
 
     public class PlayableAsset : ScriptableObject
@@ -41,7 +40,7 @@ namespace UnityEngine.PostProcessing
     [Serializable]
     public class DepthOfFieldModel
     {
-        [Serializable] public struct Settings { public float focusDistance, aperture, focalLength; }
+        [Serializable] public struct Settings { public float focusDistance; }
         public Settings settings { get; set; }
     }
 

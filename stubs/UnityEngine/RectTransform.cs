@@ -4,8 +4,6 @@ namespace UnityEngine
 {
     public partial class RectTransform : Transform
     {
-        public enum Axis { Horizontal = 0, Vertical = 1 }
-        public enum Edge { Left = 0, Right = 1, Top = 2, Bottom = 3 }
         // Indices into the corners GetWorldCorners gives.
         public enum Corner { BottomLeft = 0, TopLeft = 1, TopRight = 2, BottomRight = 3 }
 
@@ -34,11 +32,6 @@ namespace UnityEngine
             get { var p = AnchorReference + anchoredPosition; return new Vector3(p.x, p.y, localPos.z); }
             set { anchoredPosition = (Vector2)value - AnchorReference; localPos.z = value.z; }
         }
-        public Vector3 anchoredPosition3D
-        {
-            get => new Vector3(anchoredPosition.x, anchoredPosition.y, localPos.z);
-            set { anchoredPosition = value; localPos.z = value.z; }
-        }
         public Vector2 offsetMin
         {
             get => anchoredPosition - Vector2.Scale(sizeDelta, pivot);
@@ -50,24 +43,6 @@ namespace UnityEngine
             set { var d = value - offsetMax; sizeDelta += d; anchoredPosition += Vector2.Scale(d, pivot); }
         }
 
-        public void SetSizeWithCurrentAnchors(Axis axis, float size)
-        {
-            int i = (int)axis;
-            var d = sizeDelta;
-            d[i] = size - ParentRect.size[i] * (anchorMax[i] - anchorMin[i]);
-            sizeDelta = d;
-        }
-        public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float size)
-        {
-            int axis = edge == Edge.Top || edge == Edge.Bottom ? 1 : 0;
-            bool fromMax = edge == Edge.Top || edge == Edge.Right;
-            Vector2 min = anchorMin, max = anchorMax, pos = anchoredPosition, delta = sizeDelta;
-            min[axis] = max[axis] = fromMax ? 1 : 0;
-            anchorMin = min; anchorMax = max;
-            delta[axis] = size;
-            pos[axis] = fromMax ? -inset - size * (1 - pivot[axis]) : inset + size * pivot[axis];
-            sizeDelta = delta; anchoredPosition = pos;
-        }
         public void ForceUpdateRectTransforms() { }
         public void GetLocalCorners(Vector3[] corners)
         {

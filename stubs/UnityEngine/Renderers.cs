@@ -37,7 +37,6 @@ namespace UnityEngine
     public partial class MeshFilter : Component
     {
         public Mesh mesh { get; set; }
-        public Mesh sharedMesh { get => mesh; set => mesh = value; }
     }
 
     public static class Gizmos

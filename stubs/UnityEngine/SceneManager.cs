@@ -10,10 +10,7 @@ namespace UnityEngine.SceneManagement
     public struct Scene
     {
         public string name { get; internal set; }
-        public int buildIndex { get; internal set; }
-        public bool isLoaded => name != null && SceneManager.loaded.Contains(name);
         public bool IsValid() => name != null;
-        public GameObject[] GetRootGameObjects() => new GameObject[0];
     }
 
     public static class SceneManager
@@ -23,10 +20,9 @@ namespace UnityEngine.SceneManagement
         public static readonly List<string> history = new List<string>();
 
         public static int sceneCount => loaded.Count;
-        public static Scene GetActiveScene() => loaded.Count == 0 ? new Scene { name = "", buildIndex = 0 } : Make(loaded[loaded.Count - 1]);
         public static Scene GetSceneAt(int index) => Make(loaded[index]);
         public static Scene GetSceneByName(string name) => loaded.Contains(name) ? Make(name) : new Scene();
-        static Scene Make(string name) => new Scene { name = name, buildIndex = loaded.IndexOf(name) };
+        static Scene Make(string name) => new Scene { name = name };
 
         public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
         public static void LoadScene(string sceneName, LoadSceneMode mode)

@@ -19,7 +19,6 @@ namespace UnityEngine
     {
         public static int width { get; private set; } = 1920;
         public static int height { get; private set; } = 1080;
-        public static float dpi => 96f;
         public static Resolution currentResolution => new Resolution { width = 1920, height = 1080, refreshRate = 60 };
         public static Resolution[] resolutions => new[]
         {
@@ -60,6 +59,5 @@ namespace UnityEngine
         public static string[] names { get; } = { "Mobile Low", "Mobile", "TV", "Desktop", "Switch" };
         public static int level { get; private set; } = 3;
         public static void SetQualityLevel(int index, bool applyExpensiveChanges) => level = index;
-        public static int GetQualityLevel() => level;
     }
 }

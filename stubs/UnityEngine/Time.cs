@@ -11,8 +11,5 @@ namespace UnityEngine
         public static int frameCount { get; internal set; }
         // Real time is the host's unscaled game time, so waits are the same on every machine.
         public static float realtimeSinceStartup => unscaledTime;
-        public static float timeSinceLevelLoad => time;
-        public static float smoothDeltaTime => deltaTime;
-        public static float fixedDeltaTime { get; set; } = 0.02f;
     }
 }

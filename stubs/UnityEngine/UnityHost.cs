@@ -20,7 +20,7 @@ namespace UnityEngine
         static readonly List<(Object obj, float time)> pendingDestroys = new List<(Object, float)>();
         static readonly List<Func<bool>> pollers = new List<Func<bool>>();
         internal static readonly List<Invocation> invokes = new List<Invocation>();
-        internal sealed class Invocation { public MonoBehaviour target; public string method; public float due, rate; }
+        internal sealed class Invocation { public MonoBehaviour target; public string method; public float due; }
 
         public static bool quitRequested { get; internal set; }
         public static Vector3 mousePosition { get => Input.mousePosition; set => Input.mousePosition = value; }
@@ -58,7 +58,7 @@ namespace UnityEngine
             foreach (var i in invokes.Where(i => i.due <= Time.time).ToList())
             {
                 if (!i.target) { invokes.Remove(i); continue; }
-                if (i.rate > 0) i.due += i.rate; else invokes.Remove(i);
+                invokes.Remove(i);
                 Call(i.target, FindMethod(i.target.GetType(), i.method, 0), null);
             }
             foreach (var b in behaviours.ToList())
@@ -233,16 +233,6 @@ namespace UnityEngine
             if (m != null) Call(target, m, null);
         }
 
-        internal static void SendMessage(GameObject g, string message, object value)
-        {
-            foreach (var c in g.components.OfType<MonoBehaviour>().ToList())
-            {
-                var m = value == null ? FindMethod(c.GetType(), message, 0) : null;
-                m ??= FindMethod(c.GetType(), message, 1);
-                if (m != null) Call(c, m, m.GetParameters().Length == 0 ? null : new[] { value });
-            }
-        }
-
         // Calls a message or Invoke; an exception is logged and the frame goes on, as in Unity.
         static void Call(Object target, MethodInfo m, object[] args)
         {
@@ -250,7 +240,7 @@ namespace UnityEngine
             try
             {
                 var result = m.Invoke(target, args);
-                if (result is IEnumerator e && target is MonoBehaviour mb) StartCoroutine(mb, e, null);
+                if (result is IEnumerator e && target is MonoBehaviour mb) StartCoroutine(mb, e);
             }
             catch (TargetInvocationException ex) { Debug.LogException(ex.InnerException); }
         }
@@ -261,7 +251,7 @@ namespace UnityEngine
                 .FirstOrDefault(t => t.Name == name);
 
         // --- coroutines and Invoke ---
-        internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine, string methodName)
+        internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
         {
             if (routine == null) throw new NullReferenceException("routine is null");
             if (!owner.gameObject.activeInHierarchy)
@@ -269,7 +259,7 @@ namespace UnityEngine
                 Debug.LogError($"Coroutine couldn't be started because the the game object '{owner.name}' is inactive!");
                 return null;
             }
-            var c = new Coroutine { owner = owner, routine = routine, methodName = methodName };
+            var c = new Coroutine { owner = owner, routine = routine };
             c.stack.Push(routine);
             coroutines.Add(c);
             Advance(c);
@@ -333,8 +323,8 @@ namespace UnityEngine
             foreach (var w in coroutines.Where(w => w.waitingOn == c && w.yieldFrame < Time.frameCount).ToList()) Advance(w);
         }
 
-        internal static void AddInvoke(MonoBehaviour target, string method, float time, float rate) =>
-            invokes.Add(new Invocation { target = target, method = method, due = Time.time + time, rate = rate });
+        internal static void AddInvoke(MonoBehaviour target, string method, float time) =>
+            invokes.Add(new Invocation { target = target, method = method, due = Time.time + time });
 
         // --- Instantiate ---
         internal static Object Clone(Object original, Transform parent, bool instantiateInWorldSpace, Vector3? position = null, Quaternion? rotation = null)
@@ -373,7 +363,7 @@ namespace UnityEngine
 
         static GameObject CloneTree(GameObject source, Dictionary<Object, Object> map)
         {
-            var g = new GameObject(source.name) { active = false, tag = source.tag, layer = source.layer };
+            var g = new GameObject(source.name) { active = false, tag = source.tag };
             map[source] = g;
             if (source.transform is RectTransform srt)
             {
