@@ -1,7 +1,6 @@
 // Stand-in for Unity's asset types (UnityEngine): Texture, Texture2D, Sprite, Material, Shader, Mesh, TextAsset.
 // Art is a blank placeholder with a size; materials keep their colour and properties as state.
 using System.Collections.Generic;
-using System.Text;
 
 namespace UnityEngine
 {
@@ -11,12 +10,9 @@ namespace UnityEngine
         public virtual int height { get; set; }
     }
 
-    public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
-
     public partial class Texture2D : Texture
     {
         public Texture2D(int width, int height) { this.width = width; this.height = height; }
-        public Texture2D(int width, int height, TextureFormat format, bool mipChain) : this(width, height) { }
         // A placeholder has no picture: every pixel is clear.
         public Color GetPixel(int x, int y) => Color.clear;
     }
@@ -69,11 +65,8 @@ namespace UnityEngine
 
     public partial class TextAsset : Object
     {
-        public TextAsset() : this("") { }
-        public TextAsset(string text) { this.text = text; bytes = Encoding.UTF8.GetBytes(text); }
-        internal TextAsset(byte[] data) { bytes = data; text = Encoding.UTF8.GetString(data); }
+        public TextAsset(string text) => this.text = text;
         public string text { get; }
-        public byte[] bytes { get; }
         public override string ToString() => text;
     }
 }

@@ -85,8 +85,7 @@ namespace UnityEngine
     public class AsyncOperation : YieldInstruction
     {
         bool finished;
-        public bool isDone { get => finished; internal set { if (finished || !value) return; finished = true; completed?.Invoke(this); } }
+        public bool isDone { get => finished; internal set => finished |= value; }
         public float progress => finished ? 1f : 0f;
-        public event Action<AsyncOperation> completed;
     }
 }

@@ -14,7 +14,6 @@ namespace UnityEngine
         static readonly string[] textExtensions = { ".json", ".txt", ".bytes", ".ink" };
 
         public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
-        public static Object Load(string path) => Load(path, typeof(Object));
         public static Object Load(string path, Type type)
         {
             if (loaded.TryGetValue((path, type), out var asset) && asset) return asset;
@@ -49,10 +48,10 @@ namespace UnityEngine
                         else if (f.FieldType == typeof(Texture2D)) f.SetValue(so, new Texture2D(1, 1) { name = name });
                 });
             }
-            if (type == typeof(TextAsset) || type == typeof(Object))
+            if (type == typeof(TextAsset))
             {
                 var file = textExtensions.Select(e => files.FirstOrDefault(f => f.EndsWith(e))).FirstOrDefault(f => f != null);
-                return file == null ? null : new TextAsset(File.ReadAllBytes(file)) { name = name };
+                return file == null ? null : new TextAsset(File.ReadAllText(file)) { name = name };
             }
             return null;
         }
