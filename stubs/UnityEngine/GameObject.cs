@@ -22,11 +22,9 @@ namespace UnityEngine
         public Transform transform => (Transform)components[0];
         public GameObject gameObject => this;
         public string tag { get; set; } = "Untagged";
-        public int layer { get; set; }
         public bool CompareTag(string tag) => this.tag == tag;
         public bool activeSelf => active;
         public bool activeInHierarchy => !destroyed && active && (transform.parent is null || transform.parent.gameObject.activeInHierarchy);
-        public SceneManagement.Scene scene => SceneManagement.SceneManager.GetActiveScene();
 
         public void SetActive(bool value)
         {
@@ -51,11 +49,8 @@ namespace UnityEngine
 
         public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
         public Component GetComponent(Type type) => components.FirstOrDefault(type.IsInstanceOfType);
-        public Component GetComponent(string type) => components.FirstOrDefault(c => c.GetType().Name == type);
-        public bool TryGetComponent<T>(out T component) => (component = GetComponent<T>()) != null;
         public T[] GetComponents<T>() => components.OfType<T>().ToArray();
         public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(components.OfType<T>()); }
-        public Component[] GetComponents(Type type) => components.Where(type.IsInstanceOfType).ToArray();
 
         // This object and its children, depth first; inactive branches only with includeInactive.
         internal IEnumerable<GameObject> Tree(bool includeInactive)
@@ -73,7 +68,6 @@ namespace UnityEngine
 
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
         public T GetComponentInChildren<T>(bool includeInactive) => Tree(includeInactive).SelectMany(g => g.components.OfType<T>()).FirstOrDefault();
-        public Component GetComponentInChildren(Type type, bool includeInactive = false) => Tree(includeInactive).SelectMany(g => g.components).FirstOrDefault(type.IsInstanceOfType);
         public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) => Tree(includeInactive).SelectMany(g => g.components).Where(type.IsInstanceOfType).ToArray();
         public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive) => Tree(includeInactive).SelectMany(g => g.components.OfType<T>()).ToArray();
@@ -81,30 +75,19 @@ namespace UnityEngine
         public void GetComponentsInChildren<T>(List<T> results) => GetComponentsInChildren(false, results);
         public T GetComponentInParent<T>() => GetComponentInParent<T>(false);
         public T GetComponentInParent<T>(bool includeInactive) => Ancestry(includeInactive).SelectMany(g => g.components.OfType<T>()).FirstOrDefault();
-        public T[] GetComponentsInParent<T>() => GetComponentsInParent<T>(false);
-        public T[] GetComponentsInParent<T>(bool includeInactive) => Ancestry(includeInactive).SelectMany(g => g.components.OfType<T>()).ToArray();
 
-        public void SendMessage(string methodName) => UnityHost.SendMessage(this, methodName, null);
-        public void SendMessage(string methodName, object value) => UnityHost.SendMessage(this, methodName, value);
-        public void BroadcastMessage(string methodName) { foreach (var g in Tree(false).ToList()) g.SendMessage(methodName); }
 
-        // By name among the active objects, or by path ("a/b/c", "/root/child") from a root.
+        // An active object by name, or by path: "a/b/c" starts at any object named a, "/a/b" at a root.
         public static GameObject Find(string name)
         {
-            if (name.Contains('/'))
+            var parts = name.TrimStart('/').Split('/', 2);
+            var starts = name.StartsWith("/") ? UnityHost.Roots() : UnityHost.AllObjects;
+            foreach (var start in starts.Where(g => g.name == parts[0] && g.activeInHierarchy))
             {
-                var parts = name.TrimStart('/').Split('/', 2);
-                foreach (var root in UnityHost.Roots().Where(g => g.name == parts[0] && g.activeInHierarchy))
-                {
-                    var t = parts.Length == 1 ? root.transform : root.transform.Find(parts[1]);
-                    if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
-                }
-                return null;
+                var t = parts.Length == 1 ? start.transform : start.transform.Find(parts[1]);
+                if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
             }
-            return UnityHost.AllObjects.FirstOrDefault(g => g.name == name && g.activeInHierarchy);
+            return null;
         }
-        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
-        public static GameObject FindGameObjectWithTag(string tag) => FindGameObjectsWithTag(tag).FirstOrDefault();
-        public static GameObject[] FindGameObjectsWithTag(string tag) => UnityHost.AllObjects.Where(g => g.tag == tag && g.activeInHierarchy).ToArray();
     }
 }

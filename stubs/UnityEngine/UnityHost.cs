@@ -20,7 +20,7 @@ namespace UnityEngine
         static readonly List<(Object obj, float time)> pendingDestroys = new List<(Object, float)>();
         static readonly List<Func<bool>> pollers = new List<Func<bool>>();
         internal static readonly List<Invocation> invokes = new List<Invocation>();
-        internal sealed class Invocation { public MonoBehaviour target; public string method; public float due, rate; }
+        internal sealed class Invocation { public MonoBehaviour target; public string method; public float due; }
 
         public static bool quitRequested { get; internal set; }
         public static Vector3 mousePosition { get => Input.mousePosition; set => Input.mousePosition = value; }
@@ -48,6 +48,9 @@ namespace UnityEngine
 
             foreach (var b in behaviours.ToList())
                 if (!b.started && b.awoken && b.isActiveAndEnabled) { b.started = true; Send(b, "Start"); }
+            // The player has the focus from its first frame on.
+            if (Time.frameCount == 1)
+                foreach (var b in behaviours.Where(b => b.isActiveAndEnabled).ToList()) Call(b, FindMethod(b.GetType(), "OnApplicationFocus", 1), new object[] { true });
             foreach (var b in behaviours.ToList())
                 if (b.started && b.isActiveAndEnabled) Send(b, "Update");
             foreach (var c in coroutines.ToList())
@@ -55,7 +58,7 @@ namespace UnityEngine
             foreach (var i in invokes.Where(i => i.due <= Time.time).ToList())
             {
                 if (!i.target) { invokes.Remove(i); continue; }
-                if (i.rate > 0) i.due += i.rate; else invokes.Remove(i);
+                invokes.Remove(i);
                 Call(i.target, FindMethod(i.target.GetType(), i.method, 0), null);
             }
             foreach (var b in behaviours.ToList())
@@ -77,6 +80,8 @@ namespace UnityEngine
             objects.Clear(); assets.Clear(); behaviours.Clear(); coroutines.Clear(); pendingDestroys.Clear(); invokes.Clear(); pollers.Clear();
             Time.time = Time.deltaTime = Time.unscaledTime = Time.unscaledDeltaTime = 0; Time.timeScale = 1; Time.frameCount = 0;
             Input.Clear();
+            Resources.Clear();
+            Debug.unityLogger.logEnabled = true;
             SceneManagement.SceneManager.Clear();
             quitRequested = false;
         }
@@ -228,16 +233,6 @@ namespace UnityEngine
             if (m != null) Call(target, m, null);
         }
 
-        internal static void SendMessage(GameObject g, string message, object value)
-        {
-            foreach (var c in g.components.OfType<MonoBehaviour>().ToList())
-            {
-                var m = value == null ? FindMethod(c.GetType(), message, 0) : null;
-                m ??= FindMethod(c.GetType(), message, 1);
-                if (m != null) Call(c, m, m.GetParameters().Length == 0 ? null : new[] { value });
-            }
-        }
-
         // Calls a message or Invoke; an exception is logged and the frame goes on, as in Unity.
         static void Call(Object target, MethodInfo m, object[] args)
         {
@@ -245,7 +240,7 @@ namespace UnityEngine
             try
             {
                 var result = m.Invoke(target, args);
-                if (result is IEnumerator e && target is MonoBehaviour mb) StartCoroutine(mb, e, null);
+                if (result is IEnumerator e && target is MonoBehaviour mb) StartCoroutine(mb, e);
             }
             catch (TargetInvocationException ex) { Debug.LogException(ex.InnerException); }
         }
@@ -256,7 +251,7 @@ namespace UnityEngine
                 .FirstOrDefault(t => t.Name == name);
 
         // --- coroutines and Invoke ---
-        internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine, string methodName)
+        internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
         {
             if (routine == null) throw new NullReferenceException("routine is null");
             if (!owner.gameObject.activeInHierarchy)
@@ -264,7 +259,7 @@ namespace UnityEngine
                 Debug.LogError($"Coroutine couldn't be started because the the game object '{owner.name}' is inactive!");
                 return null;
             }
-            var c = new Coroutine { owner = owner, routine = routine, methodName = methodName };
+            var c = new Coroutine { owner = owner, routine = routine };
             c.stack.Push(routine);
             coroutines.Add(c);
             Advance(c);
@@ -297,11 +292,11 @@ namespace UnityEngine
         {
             while (!c.done)
             {
-                if (c.stack.Count == 0) { c.done = true; coroutines.Remove(c); return; }
+                if (c.stack.Count == 0) { Finish(c); return; }
                 var top = c.stack.Peek();
                 bool more;
                 try { more = top.MoveNext(); }
-                catch (Exception e) { Debug.LogException(e); c.done = true; coroutines.Remove(c); return; }
+                catch (Exception e) { Debug.LogException(e); Finish(c); return; }
                 if (!more) { c.stack.Pop(); continue; }
                 if (top.Current is IEnumerator nested) { c.stack.Push(nested); continue; }
                 c.waitingOn = top.Current;
@@ -320,8 +315,16 @@ namespace UnityEngine
             return op;
         }
 
-        internal static void AddInvoke(MonoBehaviour target, string method, float time, float rate) =>
-            invokes.Add(new Invocation { target = target, method = method, due = Time.time + time, rate = rate });
+        // A coroutine waiting on this one goes on at once, as in Unity.
+        static void Finish(Coroutine c)
+        {
+            c.done = true;
+            coroutines.Remove(c);
+            foreach (var w in coroutines.Where(w => w.waitingOn == c && w.yieldFrame < Time.frameCount).ToList()) Advance(w);
+        }
+
+        internal static void AddInvoke(MonoBehaviour target, string method, float time) =>
+            invokes.Add(new Invocation { target = target, method = method, due = Time.time + time });
 
         // --- Instantiate ---
         internal static Object Clone(Object original, Transform parent, bool instantiateInWorldSpace, Vector3? position = null, Quaternion? rotation = null)
@@ -360,7 +363,7 @@ namespace UnityEngine
 
         static GameObject CloneTree(GameObject source, Dictionary<Object, Object> map)
         {
-            var g = new GameObject(source.name) { active = false, tag = source.tag, layer = source.layer };
+            var g = new GameObject(source.name) { active = false, tag = source.tag };
             map[source] = g;
             if (source.transform is RectTransform srt)
             {
