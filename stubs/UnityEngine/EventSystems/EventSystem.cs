@@ -1,6 +1,6 @@
 // Stand-in for Unity's EventSystem (UnityEngine.EventSystems) together with the work of its standalone input
 // module: the current selection (deselect/select sent on change), and each frame the arrow keys move the
-// selection (OnMove to the selected object) and the Submit / Cancel buttons reach the selected object.
+// selection (OnMove to the selected object) and Submit reaches the selected object.
 namespace UnityEngine.EventSystems
 {
     public class EventSystem : UIBehaviour
@@ -51,16 +51,10 @@ namespace UnityEngine.EventSystems
                 : Input.GetKeyDown(KeyCode.DownArrow) ? MoveDirection.Down
                 : MoveDirection.None;
             if (dir != MoveDirection.None)
-            {
-                var axis = new AxisEventData(this) { moveDir = dir };
-                ExecuteEvents.Execute(selected, axis, ExecuteEvents.moveHandler);
-                if (axis.used) return;
-            }
-            if (selected == null) return;
-            if (Input.GetButtonDown("Submit"))
+                ExecuteEvents.Execute(selected, new AxisEventData(this) { moveDir = dir }, ExecuteEvents.moveHandler);
+            // Unity's default input settings put Return and keypad Enter on Submit.
+            if (Input.GetButtonDown("Submit") || Input.GetKeyDown(KeyCode.Return) || Input.GetKeyDown(KeyCode.KeypadEnter))
                 ExecuteEvents.Execute(selected, new BaseEventData(this), ExecuteEvents.submitHandler);
-            if (selected != null && Input.GetButtonDown("Cancel"))
-                ExecuteEvents.Execute(selected, new BaseEventData(this), ExecuteEvents.cancelHandler);
         }
     }
 }
