@@ -97,7 +97,8 @@ namespace Ink.Runtime
         public Story(string json)
         {
             engine.Execute(inkjs);
-            var g = Invoke(engine.Evaluate(glue), JsValue.Undefined, json,
+            // inkjs' compiler starts its JSON with a byte order mark, which JSON.parse refuses
+            var g = Invoke(engine.Evaluate(glue), JsValue.Undefined, json.TrimStart('\uFEFF'),
                 new ClrFunction(engine, "external", (_, a) => External(a[0].AsString(), a[1].AsArray())),
                 new ClrFunction(engine, "onError", (_, a) =>
                 {
