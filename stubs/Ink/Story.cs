@@ -23,8 +23,8 @@ namespace Ink.Runtime
             Engine.PrepareScript(new StreamReader(typeof(Story).Assembly.GetManifestResourceStream("ink.js")).ReadToEnd());
 
         // Run once in each engine after ink.js. It reaches ink's value classes through a float it pushes, lets them pass
-        // through Value.Create (so a float from C# stays a float), hands external functions the values as ink typed
-        // them, and writes the game's own members on inkjs' Story and StoryState.
+        // through Value.Create (so a float from C# stays a float, also in a save), hands external functions the values
+        // as ink typed them, and writes the game's own members on inkjs' Story and StoryState.
         static readonly Prepared<Script> glue = Engine.PrepareScript("""
             (function (json, external, onError) {
                 var s = new inkjs.Story(json), S = inkjs.Story.prototype, St = Object.getPrototypeOf(s.state);
