@@ -139,6 +139,7 @@ You fold the map and thank her.
 -> DONE
 
 === pack ===
+>>> packing take-divert= remove-divert= start-divert=
 >>> ui palette-schedule=6:day,18:dusk,20:night
 >>> ui allowexacttime=1
 >>> ui exacttime=1
@@ -212,7 +213,6 @@ You open your bag once more.
 ~ SetTravelTextUpdateInterval(3.0)
 ~ TRAVEL_DEFINE_ROUTE(1, 30, "", "cam:bangkok:ayutthaya")
 ~ TRAVEL_ROUTE("route", "trip_text", "trip_choices", "arrive", 1, 2, 0, 1)
->>> wait for traveltext
 The bus rattles out of the city and heads north.
 -> DONE
 
@@ -241,6 +241,8 @@ The old summer palace glitters beside the river. ^"Delighted"
 
 === doze ===
 You doze off against the window. ^"Sleepy"
+>>> wait for traveltext
+You wake up as the bus brakes for a village market.
 -> DONE
 
 === arrive ===
