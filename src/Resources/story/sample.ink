@@ -52,7 +52,7 @@ SMALL: It is the first day of your trip.
 -> hub
 
 === hub ===
-INFO: {getMoneyString(getMoney(), true)} in your pocket, {getTimeString()}.
+INFO: {getMoneyString(getMoney(), true)} in your pocket at {getTimeString()}
 + [Buy a bus ticket north @story:price=120:hours=1] -> pack
 * [Wander through the market @story:hours=1:stress=-10:fatigue=5] -> market
 * [Ask the guesthouse owner for advice @story:minutes=15:energy=5] -> advice
