@@ -82,16 +82,18 @@ She hands you a warm parcel of rice and mango. #audio stinger=tasty
 -> notes
 
 = look
+>>> story allow-save=0
 You drift between the stalls without buying anything. ^"Restless"
 -> notes
 
 = notes
+>>> story allow-save=1
 >>> open notes
 You jot a few lines in your notebook.
 >>> wait for click
 ~ cmd("audio ui=page")
->>> wait 0.5
--> hub
+>>> wait 0.5 \->hub
+-> DONE
 
 === advice ===
 >>> visual tiles=1
@@ -112,6 +114,7 @@ The owner spreads a map on the counter and traces the road north with her finger
 = options
 + [Ask about Ayutthaya @ayutthaya] -> about_ayutthaya
 + [See the whole country @zoomout] -> wide_view
++ {wide_view} [Back to the city @zoomin] -> zoom_in
 + [Thank her @story] -> leave_advice
 
 === about_ayutthaya ===
@@ -124,10 +127,15 @@ The owner spreads a map on the counter and traces the road north with her finger
 From high above, the whole country spreads out beneath the clouds.
 -> advice.options
 
+=== zoom_in ===
+>>> centermap 40 13.7563,100.5018 14.3532,100.5689
+The map shrinks back to the road north.
+-> advice.options
+
 === leave_advice ===
 >>> hidelabels
 >>> hideroute river
->>> hidepath route
+>>> hide route
 >>> mapconstraint -1
 >>> cammodifier dist*=1 rotx+=0 time=1
 >>> centermap preset bangkok
