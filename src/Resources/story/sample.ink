@@ -210,7 +210,6 @@ You open your bag once more.
 >>> audio switch=travel
 >>> audio pausable=event:/music/sample_theme
 >>> audio music=road
->>> ui palette=day
 >>> playerlocation 13.7563,100.5018 Bangkok
 >>> pathparams color:e0a040 width:0.002 duration:2 arc:0 style:solid
 >>> showpath route 13.7563,100.5018 14.2317,100.5792 14.3532,100.5689
@@ -267,6 +266,7 @@ You wake up as the bus brakes for a village market.
 >>> fade out
 >>> audio music=stop
 >>> audio ambience=ruins
+>>> ui palette=dusk
 HEADER: Ayutthaya
 The bus drops you at the edge of the old city.
 {heard_tip: The market vendor was right: the mangoes here are just as sweet.}
@@ -305,7 +305,8 @@ A letter waits for you at the guesthouse.
 ~ addProgress(40.0, 90.0)
 
 // The route functions: a definition sets the route's duration and camera presets, a route starts the trip
-// on the drawn path. (No space goes before the brackets in their calls, which the tile setup tool reads.)
+// on the drawn path. The tile setup tool reads their calls (name directly followed by the bracket); the space
+// before the bracket in these two definitions keeps it from reading them as calls.
 === function TRAVEL_DEFINE_ROUTE (hours, minutes, name, cameras) ===
 ~ route_data = "duration:{hours},{minutes} {cameras}"
 
