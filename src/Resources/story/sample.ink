@@ -146,6 +146,11 @@ You fold the map and thank her.
 === heard_tip ===
 -> DONE
 
+// Text of the map label @wat (a MapPathLabel of the story scene whose text is "->wat_label").
+=== wat_label ===
+Wat Phra Si Sanphet
+-> DONE
+
 === pack ===
 >>> packing take-divert= remove-divert= start-divert=
 >>> ui palette-schedule=6:day,18:dusk,20:night
