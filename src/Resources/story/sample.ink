@@ -29,6 +29,7 @@ EXTERNAL getMoney()
 EXTERNAL getMoneyString(value, currencySymbol)
 EXTERNAL addStress(value)
 EXTERNAL getTimeString()
+EXTERNAL setTime(hours, minutes)
 EXTERNAL inBackpack(id)
 EXTERNAL lastTaken()
 EXTERNAL lastRemoved()
@@ -38,6 +39,7 @@ EXTERNAL lastRemoved()
 
 === start ===
 >>> ui title-page
+~ setTime(7, 30)
 ~ setMoney(500.0)
 ~ addStress(20.0)
 ~ setProgress(5.0)
