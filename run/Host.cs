@@ -1,0 +1,208 @@
+// Plays the player and the screen: steps frames until the game is idle, prints what is visible
+// (texts, then numbered buttons a player can click) and clicks or presses keys as typed commands ask.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+public static class Host
+{
+    /// Game time the screen must stay unchanged for the game to count as idle.
+    public const float Quiet = 4f;
+    const float MaxSettle = 120f;
+
+    /// Reads commands (click N|TEXT, key NAME, wait S, screen, quit), printing the screen after each.
+    public static void Run(TextReader input, TextWriter output)
+    {
+        Settle();
+        output.WriteLine(Screen());
+        string line;
+        while (!UnityHost.quitRequested && (line = input.ReadLine()) != null)
+        {
+            line = line.Trim();
+            if (line == "")
+                continue;
+            var parts = line.Split(' ', 2);
+            var arg = parts.Length > 1 ? parts[1].Trim() : "";
+            output.WriteLine("> " + line);
+            switch (parts[0].ToLowerInvariant())
+            {
+                case "quit":
+                    return;
+                case "click":
+                    if (!Click(arg))
+                        output.WriteLine("no button to click: " + arg);
+                    break;
+                case "key":
+                    if (!Enum.TryParse(arg, true, out KeyCode key))
+                    {
+                        output.WriteLine("no such key: " + arg);
+                        continue;
+                    }
+                    Press(key);
+                    break;
+                case "wait":
+                    UnityHost.Run(float.Parse(arg, System.Globalization.CultureInfo.InvariantCulture));
+                    break;
+                case "screen":
+                    break;
+                default:
+                    output.WriteLine("commands: click N|TEXT, key NAME, wait S, screen, quit");
+                    continue;
+            }
+            Settle();
+            output.WriteLine(UnityHost.quitRequested ? "(quit)" : Screen());
+        }
+    }
+
+    /// Steps frames until the screen has not changed for Quiet seconds (or the game quits).
+    public static void Settle(float quiet = Quiet)
+    {
+        var last = Screen();
+        float still = 0, total = 0;
+        while (still < quiet && total < MaxSettle && !UnityHost.quitRequested)
+        {
+            UnityHost.Step(3);
+            still += 3 * UnityHost.FrameTime;
+            total += 3 * UnityHost.FrameTime;
+            var now = Screen();
+            if (now != last)
+            {
+                still = 0;
+                last = now;
+            }
+        }
+    }
+
+    /// A key held for one frame; Return and Escape also press Unity's default Submit and Cancel.
+    public static void Press(KeyCode key)
+    {
+        UnityHost.PressKey(key);
+        if (key == KeyCode.Return || key == KeyCode.KeypadEnter)
+            UnityHost.PressButton("Submit");
+        if (key == KeyCode.Escape)
+            UnityHost.PressButton("Cancel");
+        UnityHost.Step();
+    }
+
+    /// Clicks button N of the screen, or the first whose label is (or else contains) the text,
+    /// with the pointer events a mouse click sends. Waits up to 10 s for it to become clickable.
+    public static bool Click(string what)
+    {
+        for (float t = 0; t < 10 && !UnityHost.quitRequested; t += UnityHost.FrameTime)
+        {
+            var buttons = Buttons();
+            Button b = null;
+            if (int.TryParse(what, out var n))
+                b = n >= 1 && n <= buttons.Count ? buttons[n - 1] : null;
+            else
+                b = buttons.FirstOrDefault(x => string.Equals(Label(x), what, StringComparison.OrdinalIgnoreCase))
+                    ?? buttons.FirstOrDefault(x => Label(x).IndexOf(what, StringComparison.OrdinalIgnoreCase) >= 0);
+            if (b != null)
+            {
+                var data = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left };
+                var go = b.gameObject;
+                ExecuteEvents.Execute(go, data, ExecuteEvents.pointerEnterHandler);
+                ExecuteEvents.Execute(go, data, ExecuteEvents.pointerDownHandler);
+                ExecuteEvents.Execute(go, data, ExecuteEvents.pointerUpHandler);
+                ExecuteEvents.Execute(go, data, ExecuteEvents.pointerClickHandler);
+                ExecuteEvents.Execute(go, data, ExecuteEvents.pointerExitHandler);
+                return true;
+            }
+            UnityHost.Step();
+        }
+        return false;
+    }
+
+    /// The screen: visible texts in hierarchy order, then the buttons a player can click.
+    public static string Screen()
+    {
+        var sb = new StringBuilder();
+        foreach (var t in Texts())
+            sb.AppendLine(t);
+        int i = 0;
+        foreach (var b in Buttons())
+            sb.AppendLine($"[{++i}] {Label(b)}");
+        return sb.ToString();
+    }
+
+    /// Visible texts that are not on a button.
+    public static List<string> Texts()
+    {
+        var result = new List<string>();
+        Walk((go, alpha, interactable, inButton) => {
+            if (inButton || alpha <= 0)
+                return;
+            var s = TextOf(go);
+            if (s != "")
+                result.Add(s);
+        });
+        return result;
+    }
+
+    /// Buttons a player can click: active, visible, interactable, in groups that take clicks.
+    public static List<Button> Buttons()
+    {
+        var result = new List<Button>();
+        Walk((go, alpha, interactable, inButton) => {
+            var b = go.GetComponent<Button>();
+            if (b != null && b.enabled && b.interactable && interactable && alpha > 0)
+                result.Add(b);
+        });
+        return result;
+    }
+
+    public static string Label(Button b)
+    {
+        var texts = b.GetComponentsInChildren<Transform>().Select(t => TextOf(t.gameObject)).Where(s => s != "");
+        var label = string.Join(" ", texts).Replace("\n", " ");
+        return label != "" ? label : b.gameObject.name.Replace("(Clone)", "").Trim();
+    }
+
+    static string TextOf(GameObject go)
+    {
+        string s = null;
+        var tmp = go.GetComponent<TMP_Text>();
+        if (tmp != null && tmp.enabled)
+            s = tmp.text;
+        var text = go.GetComponent<Text>();
+        if (text != null && text.enabled)
+            s = text.text;
+        return s == null ? "" : Regex.Replace(s, "<[^>]*>", "").Trim();
+    }
+
+    // Visits active objects depth first, with the group alpha and interactability above them and
+    // whether a button holds them.
+    static void Walk(Action<GameObject, float, bool, bool> visit)
+    {
+        foreach (var root in UnityHost.AllObjects.Where(g => g.transform.parent == null).ToList())
+            Walk(root.transform, 1, true, false, visit);
+    }
+
+    static void Walk(Transform t, float alpha, bool interactable, bool inButton, Action<GameObject, float, bool, bool> visit)
+    {
+        var go = t.gameObject;
+        if (!go.activeSelf)
+            return;
+        foreach (var g in go.GetComponents<CanvasGroup>())
+        {
+            if (g.ignoreParentGroups)
+            {
+                alpha = 1;
+                interactable = true;
+            }
+            alpha *= g.alpha;
+            interactable &= g.interactable && g.blocksRaycasts;
+        }
+        visit(go, alpha, interactable, inButton);
+        inButton |= go.GetComponent<Button>() != null;
+        for (int i = 0; i < t.childCount; i++)
+            Walk(t.GetChild(i), alpha, interactable, inButton, visit);
+    }
+}

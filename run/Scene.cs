@@ -1,0 +1,611 @@
+// Builds the objects the game's Unity scenes hold: the main scene (Build) or the tile setup tool's
+// scene (BuildTileSetup). Everything is built inactive, unset references are filled as prefabs
+// hold them (Fill), then the roots wake in the order the code needs.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.PostProcessing;
+using UnityEngine.UI;
+using WPM;
+
+public static class Scene
+{
+    /// The story layouts; each has its choice pools `<id>_<kind>Choice`.
+    public static readonly string[] Layouts = { "standard", "meta" };
+    static readonly string[] ChoiceKinds = { "Debug", "Icon", "Small", "Standard", "SmallIcon" };
+
+    static List<GameObject> roots;
+    static Transform store;
+
+    /// Builds the main scene and wakes it; the first UnityHost.Step starts the game.
+    public static void Build()
+    {
+        Begin();
+        var initializer = Root("InitializerData").AddComponent<InitializerData>();
+        initializer.product = Resources.Load<WanderlustProductDefinition>("product");
+        Share(initializer);
+
+        var prefabs = Root("Prefabs").AddComponent<Prefabs>();
+        store = UI("Prefab store", prefabs.transform).transform;
+        store.gameObject.SetActive(false);
+        Share(prefabs);
+        var pools = Root("Pools").AddComponent<Pools>();
+        Share(pools);
+
+        Share(Root("Settings").AddComponent<Settings>());
+        Share(Root("Palettes").AddComponent<Palettes>());
+        Share(Root("Analytics").AddComponent<Analytics>());
+        var assets = Root("WanderlustAssets").AddComponent<WanderlustAssets>();
+        assets.def = initializer.product.assets != null ? initializer.product.assets : ScriptableObject.CreateInstance<WanderlustAssetsDefinition>();
+        Share(assets);
+        Share(Root("WanderlustLogger").AddComponent<WanderlustLogger>());
+        Root("EventSystem").AddComponent<EventSystem>();
+
+        var globe = Globe(out var worldCamera, out var globeCamera);
+        var uiCamera = Root("UI Camera").AddComponent<Camera>();
+        uiCamera.gameObject.AddComponent<PostProcessingBehaviour>();
+
+        Share(Root("EndView").AddComponent<EndView>());
+        var main = MainObject();
+        var game = Game(uiCamera, worldCamera);
+        Share(Root("Player").AddComponent<Player>());
+        Share(Root("StoryPackChooser").AddComponent<StoryPackChooser>());
+        Share(Root("KeyboardNavigationManager").AddComponent<KeyboardNavigationManager>());
+        Share(Root("WanderlustDebugParadise").AddComponent<WanderlustDebugParadise>());
+
+        PrefabObjects(prefabs);
+        Pools(pools);
+
+        Fill.Component(prefabs, store.gameObject);
+        foreach (var r in roots)
+            Fill.All(r);
+        // Unity's scene load wakes everything; the code needs InitializerData, Prefabs and the globe
+        // before Main, and Main before the Game object.
+        foreach (var r in roots)
+            r.SetActive(true);
+    }
+
+    /// Builds the tile setup tool's scene: the downloader on the sample stories' .ink folder,
+    /// writing tiles under persistentDataPath, with its environment and the globe.
+    public static void BuildTileSetup()
+    {
+        Begin();
+        Root("EventSystem").AddComponent<EventSystem>();
+        var globe = Globe(out var worldCamera, out var globeCamera);
+        var env = Root("Environment").AddComponent<TileSetup.Environment>();
+        env.cameraOperator = worldCamera.GetComponent<WorldCameraOperator>();
+        env.standardViewport = env.metaViewport = new Rect(0, 0, 1, 1);
+        var tool = Root("TileDownloader").AddComponent<TileSetup.TileDownloader>();
+        tool.inkDirectory = Path.Combine(AppContext.BaseDirectory, "Resources", "story");
+        tool.destinationFolders = Path.Combine(Application.persistentDataPath, "tiles");
+        tool.globe = globe;
+        tool.globeCamera = globeCamera;
+        tool.settings_horizontal = tool.settings_vertical = env;
+        tool.scaler_horizontal = Scaler(UI("Scaler horizontal", tool.transform));
+        tool.scaler_vertical = Scaler(UI("Scaler vertical", tool.transform));
+        foreach (var r in roots)
+            Fill.All(r);
+        foreach (var r in roots)
+            r.SetActive(true);
+    }
+
+    static DeviceScaler Scaler(GameObject go)
+    {
+        var scaler = go.AddComponent<DeviceScaler>();
+        scaler.scaleSettings = new[] { new DeviceScaleSettingsPair { platform = WanderlustPlatform.currentPlatform, settings = ScriptableObject.CreateInstance<DeviceScaleSettings>() } };
+        return scaler;
+    }
+
+    static void Begin()
+    {
+        roots = new List<GameObject>();
+        Fill.Shared.Clear();
+    }
+
+    // ---------------------------------------------------------------- Main
+
+    static Main MainObject()
+    {
+        var root = Root("Main");
+        root.AddComponent<Canvas>();
+        var main = root.AddComponent<Main>();
+        var scaler = Scaler(root);
+        scaler.canvasScalers = new[] { root.AddComponent<CanvasScaler>() };
+        Share(main);
+
+        main.introState = Share(UI("Intro", root.transform).AddComponent<IntroState>());
+        main.storyChooserState = Share(UI("Story chooser", root.transform).AddComponent<StoryChooserState>());
+        main.endState = Share(UI("End", root.transform).AddComponent<EndState>());
+
+        main.introState.logosGroup = UI("Logos", root.transform).AddComponent<CanvasGroup>();
+
+        var intro = TitleMenu(root.transform);
+        main.gameIntroView = intro;
+        main.introState.intro = intro;
+        main.introState.introGroup = intro.GetComponent<CanvasGroup>();
+
+        main.loadingProgress = UI("Loading progress", root.transform).AddComponent<CanvasGroup>();
+        main.loadingProgress.alpha = 0;
+        main.versionNumber = new[] { UI("Version", root.transform).AddComponent<Text>() };
+
+        main.retryPanel = UI("Retry panel", root.transform).AddComponent<CanvasGroup>();
+        main.retryPanel.alpha = 0;
+        main.retryButton = Button("Retry", main.retryPanel.transform, "Retry", null, null);
+
+        main.questionPanel = UI("Question panel", root.transform).AddComponent<CanvasGroup>();
+        main.questionPanel.alpha = 0;
+        Text("Question", main.questionPanel.transform, "");
+        main.questionButton1 = Button("Yes", main.questionPanel.transform, "Yes", null, null);
+        main.questionButton2 = Button("No", main.questionPanel.transform, "No", null, null);
+        return main;
+    }
+
+    // The title menu: Continue (or New game without a save) and the bottom buttons, then the
+    // yes/no question that New game asks when a save exists.
+    static GameIntro TitleMenu(Transform parent)
+    {
+        var go = UI("Game Intro", parent);
+        go.AddComponent<CanvasGroup>();
+        var intro = go.AddComponent<GameIntro>();
+        Share(intro);
+
+        intro.mainScreenCanvasGroup = UI("Main screen", go.transform).AddComponent<CanvasGroup>();
+        var screen = intro.mainScreenCanvasGroup.transform;
+        intro.gameLogo = UI("Logo", screen).AddComponent<Image>();
+        intro.image = UI("Title image", screen).AddComponent<Image>();
+        intro.attributionText = Text("Attribution", screen, "");
+        intro.subtitlePanel = UI("Subtitle", screen, typeof(Image));
+        intro.subtitleText = Text("Text", intro.subtitlePanel.transform, "");
+
+        var cont = Button("Continue", screen, null, intro, nameof(GameIntro.OnContinueClicked));
+        cont.gameObject.AddComponent<CanvasGroup>();
+        intro.continueButton = cont.gameObject;
+        intro.newGameInfo = Text("New game info", cont.transform, "New game").gameObject;
+        intro.continueStoryInfo = UI("Continue info", cont.transform);
+        intro.continueStoryText = Text("Text", intro.continueStoryInfo.transform, "");
+        intro.newGame_newStoriesInfo = Text("New stories info", screen, "").gameObject;
+
+        intro.bottomButtons = UI("Bottom buttons", screen).AddComponent<CanvasGroup>();
+        var bottom = intro.bottomButtons.transform;
+        intro.newGameButton = Button("New game", bottom, "New game", intro, nameof(GameIntro.OnNewGameClicked)).gameObject;
+        intro.optionsButton = Button("Options", bottom, "Options", intro, nameof(GameIntro.OnOptionsClicked)).gameObject;
+        Button("Credits", bottom, "Credits", intro, nameof(GameIntro.OnCreditsClicked));
+        intro.adButton = Button("More stories", bottom, "More stories", intro, nameof(GameIntro.OnAdClicked)).gameObject;
+        intro.quitButton = Button("Quit", bottom, "Quit", intro, nameof(GameIntro.OnQuitClicked)).gameObject;
+
+        intro.yesnoPanel = UI("Yes no panel", go.transform).AddComponent<CanvasGroup>();
+        Text("Question", intro.yesnoPanel.transform, "Start a new game? The current journey will be lost.");
+        Button("Yes", intro.yesnoPanel.transform, "Yes", intro, nameof(GameIntro.OnYesClicked));
+        Button("No", intro.yesnoPanel.transform, "No", intro, nameof(GameIntro.OnNoClicked));
+        return intro;
+    }
+
+    // ---------------------------------------------------------------- Game
+
+    static GameState Game(Camera uiCamera, Camera worldCamera)
+    {
+        var root = Root("Game");
+        root.AddComponent<Canvas>();
+        var game = root.AddComponent<GameState>();
+        Share(game);
+        game.uiCamera = uiCamera;
+        game.uiCanvas = (RectTransform)root.transform;
+        game.layouts = Layouts.Select(id => Layout(id, root.transform)).ToArray();
+        game.inventoryBagTypes = new[] { new InventoryBag { name = "backpack", size = 10 }, new InventoryBag { name = "suitcase", size = 20 } };
+
+        var settingsView = UI("Settings view", root.transform).AddComponent<SettingsView>();
+        game.settingsView = Share(settingsView);
+        SettingsPanels(settingsView);
+        var settingsButton = UI("Settings button", root.transform, typeof(Image), typeof(ButtonEx)).AddComponent<SettingsButton>();
+        game.settingsButton = Share(settingsButton);
+        Label(settingsButton.gameObject, "Settings");
+
+        Share(UI("Time", root.transform).AddComponent<TimeDisplay>());
+        var fade = UI("Fade panel", root.transform);
+        fade.AddComponent<CanvasGroup>();
+        Share(fade.AddComponent<FadePanel>());
+        var packing = UI("Packing panel", root.transform);
+        packing.AddComponent<CanvasGroup>();
+        game.packingPanel = Share(packing.AddComponent<PackingPanel>());
+        game.packingPanel.options = UI("options", packing.transform).AddComponent<VerticalLayoutGroup>();
+        game.packingPanel.optionsCanvasGroup = game.packingPanel.options.gameObject.AddComponent<CanvasGroup>();
+        game.packingPanel.backpack = UI("backpack", packing.transform).AddComponent<VerticalLayoutGroup>();
+        game.packingPanel.backpackCanvasGroup = game.packingPanel.backpack.gameObject.AddComponent<CanvasGroup>();
+        game.packingPanel.buttons = UI("buttons", packing.transform).AddComponent<HorizontalLayoutGroup>();
+        game.packingPanel.buttonsCanvasGroup = game.packingPanel.buttons.gameObject.AddComponent<CanvasGroup>();
+
+        game.storyTitlePage = Share(TitlePage(root.transform));
+
+        var mapUI = UI("Map UI", root.transform);
+        mapUI.AddComponent<Canvas>().worldCamera = uiCamera;
+        game.mapUICanvas = (RectTransform)mapUI.transform;
+        var manager = UI("Map choices", root.transform).AddComponent<MapChoicesManager>();
+        game.mapChoicesManager = Share(manager);
+        manager.cameraOperator = worldCamera.GetComponent<WorldCameraOperator>();
+        manager.cameraOperator.mapWidgetsParent = mapUI.transform;
+        manager.indicatorsManager = Share(UI("Map indicators", root.transform).AddComponent<MapIndicatorsManager>());
+        manager.indicatorsManager.targetsParent = game.mapUICanvas;
+        manager.indicatorsManager.viewport = game.mapUICanvas;
+
+        game.specialButton_mapZoomIn = Button("Zoom in", root.transform, "Zoom in", game, nameof(GameState.OnSpecialButtonPressed)).gameObject;
+        game.specialButton_mapZoomIn.SetActive(false);
+        game.specialButton_mapZoomOut = Button("Zoom out", root.transform, "Zoom out", game, nameof(GameState.OnSpecialButtonPressed)).gameObject;
+        game.specialButton_mapZoomOut.SetActive(false);
+        return game;
+    }
+
+    // One story layout: its canvas group with the scrolling story column and backgrounds.
+    static StoryLayout Layout(string id, Transform parent)
+    {
+        var group = UI("Layout " + id, parent);
+        var layout = new StoryLayout { id = id, canvasGroup = group.AddComponent<CanvasGroup>() };
+        layout.backgroundCanvasGroup = UI("Background", group.transform, typeof(Image)).AddComponent<CanvasGroup>();
+        layout.backgroundFaderCanvasGroup = UI("Background fader", group.transform, typeof(Image)).AddComponent<CanvasGroup>();
+        layout.extraBackgroundForResources = UI("Resources background", group.transform, typeof(Image)).AddComponent<CanvasGroup>();
+        layout.backgroundLayout0 = (RectTransform)layout.backgroundCanvasGroup.transform;
+        layout.attribution = Add<Attribution>(UI("Attribution", group.transform));
+        var scroll = UI("Scroll View", group.transform);
+        var content = UI("Content", scroll.transform, typeof(VerticalLayoutGroup));
+        var scrollRect = scroll.AddComponent<ScrollRectEx>();
+        scrollRect.content = (RectTransform)content.transform;
+        layout.contentManager = scroll.AddComponent<ContentManager>();
+        layout.contentParent = (RectTransform)content.transform;
+        layout.mapOverlay = UI("Map overlay", group.transform).AddComponent<MapOverlayHUD>();
+        layout.interactivityInfo = UI("Interactivity info", group.transform);
+        layout.contentViewPrefab = ContentPrefab("Paragraph", false);
+        layout.contentViewPrefabs = new[] {
+            new ContentViewPrefabDefinition { id = "header", prefab = ContentPrefab("Header", true) },
+            new ContentViewPrefabDefinition { id = "small", prefab = ContentPrefab("Small", false) },
+            new ContentViewPrefabDefinition { id = "quote", prefab = ContentPrefab("Quote", false) },
+        };
+        return layout;
+    }
+
+    // The pause and options panels, each button wired as SettingsView's scene wires it.
+    static void SettingsPanels(SettingsView view)
+    {
+        var pause = UI("pausePanel", view.transform);
+        view.pausePanelCanvasGroup = pause.AddComponent<CanvasGroup>();
+        view.desc = Text("desc", pause.transform, "");
+        view.perc = Text("perc", pause.transform, "");
+        view.resumeButton = Button("resumeButton", pause.transform, "Resume", view, nameof(SettingsView.OnClickResumeButton));
+        Button("Restart", pause.transform, "Restart", view, nameof(SettingsView.OnClickRestartButton));
+        Button("Options", pause.transform, "Options", view, nameof(SettingsView.OnClickOptionsButton));
+        Button("Quit", pause.transform, "Quit", view, nameof(SettingsView.OnClickQuitButton));
+
+        var options = UI("optionsPanel", view.transform);
+        view.optionsPanelCanvasGroup = options.AddComponent<CanvasGroup>();
+        foreach (var (field, label) in new[] {
+            ("muteOn", "Mute on"), ("muteOff", "Mute off"), ("windowedOn", "Windowed on"), ("windowedOff", "Windowed off"),
+            ("contrastOn", "Contrast on"), ("contrastOff", "Contrast off"),
+            ("showGameInfoOn", "Emotional states on"), ("showGameInfoOff", "Emotional states off"),
+            ("showGameInfo2On", "Costs on"), ("showGameInfo2Off", "Costs off"), ("achievements", "Achievements") })
+            Button(field, options.transform, label, null, null);
+        view.resolutionPanel = UI("resolutionPanel", options.transform);
+        view.resolution = Text("resolution", view.resolutionPanel.transform, "");
+        Button("resPrev", view.resolutionPanel.transform, "Previous resolution", null, null);
+        Button("resNext", view.resolutionPanel.transform, "Next resolution", null, null);
+        view.analyticsPanel = UI("analyticsPanel", options.transform);
+        Button("analyticsOn", view.analyticsPanel.transform, "Analytics on", null, null);
+        Button("analyticsOff", view.analyticsPanel.transform, "Analytics off", null, null);
+        Button("Restore defaults", options.transform, "Restore defaults", view, nameof(SettingsView.OnClickOptionsRestoreSettingsButton));
+        view.optionsBackButton = Button("optionsBackButton", options.transform, "Back", view, nameof(SettingsView.OnClickOptionsBackButton));
+    }
+
+    // The story title page, faded in by its "start" animation and out by "end" after Continue.
+    static StoryIntroScreen TitlePage(Transform parent)
+    {
+        var go = UI("Story title page", parent);
+        go.AddComponent<CanvasGroup>();
+        var page = go.AddComponent<StoryIntroScreen>();
+        Fade(go, "start", 0, 1);
+        Fade(go, "end", 1, 0);
+        page.bkg = UI("bkg", go.transform).AddComponent<Image>();
+        page.img = UI("img", go.transform).AddComponent<Image>();
+        page.title = Text("title", go.transform, "");
+        page.location = Text("location", go.transform, "");
+        page.attributionText = Text("attributionText", go.transform, "");
+        Button("Continue", go.transform, "Continue", page, nameof(StoryIntroScreen.Continue));
+        return page;
+    }
+
+    static void Fade(GameObject go, string id, float from, float to)
+    {
+        var anim = go.AddComponent<RTAnimator>();
+        anim.id = id;
+        anim.useInitialColor = false;
+        anim.useGroupAlpha = true;
+        anim.initialGroupAlpha = from;
+        anim.targetGroupAlpha = to;
+    }
+
+    // ---------------------------------------------------------------- globe
+
+    static WorldMapGlobe Globe(out Camera worldCamera, out GlobeCamera globeCamera)
+    {
+        var root = Root("WorldMapGlobe");
+        var globe = root.AddComponent<WorldMapGlobe>();
+        Share(globe);
+        var camGo = Root("Main Camera");
+        worldCamera = camGo.AddComponent<Camera>();
+        camGo.AddComponent<PostProcessingBehaviour>();
+        globeCamera = camGo.AddComponent<GlobeCamera>();
+        globeCamera.globe = root.transform;
+        globeCamera.cur = ScriptableObject.CreateInstance<NewGlobeCameraParams>();
+        Share(globeCamera);
+        Share(camGo.AddComponent<WorldCameraOperator>());
+        Set(globe, "mainCamera", worldCamera);
+        return globe;
+    }
+
+    // ---------------------------------------------------------------- prefabs and pools
+
+    static void PrefabObjects(Prefabs p)
+    {
+        p.emotionViewPrefab = ContentPrefab("Margin", false);
+        p.choiceMarginViewPrefab = ContentPrefab("Choice margin", false);
+        UI("icon", p.choiceMarginViewPrefab.transform, typeof(Image));
+        p.choiceMarginViewPrefab.gameObject.AddComponent<UIAttacher>();
+        p.gameplayInfoViewPrefab = ContentPrefab("Info", false);
+        p.gameplayInfoViewPrefab.isGameplayInfo = true;
+        p.chevronViewPrefab = Chevron();
+        p.contentBottomPrefab = UI("Content bottom", store, typeof(LayoutElement));
+
+        p.descriptionWidgetPrefab = Widget("Description widget");
+        p.mappinWidgetPrefab = Widget("Mappin widget");
+        p.mappinWidgetEndRoutePrefab = Widget("Mappin widget end route");
+        p.descriptionWidgetElementPrefab = WidgetText("Description element");
+        p.descriptionWidgetHeaderPrefab = WidgetText("Description header");
+        p.mappinWidgetElementPrefab = WidgetText("Mappin element");
+        p.mappinWidgetHeaderPrefab = WidgetText("Mappin header");
+
+        p.RouteMaterial_Default = new Material(Shader.Find("Unlit/Color"));
+        p.RouteMaterial_Dotted = new Material(Shader.Find("Unlit/Color"));
+        p.playerLocationIndicatorPrefab = Marker("Player location");
+        p.playerLocationIndicatorPrefab_Trip = Marker("Player location trip");
+
+        p.inventoryHeaderPrefab = Header("Inventory header");
+        p.packHeaderPrefab = Header("Pack header");
+        p.inventoryItemPrefab = Item("Inventory item");
+        p.packItemPrefab = Item("Pack item");
+        var button = UI("Inventory button", store, typeof(CanvasGroup), typeof(ButtonEx));
+        p.inventoryButtonPrefab = button.AddComponent<InventoryButton>();
+        p.inventoryIconPrefab = UI("Inventory icon", store).AddComponent<Image>();
+        UI("icon_fill", p.inventoryIconPrefab.transform, typeof(Image));
+
+        p.cursor = new Texture2D(32, 32);
+        p.cursorButtonOver = new Texture2D(32, 32);
+        p.cursorButtonPressed = new Texture2D(32, 32);
+    }
+
+    // The named pools: story and map choice containers, choice groups, choices per layout, indicators.
+    static void Pools(Pools pools)
+    {
+        var list = new List<PoolDescription>();
+        void Pool(string name, Component prefab)
+        {
+            var pool = UI(name, pools.transform).AddComponent<ObjectPool>();
+            pool.prefab = prefab.transform;
+            list.Add(new PoolDescription { name = name, pool = pool });
+        }
+
+        Pool("StoryChoiceContainer", Container("Story choice container", "@story"));
+        Pool("mapChoiceContainer", Container("Map choice container", ""));
+        Pool("story choice group", Group("Story choice group", typeof(VerticalLayoutGroup)));
+        Pool("horizontal choice group", Group("Horizontal choice group", typeof(HorizontalLayoutGroup)));
+        foreach (var layout in Layouts)
+            foreach (var kind in ChoiceKinds)
+                Pool($"{layout}_{kind}Choice", Choice(kind + "Choice"));
+        var indicator = UI("Map indicator", store).AddComponent<MapIndicator>();
+        Pool("indicators", indicator);
+        pools.pools = list.ToArray();
+        var manager = (MapIndicatorsManager)Fill.Shared.First(s => s is MapIndicatorsManager);
+        manager.indicatorPool = list.Last().pool;
+    }
+
+    static ContentView ContentPrefab(string name, bool header)
+    {
+        var go = UI(name, store, typeof(CanvasGroup), typeof(LayoutElement));
+        var view = go.AddComponent<ContentView>();
+        view.effect = ContentEffect.fade;
+        view.isHeader = header;
+        view.waitForContentManagerTween = true;
+        view.waitForPreviousLine = true;
+        view.wetColor = view.driedColor = Color.white;
+        View(view, Text("Text", go.transform, ""));
+        return view;
+    }
+
+    static ChevronButtonView Chevron()
+    {
+        var go = UI("Chevron", store, typeof(Button), typeof(LayoutElement));
+        var chevron = go.AddComponent<ChevronButtonView>();
+        chevron.imageVariants = new[] { UI("Standard", go.transform).AddComponent<Image>(), UI("End of story", go.transform).AddComponent<Image>() };
+        chevron.imageVariants[1].gameObject.SetActive(false);
+        Listen(go, chevron, nameof(ChevronButtonView.OnClick));
+        View(chevron, null);
+        return chevron;
+    }
+
+    static ChoiceGroupContainerView Container(string name, string id)
+    {
+        var go = UI(name, store, typeof(CanvasGroup));
+        var container = go.AddComponent<ChoiceGroupContainerView>();
+        container.choiceGroupId = id;
+        if (id == "")
+        {
+            go.AddComponent<UIAttacher>();
+            go.AddComponent<MapElementSizeCalculator>();
+            container.waitForPreviousLine = false;
+            container.disableIfOutOfScreen = true;
+        }
+        return container;
+    }
+
+    static ChoiceGroupView Group(string name, Type layoutGroup)
+    {
+        var go = UI(name, store, layoutGroup);
+        var group = go.AddComponent<ChoiceGroupView>();
+        Set(group, "layoutGroup", go.GetComponent(layoutGroup));
+        return group;
+    }
+
+    // A choice button: its text, and the cost badges the choice's tags fill in.
+    static ChoiceView Choice(string name)
+    {
+        var go = UI(name, store, typeof(CanvasGroup), typeof(Image), typeof(ButtonEx), typeof(HorizontalLayoutGroup));
+        var view = go.AddComponent<ChoiceView>();
+        Listen(go, view, nameof(ChoiceView.OnClick));
+        var textLayout = UI("Text layout", go.transform, typeof(HorizontalLayoutGroup));
+        var text = Text("Text", textLayout.transform, "");
+        var costs = UI("costs", go.transform, typeof(HorizontalLayoutGroup));
+        foreach (var cost in new[] { "money", "time", "stress", "energy" })
+        {
+            var widget = UI("costWidget_" + cost, costs.transform, typeof(CanvasGroup));
+            UI("icon", widget.transform, typeof(Image));
+            Text("Text", widget.transform, "");
+            widget.AddComponent<ChoiceCostWidget>();
+        }
+        View(view, text);
+        return view;
+    }
+
+    static DescriptionWidget Widget(string name)
+    {
+        var go = UI(name, store, typeof(CanvasGroup), typeof(VerticalLayoutGroup));
+        go.AddComponent<MapAttacher>();
+        var widget = go.AddComponent<DescriptionWidget>();
+        widget.textParent = UI("Texts", go.transform, typeof(VerticalLayoutGroup)).transform;
+        return widget;
+    }
+
+    static Transform WidgetText(string name)
+    {
+        var go = UI(name, store, typeof(HorizontalLayoutGroup));
+        UI("icon", go.transform, typeof(Image));
+        Text("Text", go.transform, "");
+        return go.transform;
+    }
+
+    static MapAttacher Marker(string name)
+    {
+        var go = UI(name, store, typeof(CanvasGroup));
+        UI("icon", go.transform, typeof(Image));
+        return go.AddComponent<MapAttacher>();
+    }
+
+    static HeaderWidget Header(string name)
+    {
+        var go = UI(name, store);
+        Text("Text", go.transform, "");
+        UI("line", go.transform, typeof(Image));
+        return go.AddComponent<HeaderWidget>();
+    }
+
+    static InventoryItemWidget Item(string name)
+    {
+        var go = UI(name, store, typeof(HorizontalLayoutGroup));
+        var item = go.AddComponent<InventoryItemWidget>();
+        item.layout_text = (RectTransform)UI("layout_text", go.transform).transform;
+        item.nameText = Text("nameText", item.layout_text, "");
+        item.layout_button = (RectTransform)UI("layout_button", go.transform).transform;
+        item.button = item.layout_button.gameObject.AddComponent<ButtonEx>();
+        item.nameText2 = Text("nameText2", item.layout_button, "");
+        return item;
+    }
+
+    // ---------------------------------------------------------------- helpers
+
+    static GameObject Root(string name)
+    {
+        var go = new GameObject(name, typeof(RectTransform));
+        go.SetActive(false);
+        roots.Add(go);
+        return go;
+    }
+
+    /// A new active UI object (RectTransform) under parent, with the given components.
+    public static GameObject UI(string name, Transform parent, params Type[] components)
+    {
+        var go = new GameObject(name, typeof(RectTransform));
+        go.transform.SetParent(parent, false);
+        foreach (var t in components)
+            Add(go, t);
+        return go;
+    }
+
+    /// Adds a component as Unity's AddComponent does, with the components it requires.
+    public static Component Add(GameObject go, Type t)
+    {
+        foreach (var r in t.GetCustomAttributes(typeof(RequireComponent), true))
+            foreach (var f in r.GetType().GetFields().Where(f => f.FieldType == typeof(Type)))
+                if (f.GetValue(r) is Type req && go.GetComponent(req) == null)
+                    Add(go, req);
+        return go.GetComponent(t) ?? go.AddComponent(t);
+    }
+
+    static T Add<T>(GameObject go) where T : Component => (T)Add(go, typeof(T));
+
+    public static TextMeshProUGUI Text(string name, Transform parent, string text)
+    {
+        var t = UI(name, parent).AddComponent<TextMeshProUGUI>();
+        t.text = text;
+        return t;
+    }
+
+    /// A button showing `label`, clicking `target.method` when a target is given.
+    public static Button Button(string name, Transform parent, string label, Component target, string method)
+    {
+        var go = UI(name, parent, typeof(Image));
+        var button = go.AddComponent<ButtonEx>();
+        if (label != null)
+            Label(go, label);
+        if (target != null)
+            Listen(go, target, method);
+        return button;
+    }
+
+    public static void Label(GameObject button, string label)
+    {
+        Text("Text", button.transform, label);
+    }
+
+    static void Listen(GameObject button, Component target, string method)
+    {
+        var call = button.AddComponent<ClickCall>();
+        call.target = target;
+        call.method = method;
+    }
+
+    // The references a story element view finds on itself: its text and layout element.
+    static void View(Component view, TextMeshProUGUI text)
+    {
+        if (text != null)
+            Set(view, "textmp", text);
+        Set(view, "layoutElement", view.GetComponent<LayoutElement>());
+    }
+
+    static T Share<T>(T c) where T : Component
+    {
+        Fill.Shared.Add(c);
+        return c;
+    }
+
+    /// Sets a field or property by name where the type has it (for types whose members are
+    /// known only from their callers).
+    public static void Set(object o, string name, object value)
+    {
+        for (var t = o.GetType(); t != null; t = t.BaseType)
+        {
+            var f = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+            if (f != null) { f.SetValue(o, value); return; }
+            var p = t.GetProperty(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+            if (p != null && p.CanWrite) { p.SetValue(o, value); return; }
+        }
+    }
+}
