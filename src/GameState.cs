@@ -14,6 +14,7 @@ using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using TMPro;
 using WPM;
+using StoryViewElementType = ContentManager.StoryElementType;
 
 public class GameState : MainState
 {
@@ -150,7 +151,7 @@ public class GameState : MainState
 
     public bool chevronButtonClicked;
 
-    List<WaitForTraveltextData> waitForTraveltextList = new List<WaitForTraveltextData>();
+    internal List<WaitForTraveltextData> waitForTraveltextList = new List<WaitForTraveltextData>();
 
     internal List<string> storyBuffer = new List<string>();
 
@@ -1872,7 +1873,7 @@ public class GameState : MainState
             storyLayout.contentManager.SetLastStoryElement(StoryViewElementType.Content);
         }
 
-        storyContentCount++;
+        if(!instant) storyContentCount++;
         lastChosenChoice = "";
 
         return element;
@@ -2477,6 +2478,7 @@ public class GameState : MainState
         RegisterCommand("easy-anim", cmdEasyAnim);
         RegisterCommand("openlink", cmdOpenLink);
         RegisterCommand("openad", cmdOpenAd);
+        RegisterCommand("changezoom", cmdChangeZoom);
     }
 
     IEnumerator cmdLoadTiles(string[] words) {
@@ -2710,7 +2712,7 @@ public class GameState : MainState
                 yield return StartCoroutine(WanderlustAssets.ChangeBundle(ResourceGroup.ArtBackgrounds, vv));
             }
              else if(kk == "tiles") {
-                yield return StartCoroutine(WanderlustAssets.ChangeBundle(ResourceGroup.MapTiles, vv));
+                yield return StartCoroutine(WanderlustAssets.ChangeBundle(ResourceGroup.Maptiles, vv));
             }
         }
     }
