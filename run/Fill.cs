@@ -18,6 +18,7 @@ public static class Fill
     /// Fields ("Type.field") a scene leaves empty.
     public static readonly HashSet<string> Leave = new HashSet<string> {
         "StoryLayout.mapCameraVieportScaler", "StoryLayout.backgroundCanvasGroup_extra_iphone", "StoryLayout.backgroundLayout_ipad",
+        "StoryElementView.text",
     };
 
     static readonly Assembly Game = typeof(Main).Assembly;
@@ -86,6 +87,8 @@ public static class Fill
 
     static UnityEngine.Object Make(Type ft, string name, object owner, GameObject go, int depth, HashSet<Type> chain)
     {
+        if (ft == typeof(Component) || ft == typeof(Behaviour) || ft == typeof(MonoBehaviour) || ft == typeof(UnityEngine.Object))
+            return null;
         var shared = Shared.FirstOrDefault(s => s != null && ft.IsInstanceOfType(s));
         if (shared != null)
             return shared;

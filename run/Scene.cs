@@ -7,7 +7,9 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using TMPro;
+using UnityEditor.Events;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.PostProcessing;
 using UnityEngine.UI;
@@ -50,8 +52,9 @@ public static class Scene
         var uiCamera = Root("UI Camera").AddComponent<Camera>();
         uiCamera.gameObject.AddComponent<PostProcessingBehaviour>();
 
-        Share(Root("EndView").AddComponent<EndView>());
+        var endView = Share(Root("EndView").AddComponent<EndView>());
         var main = MainObject();
+        EndScreen(main.endState, endView);
         var game = Game(uiCamera, worldCamera);
         Share(Root("Player").AddComponent<Player>());
         Share(Root("StoryPackChooser").AddComponent<StoryPackChooser>());
@@ -185,6 +188,23 @@ public static class Scene
         return intro;
     }
 
+    // The end panel that EndState fills in, with its restart button.
+    static void EndScreen(EndState end, EndView view)
+    {
+        var t = view.transform;
+        end.background = UI("background", t).AddComponent<Image>();
+        end.scroll = UI("scroll", t).AddComponent<ScrollRect>();
+        end.scroll.content = (RectTransform)UI("content", end.scroll.transform).transform;
+        var content = end.scroll.content;
+        end.image = UI("image", content).AddComponent<Image>();
+        end.imageAttribution = Text("imageAttribution", content, "");
+        end.storyTitle = Text("storyTitle", content, "");
+        end.storyState = Text("storyState", content, "");
+        end.storyCredits = Text("storyCredits", content, "");
+        var restart = UI("Restart", content).AddComponent<EndRestartButton>();
+        Button("Button", restart.transform, "Restart", restart, nameof(EndRestartButton.OnClickRestartButton));
+    }
+
     // ---------------------------------------------------------------- Game
 
     static GameState Game(Camera uiCamera, Camera worldCamera)
@@ -201,7 +221,7 @@ public static class Scene
         var settingsView = UI("Settings view", root.transform).AddComponent<SettingsView>();
         game.settingsView = Share(settingsView);
         SettingsPanels(settingsView);
-        var settingsButton = UI("Settings button", root.transform, typeof(Image), typeof(ButtonEx)).AddComponent<SettingsButton>();
+        var settingsButton = UI("Settings button", root.transform, typeof(CanvasGroup), typeof(Image), typeof(ButtonEx)).AddComponent<SettingsButton>();
         game.settingsButton = Share(settingsButton);
         Label(settingsButton.gameObject, "Settings");
 
@@ -250,10 +270,11 @@ public static class Scene
         layout.backgroundLayout0 = (RectTransform)layout.backgroundCanvasGroup.transform;
         layout.attribution = Add<Attribution>(UI("Attribution", group.transform));
         var scroll = UI("Scroll View", group.transform);
-        var content = UI("Content", scroll.transform, typeof(VerticalLayoutGroup));
-        var scrollRect = scroll.AddComponent<ScrollRectEx>();
-        scrollRect.content = (RectTransform)content.transform;
-        layout.contentManager = scroll.AddComponent<ContentManager>();
+        var viewport = UI("Viewport", scroll.transform);
+        ((RectTransform)viewport.transform).sizeDelta = new Vector2(600, 500);
+        var content = UI("Content", viewport.transform, typeof(VerticalLayoutGroup));
+        scroll.AddComponent<ScrollRectEx>().content = (RectTransform)content.transform;
+        layout.contentManager = content.AddComponent<ContentManager>();
         layout.contentParent = (RectTransform)content.transform;
         layout.mapOverlay = UI("Map overlay", group.transform).AddComponent<MapOverlayHUD>();
         layout.interactivityInfo = UI("Interactivity info", group.transform);
@@ -339,7 +360,7 @@ public static class Scene
         globeCamera.cur = ScriptableObject.CreateInstance<NewGlobeCameraParams>();
         Share(globeCamera);
         Share(camGo.AddComponent<WorldCameraOperator>());
-        Set(globe, "mainCamera", worldCamera);
+        globe.mainCamera = worldCamera;
         return globe;
     }
 
@@ -539,14 +560,11 @@ public static class Scene
         return go;
     }
 
-    /// Adds a component as Unity's AddComponent does, with the components it requires.
+    /// Adds a component unless the object has one (AddComponent adds the components it requires).
     public static Component Add(GameObject go, Type t)
     {
-        foreach (var r in t.GetCustomAttributes(typeof(RequireComponent), true))
-            foreach (var f in r.GetType().GetFields().Where(f => f.FieldType == typeof(Type)))
-                if (f.GetValue(r) is Type req && go.GetComponent(req) == null)
-                    Add(go, req);
-        return go.GetComponent(t) ?? go.AddComponent(t);
+        var c = go.GetComponent(t);
+        return c != null ? c : go.AddComponent(t);
     }
 
     static T Add<T>(GameObject go) where T : Component => (T)Add(go, typeof(T));
@@ -575,11 +593,11 @@ public static class Scene
         Text("Text", button.transform, label);
     }
 
+    // The button's onClick calls target.method, wired as a scene or prefab wires it (cloned with it).
     static void Listen(GameObject button, Component target, string method)
     {
-        var call = button.AddComponent<ClickCall>();
-        call.target = target;
-        call.method = method;
+        var call = (UnityAction)Delegate.CreateDelegate(typeof(UnityAction), target, method);
+        UnityEventTools.AddPersistentListener(button.GetComponent<Button>().onClick, call);
     }
 
     // The references a story element view finds on itself: its text and layout element.
