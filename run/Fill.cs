@@ -42,47 +42,33 @@ public static class Fill
         for (var t = owner.GetType(); t != null && t.Assembly == Game; t = t.BaseType)
             foreach (var f in t.GetFields(Fields))
             {
-                if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute)) || f.FieldType.IsSubclassOf(typeof(Delegate)))
+                if (f.IsInitOnly || f.IsNotSerialized || !f.IsPublic && !f.IsDefined(typeof(SerializeField)) || f.IsDefined(typeof(HideInInspector)))
                     continue;
-                if (!f.IsPublic && !f.IsDefined(typeof(SerializeField)))
-                    continue;
-                bool hidden = f.IsDefined(typeof(HideInInspector));
                 var value = f.GetValue(owner);
                 var ft = f.FieldType;
                 if (typeof(UnityEngine.Object).IsAssignableFrom(ft))
                 {
-                    if (hidden || depth <= 0 || (value as UnityEngine.Object) != null || Leave.Contains(t.Name + "." + f.Name))
+                    if (depth <= 0 || (value as UnityEngine.Object) != null || Leave.Contains(t.Name + "." + f.Name))
                         continue;
                     var made = Make(ft, f.Name, owner, go, depth, chain);
                     if (made != null)
                         f.SetValue(owner, made);
                 }
-                else if (ft.IsArray || ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>))
+                else if (value is IList list && !(value is string))
                 {
-                    var element = ft.IsArray ? ft.GetElementType() : ft.GetGenericArguments()[0];
-                    if (value == null)
-                        f.SetValue(owner, ft.IsArray ? Array.CreateInstance(element, 0) : Activator.CreateInstance(ft));
-                    else if (Plain(element) && !hidden)
-                        foreach (var item in (IList)value)
-                            if (item != null)
-                                Object(item, go, depth, chain);
+                    foreach (var item in list)
+                        if (item != null && Plain(item.GetType()))
+                            Object(item, go, depth, chain);
                 }
-                else if (Plain(ft))
-                {
-                    if (value == null)
-                        f.SetValue(owner, value = Activator.CreateInstance(ft));
-                    if (!hidden && !(value is IEnumerable))
-                        Object(value, go, depth, chain);
-                }
+                else if (value != null && Plain(ft))
+                    Object(value, go, depth, chain);
             }
     }
 
-    // A class Unity serializes by value: it holds a default instance where the scene has none.
+    // A class Unity serializes by value (the stand-in gives each field a default instance).
     static bool Plain(Type t)
     {
-        return t.IsClass && !t.IsAbstract && t != typeof(string) && !typeof(UnityEngine.Object).IsAssignableFrom(t)
-            && t.GetConstructor(Type.EmptyTypes) != null
-            && (t.Assembly == Game && t.IsDefined(typeof(SerializableAttribute)) || t.Namespace == "UnityEngine");
+        return t.IsClass && t.Assembly == Game && t.IsDefined(typeof(SerializableAttribute), false);
     }
 
     static UnityEngine.Object Make(Type ft, string name, object owner, GameObject go, int depth, HashSet<Type> chain)
