@@ -38,7 +38,7 @@ namespace WPM
 
         [SerializeField] Camera _mainCamera;
 
-        /// The camera looking at the globe: the one set here, else Camera.main.
+        /// The camera looking at the globe (the one with the GlobeCamera): the one set, else Camera.main.
         public Camera mainCamera
         {
             get { return _mainCamera != null ? _mainCamera : Camera.main; }
