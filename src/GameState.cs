@@ -3019,16 +3019,22 @@ public class GameState : MainState
                         var waitForTraveltextData = new WaitForTraveltextData();
                         waitForTraveltextList.Add(waitForTraveltextData);
                         WaitForEndOfFrame wait = new WaitForEndOfFrame();
+                        var heldInkRunningCounter = new List<string>(inkRunningCounter); // the trip runs ink for its texts meanwhile
+                        inkRunningCounter.Clear();
                         while(!waitForTraveltextData.waitComplete) {
                             yield return wait;
                         }
+                        inkRunningCounter.AddRange(heldInkRunningCounter);
                         waitForTraveltextList.Remove(waitForTraveltextData);
                         Debug.Log("waiting for traveltext complete");
                     } else if(words[2] == "stop") {
                         WaitForEndOfFrame wait = new WaitForEndOfFrame();
+                        var heldInkRunningCounter = new List<string>(inkRunningCounter); // the trip runs ink to complete meanwhile
+                        inkRunningCounter.Clear();
                         while(GetComponent<PathMovement>()) {
                             yield return wait;
                         }
+                        inkRunningCounter.AddRange(heldInkRunningCounter);
                         Debug.Log("waiting for stop complete");
                     } else if(words[2] == "click" && storyLayout.contentManager.lastStoryElement == StoryViewElementType.Content) {
                         var wait = new WaitForEndOfFrame();

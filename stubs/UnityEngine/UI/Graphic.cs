@@ -11,7 +11,8 @@ namespace UnityEngine.UI
         [SerializeField] protected Material m_Material;
 
         public virtual Color color { get => m_Color; set => m_Color = value; }
-        public virtual Material material { get => m_Material; set => m_Material = value; }
+        static Material s_DefaultMaterial; // what a Graphic without its own material draws with
+        public virtual Material material { get => m_Material != null ? m_Material : s_DefaultMaterial ??= new Material((Shader)null); set => m_Material = value; }
         public RectTransform rectTransform => transform as RectTransform;
 
         public virtual void SetVerticesDirty() { }
