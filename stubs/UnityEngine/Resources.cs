@@ -14,7 +14,6 @@ namespace UnityEngine
         static readonly string[] textExtensions = { ".json", ".txt", ".bytes", ".ink" };
 
         public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
-        public static Object Load(string path) => Load(path, typeof(Object));
         public static Object Load(string path, Type type)
         {
             if (loaded.TryGetValue((path, type), out var asset) && asset) return asset;
@@ -22,6 +21,7 @@ namespace UnityEngine
             if (asset != null) loaded[(path, type)] = asset;
             return asset;
         }
+        internal static void Clear() => loaded.Clear();
         public static AsyncOperation UnloadUnusedAssets() => UnityHost.NextFrame(new AsyncOperation());
 
         // Reads the asset `path` (without extension) below `folder`; with placeholders, missing art is a blank placeholder.
@@ -39,18 +39,19 @@ namespace UnityEngine
             {
                 var file = files.FirstOrDefault(f => f.EndsWith(".json"));
                 if (file == null && !placeholders) return null;
-                var so = ScriptableObject.CreateInstance(type);
-                so.name = name;
-                if (file != null) JsonUtility.FromJsonOverwrite(File.ReadAllText(file), so);
-                else foreach (var f in SerializedData.Fields(type).Where(f => f.GetValue(so) == null))
-                    if (f.FieldType == typeof(Sprite)) f.SetValue(so, Sprite.Blank(name));
-                    else if (f.FieldType == typeof(Texture2D)) f.SetValue(so, new Texture2D(1, 1) { name = name });
-                return so;
+                return ScriptableObject.Create(type, so =>
+                {
+                    so.name = name;
+                    if (file != null) JsonUtility.FromJsonOverwrite(File.ReadAllText(file), so);
+                    else foreach (var f in SerializedData.Fields(type).Where(f => f.GetValue(so) == null))
+                        if (f.FieldType == typeof(Sprite)) f.SetValue(so, Sprite.Blank(name));
+                        else if (f.FieldType == typeof(Texture2D)) f.SetValue(so, new Texture2D(1, 1) { name = name });
+                });
             }
-            if (type == typeof(TextAsset) || type == typeof(Object))
+            if (type == typeof(TextAsset))
             {
                 var file = textExtensions.Select(e => files.FirstOrDefault(f => f.EndsWith(e))).FirstOrDefault(f => f != null);
-                return file == null ? null : new TextAsset(File.ReadAllBytes(file)) { name = name };
+                return file == null ? null : new TextAsset(File.ReadAllText(file)) { name = name };
             }
             return null;
         }
