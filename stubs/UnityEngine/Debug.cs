@@ -34,6 +34,14 @@ namespace UnityEngine
         public static void LogException(Exception exception) => Write(LogType.Exception, exception.GetType().FullName + ": " + exception.Message, exception.StackTrace);
         public static void LogException(Exception exception, Object context) => LogException(exception);
 
+        // An exception the host caught in a message or coroutine: logged as Unity logs it, and always shown on
+        // standard error, also while the game has turned logging off.
+        internal static void HostException(Exception e)
+        {
+            if (unityLogger.logEnabled) LogException(e);
+            else Console.Error.WriteLine("Exception: " + e);
+        }
+
         static void Write(LogType type, object message, string stackTrace = "")
         {
             if (!unityLogger.logEnabled) return;

@@ -242,7 +242,7 @@ namespace UnityEngine
                 var result = m.Invoke(target, args);
                 if (result is IEnumerator e && target is MonoBehaviour mb) StartCoroutine(mb, e);
             }
-            catch (TargetInvocationException ex) { Debug.LogException(ex.InnerException); }
+            catch (TargetInvocationException ex) { Debug.HostException(ex.InnerException); }
         }
 
         internal static Type FindType(string name) =>
@@ -296,7 +296,7 @@ namespace UnityEngine
                 var top = c.stack.Peek();
                 bool more;
                 try { more = top.MoveNext(); }
-                catch (Exception e) { Debug.LogException(e); Finish(c); return; }
+                catch (Exception e) { Debug.HostException(e); Finish(c); return; }
                 if (!more) { c.stack.Pop(); continue; }
                 if (top.Current is IEnumerator nested) { c.stack.Push(nested); continue; }
                 c.waitingOn = top.Current;
