@@ -179,12 +179,10 @@ namespace UnityEngine
         {
             if (nowActive)
             {
+                // An Awake may deactivate objects: those (and their children) wait for their next activation.
                 foreach (var x in Subtree(g, true))
                     foreach (var c in x.components.OfType<MonoBehaviour>().ToList())
-                    {
-                        if (!x.activeInHierarchy) break;
-                        Awake(c); Enable(c);
-                    }
+                        if (x.activeInHierarchy) { Awake(c); Enable(c); }
             }
             else
             {
