@@ -61,11 +61,16 @@ namespace UnityEngine
     public partial class AssetBundle : Object
     {
         readonly string folder;
+        readonly Dictionary<(string, Type), Object> assets = new Dictionary<(string, Type), Object>();
         AssetBundle(string folder) { this.folder = folder; name = Path.GetFileName(folder); }
 
         public static AssetBundleCreateRequest LoadFromFileAsync(string path) =>
             UnityHost.NextFrame(new AssetBundleCreateRequest { assetBundle = new AssetBundle(path) });
-        public T LoadAsset<T>(string name) where T : Object => (T)Resources.ReadAsset(folder, name, typeof(T), true);
+        public T LoadAsset<T>(string name) where T : Object
+        {
+            if (!assets.TryGetValue((name, typeof(T)), out var asset) || !asset) assets[(name, typeof(T))] = asset = Resources.ReadAsset(folder, name, typeof(T), true);
+            return (T)asset;
+        }
         public T[] LoadAssetWithSubAssets<T>(string name) where T : Object => new[] { LoadAsset<T>(name) };
         public AssetBundleRequest LoadAssetAsync<T>(string name) where T : Object => UnityHost.NextFrame(new AssetBundleRequest { asset = LoadAsset<T>(name) });
         public string[] GetAllAssetNames() =>
