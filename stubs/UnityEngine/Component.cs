@@ -38,6 +38,6 @@ namespace UnityEngine
             get => isEnabled;
             set { if (isEnabled == value) return; isEnabled = value; UnityHost.EnabledChanged(this); }
         }
-        public bool isActiveAndEnabled => isEnabled && go != null && go.activeInHierarchy;
+        public bool isActiveAndEnabled => isEnabled && !destroyed && go != null && go.activeInHierarchy;
     }
 }

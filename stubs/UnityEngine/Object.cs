@@ -28,13 +28,7 @@ namespace UnityEngine
         public override int GetHashCode() => instanceId;
         public override string ToString() => IsNull(this) ? "null" : $"{name} ({GetType().FullName})";
 
-        public static void Destroy(Object obj) => Destroy(obj, 0f);
-        public static void Destroy(Object obj, float t)
-        {
-            if (IsNull(obj)) return;
-            if (obj is ScriptableObject && t <= 0) { UnityHost.DestroyNow(obj); return; }
-            UnityHost.ScheduleDestroy(obj, t);
-        }
+        public static void Destroy(Object obj) { if (!IsNull(obj)) UnityHost.pendingDestroys.Add(obj); }
         public static void DestroyImmediate(Object obj) => UnityHost.DestroyNow(obj);
         public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) => UnityHost.DestroyNow(obj);
 

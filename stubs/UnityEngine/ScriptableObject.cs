@@ -18,6 +18,5 @@ namespace UnityEngine
             UnityHost.Send(so, "OnEnable");
             return so;
         }
-        public static ScriptableObject CreateInstance(string className) => CreateInstance(UnityHost.FindType(className));
     }
 }

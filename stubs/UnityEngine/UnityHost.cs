@@ -17,7 +17,7 @@ namespace UnityEngine
         static readonly List<ScriptableObject> assets = new List<ScriptableObject>();
         static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
         static readonly List<Coroutine> coroutines = new List<Coroutine>();
-        static readonly List<(Object obj, float time)> pendingDestroys = new List<(Object, float)>();
+        internal static readonly List<Object> pendingDestroys = new List<Object>();
         static readonly List<Func<bool>> pollers = new List<Func<bool>>();
         internal static readonly List<Invocation> invokes = new List<Invocation>();
         internal sealed class Invocation { public MonoBehaviour target; public string method; public float due; }
@@ -57,18 +57,17 @@ namespace UnityEngine
                 if (!c.done && !(c.waitingOn is WaitForEndOfFrame) && Ready(c)) Advance(c);
             foreach (var i in invokes.Where(i => i.due <= Time.time).ToList())
             {
-                if (!i.target) { invokes.Remove(i); continue; }
                 invokes.Remove(i);
-                Call(i.target, FindMethod(i.target.GetType(), i.method, 0), null);
+                if (i.target) Call(i.target, FindMethod(i.target.GetType(), i.method, 0), null);
             }
             foreach (var b in behaviours.ToList())
                 if (b.started && b.isActiveAndEnabled) Send(b, "LateUpdate");
             foreach (var c in coroutines.Where(c => c.waitingOn is WaitForEndOfFrame).ToList())
                 if (!c.done) Advance(c);
-            foreach (var d in pendingDestroys.Where(d => d.time <= Time.time).ToList())
+            foreach (var d in pendingDestroys.ToList())
             {
                 pendingDestroys.Remove(d);
-                DestroyNow(d.obj);
+                DestroyNow(d);
             }
             Input.EndFrame();
         }
@@ -116,8 +115,6 @@ namespace UnityEngine
                 if (g.activeInHierarchy) { Awake(mb); Enable(mb); }
             }
         }
-
-        internal static void ScheduleDestroy(Object obj, float delay) => pendingDestroys.Add((obj, Time.time + delay));
 
         internal static void DestroyNow(Object obj)
         {
@@ -242,11 +239,6 @@ namespace UnityEngine
             }
             catch (TargetInvocationException ex) { Debug.HostException(ex.InnerException); }
         }
-
-        internal static Type FindType(string name) =>
-            AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(name)).FirstOrDefault(t => t != null)
-            ?? AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => { try { return a.GetTypes(); } catch { return Type.EmptyTypes; } })
-                .FirstOrDefault(t => t.Name == name);
 
         // --- coroutines and Invoke ---
         internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
