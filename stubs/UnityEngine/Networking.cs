@@ -21,7 +21,6 @@ namespace UnityEngine.Networking
 
     public class UnityWebRequest : IDisposable
     {
-        public enum Result { InProgress = 0, Success = 1, ConnectionError = 2, ProtocolError = 3 }
         static readonly HttpClient client = new HttpClient();
 
         public string url { get; set; }
@@ -29,8 +28,6 @@ namespace UnityEngine.Networking
         public DownloadHandler downloadHandler { get; set; } = new DownloadHandler();
         public bool isDone { get; private set; }
         public string error { get; private set; }
-        public long responseCode { get; private set; }
-        public Result result { get; private set; }
 
         public static UnityWebRequest Get(string uri) => new UnityWebRequest { url = uri };
         public static string EscapeURL(string s) => WebUtility.UrlEncode(s);
@@ -51,16 +48,10 @@ namespace UnityEngine.Networking
                 var host = Environment.GetEnvironmentVariable("WEB_REQUEST_HOST");
                 if (!string.IsNullOrEmpty(host)) address = host.TrimEnd('/') + new Uri(url).PathAndQuery;
                 using var response = await client.SendAsync(new HttpRequestMessage(new HttpMethod(method), address));
-                responseCode = (long)response.StatusCode;
                 downloadHandler.data = await response.Content.ReadAsByteArrayAsync();
-                result = response.IsSuccessStatusCode ? Result.Success : Result.ProtocolError;
-                if (!response.IsSuccessStatusCode) error = "HTTP/1.1 " + responseCode + " " + response.ReasonPhrase;
+                if (!response.IsSuccessStatusCode) error = "HTTP/1.1 " + (int)response.StatusCode + " " + response.ReasonPhrase;
             }
-            catch (Exception e)
-            {
-                result = Result.ConnectionError;
-                error = e.Message;
-            }
+            catch (Exception e) { error = e.Message; }
         }
 
         public void Dispose() { }
