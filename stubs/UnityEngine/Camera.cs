@@ -36,17 +36,5 @@ namespace UnityEngine
         public Vector3 ScreenToViewportPoint(Vector3 p) { var r = pixelRect; return new Vector3((p.x - r.x) / r.width, (p.y - r.y) / r.height, p.z); }
         public Vector3 WorldToScreenPoint(Vector3 position) => ViewportToScreenPoint(WorldToViewportPoint(position));
         public Vector3 ScreenToWorldPoint(Vector3 position) => ViewportToWorldPoint(ScreenToViewportPoint(position));
-        public Ray ScreenPointToRay(Vector3 position)
-        {
-            var near = ScreenToWorldPoint(new Vector3(position.x, position.y, nearClipPlane));
-            return new Ray(near, orthographic ? transform.forward : near - transform.position);
-        }
-    }
-
-    public struct Ray
-    {
-        public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; this.direction = direction.normalized; }
-        public Vector3 origin { get; set; }
-        public Vector3 direction { get; set; }
     }
 }

@@ -1,7 +1,7 @@
 // Stand-in for Unity's Rigidbody and Animator (UnityEngine): state only; no physics or animation is simulated.
 namespace UnityEngine
 {
-    public enum ForceMode { Force = 0, Impulse = 1, VelocityChange = 2, Acceleration = 5 }
+    public enum ForceMode { Acceleration = 5 }
 
     public partial class Rigidbody : Component
     {

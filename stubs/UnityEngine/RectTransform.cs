@@ -5,7 +5,7 @@ namespace UnityEngine
     public partial class RectTransform : Transform
     {
         // Indices into the corners GetWorldCorners gives.
-        public enum Corner { BottomLeft = 0, TopLeft = 1, TopRight = 2, BottomRight = 3 }
+        public enum Corner { BottomLeft = 0, TopRight = 2 }
 
         public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
         public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);

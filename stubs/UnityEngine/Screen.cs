@@ -2,10 +2,10 @@
 // 1920x1080 desktop window; nothing is shown.
 namespace UnityEngine
 {
-    public enum FullScreenMode { ExclusiveFullScreen = 0, FullScreenWindow = 1, MaximizedWindow = 2, Windowed = 3 }
-    public enum ScreenOrientation { Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4, AutoRotation = 5 }
-    public enum CursorMode { Auto = 0, ForceSoftware = 1 }
-    public enum DeviceType { Unknown = 0, Handheld = 1, Console = 2, Desktop = 3 }
+    public enum FullScreenMode { ExclusiveFullScreen = 0, FullScreenWindow = 1, Windowed = 3 }
+    public enum ScreenOrientation { Portrait = 1, LandscapeLeft = 3 }
+    public enum CursorMode { Auto = 0 }
+    public enum DeviceType { Desktop = 3 }
 
     public struct Resolution
     {
