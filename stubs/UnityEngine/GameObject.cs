@@ -1,4 +1,4 @@
-// Stand-in for Unity's GameObject (UnityEngine): components, active state, Find by name or path, tag and layer.
+// Stand-in for Unity's GameObject (UnityEngine): components, active state, Find by name or path, tag.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -50,7 +50,6 @@ namespace UnityEngine
         public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
         public Component GetComponent(Type type) => components.FirstOrDefault(type.IsInstanceOfType);
         public T[] GetComponents<T>() => components.OfType<T>().ToArray();
-        public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(components.OfType<T>()); }
 
         // This object and its children, depth first; inactive branches only with includeInactive.
         internal IEnumerable<GameObject> Tree(bool includeInactive)
@@ -60,10 +59,10 @@ namespace UnityEngine
             foreach (var child in transform.children.ToArray())
                 foreach (var g in child.gameObject.Tree(includeInactive)) yield return g;
         }
-        internal IEnumerable<GameObject> Ancestry(bool includeInactive)
+        internal IEnumerable<GameObject> Ancestry()
         {
             for (var t = transform; t != null; t = t.parent)
-                if (includeInactive || t.gameObject.activeInHierarchy) yield return t.gameObject;
+                if (t.gameObject.activeInHierarchy) yield return t.gameObject;
         }
 
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
@@ -71,10 +70,7 @@ namespace UnityEngine
         public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) => Tree(includeInactive).SelectMany(g => g.components).Where(type.IsInstanceOfType).ToArray();
         public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive) => Tree(includeInactive).SelectMany(g => g.components.OfType<T>()).ToArray();
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { results.Clear(); results.AddRange(GetComponentsInChildren<T>(includeInactive)); }
-        public void GetComponentsInChildren<T>(List<T> results) => GetComponentsInChildren(false, results);
-        public T GetComponentInParent<T>() => GetComponentInParent<T>(false);
-        public T GetComponentInParent<T>(bool includeInactive) => Ancestry(includeInactive).SelectMany(g => g.components.OfType<T>()).FirstOrDefault();
+        public T GetComponentInParent<T>() => Ancestry().SelectMany(g => g.components.OfType<T>()).FirstOrDefault();
 
 
         // An active object by name, or by path: "a/b/c" starts at any object named a, "/a/b" at a root.

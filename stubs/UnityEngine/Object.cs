@@ -30,18 +30,10 @@ namespace UnityEngine
 
         public static void Destroy(Object obj) { if (!IsNull(obj)) UnityHost.pendingDestroys.Add(obj); }
         public static void DestroyImmediate(Object obj) => UnityHost.DestroyNow(obj);
-        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) => UnityHost.DestroyNow(obj);
 
         public static T Instantiate<T>(T original) where T : Object => (T)UnityHost.Clone(original, null, false);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)UnityHost.Clone(original, parent, false);
         public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)UnityHost.Clone(original, parent, worldPositionStays);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => Instantiate(original, position, rotation, null);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-        {
-            var clone = (T)UnityHost.Clone(original, parent, false, position, rotation);
-            return clone;
-        }
-        public static Object Instantiate(Object original) => UnityHost.Clone(original, null, false);
 
         public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T));
         public static Object FindObjectOfType(Type type) => FindObjectsOfType(type).FirstOrDefault();

@@ -317,7 +317,7 @@ namespace UnityEngine
             invokes.Add(new Invocation { target = target, method = method, due = Time.time + time });
 
         // --- Instantiate ---
-        internal static Object Clone(Object original, Transform parent, bool instantiateInWorldSpace, Vector3? position = null, Quaternion? rotation = null)
+        internal static Object Clone(Object original, Transform parent, bool instantiateInWorldSpace)
         {
             if (!original) throw new ArgumentException("The Object you want to instantiate is null.");
             if (original is ScriptableObject so)
@@ -344,9 +344,8 @@ namespace UnityEngine
                 if (pair.Key is Component c && !(c is Transform)) SerializedData.Copy(c, pair.Value, map);
             root.name = source.name + "(Clone)";
             var t = root.transform;
-            if (instantiateInWorldSpace || position.HasValue) { t.position = source.transform.position; t.rotation = source.transform.rotation; t.localScale = source.transform.lossyScale; }
-            if (parent != null) t.SetParent(parent, instantiateInWorldSpace || position.HasValue);
-            if (position.HasValue) { t.position = position.Value; t.rotation = rotation.Value; }
+            if (instantiateInWorldSpace) { t.position = source.transform.position; t.rotation = source.transform.rotation; t.localScale = source.transform.lossyScale; }
+            if (parent != null) t.SetParent(parent, instantiateInWorldSpace);
             root.SetActive(source.active);
             return map[original];
         }
