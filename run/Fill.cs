@@ -18,7 +18,7 @@ public static class Fill
     /// Fields ("Type.field") a scene leaves empty.
     public static readonly HashSet<string> Leave = new HashSet<string> {
         "StoryLayout.mapCameraVieportScaler", "StoryLayout.backgroundCanvasGroup_extra_iphone", "StoryLayout.backgroundLayout_ipad",
-        "StoryElementView.text",
+        "StoryElementView.text", "MapPathLabel.mapPath",
     };
 
     static readonly Assembly Game = typeof(Main).Assembly;

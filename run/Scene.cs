@@ -18,8 +18,11 @@ using WPM;
 public static class Scene
 {
     /// The story layouts; each has its choice pools `<id>_<kind>Choice`.
-    public static readonly string[] Layouts = { "standard", "meta" };
+    public static readonly string[] Layouts = { "story", "travel" };
     static readonly string[] ChoiceKinds = { "Debug", "Icon", "Small", "Standard", "SmallIcon" };
+
+    // The colour names of the palettes (Resources/Palettes) that ApplyPalette components ask for.
+    static readonly string[] PaletteColours = { "background", "text", "text dim", "header", "highlight", "choice", "choice text", "margin", "map dark", "map light", "route", "label" };
 
     static List<GameObject> roots;
     static Transform store;
@@ -40,7 +43,9 @@ public static class Scene
         Share(pools);
 
         Share(Root("Settings").AddComponent<Settings>());
-        Share(Root("Palettes").AddComponent<Palettes>());
+        var palettes = Share(Root("Palettes").AddComponent<Palettes>());
+        foreach (var colour in PaletteColours)
+            palettes.paletteDefinition.Add(colour);
         Share(Root("Analytics").AddComponent<Analytics>());
         var assets = Root("WanderlustAssets").AddComponent<WanderlustAssets>();
         assets.def = initializer.product.assets != null ? initializer.product.assets : ScriptableObject.CreateInstance<WanderlustAssetsDefinition>();
@@ -56,7 +61,8 @@ public static class Scene
         var main = MainObject();
         EndScreen(main.endState, endView);
         var game = Game(uiCamera, worldCamera);
-        Share(Root("Player").AddComponent<Player>());
+        Hud(Share(Root("Player").AddComponent<Player>()), game);
+        StoryScene(game);
         Share(Root("StoryPackChooser").AddComponent<StoryPackChooser>());
         Share(Root("KeyboardNavigationManager").AddComponent<KeyboardNavigationManager>());
         Share(Root("WanderlustDebugParadise").AddComponent<WanderlustDebugParadise>());
@@ -134,7 +140,7 @@ public static class Scene
 
         main.loadingProgress = UI("Loading progress", root.transform).AddComponent<CanvasGroup>();
         main.loadingProgress.alpha = 0;
-        main.versionNumber = new[] { UI("Version", root.transform).AddComponent<Text>() };
+        main.versionNumber = new[] { UI("Version", intro.mainScreenCanvasGroup.transform).AddComponent<Text>() };
 
         main.retryPanel = UI("Retry panel", root.transform).AddComponent<CanvasGroup>();
         main.retryPanel.alpha = 0;
@@ -161,6 +167,7 @@ public static class Scene
         var screen = intro.mainScreenCanvasGroup.transform;
         intro.gameLogo = UI("Logo", screen).AddComponent<Image>();
         intro.image = UI("Title image", screen).AddComponent<Image>();
+        intro.image.material = new Material(Shader.Find("UI/Title image"));
         intro.attributionText = Text("Attribution", screen, "");
         intro.subtitlePanel = UI("Subtitle", screen, typeof(Image));
         intro.subtitleText = Text("Text", intro.subtitlePanel.transform, "");
@@ -209,9 +216,10 @@ public static class Scene
 
     static GameState Game(Camera uiCamera, Camera worldCamera)
     {
-        var root = Root("Game");
+        // The game's canvas wakes before the Game object, whose Awake hides parts of it.
+        var root = Root("Game UI");
         root.AddComponent<Canvas>();
-        var game = root.AddComponent<GameState>();
+        var game = Root("Game").AddComponent<GameState>();
         Share(game);
         game.uiCamera = uiCamera;
         game.uiCanvas = (RectTransform)root.transform;
@@ -238,6 +246,10 @@ public static class Scene
         game.packingPanel.backpackCanvasGroup = game.packingPanel.backpack.gameObject.AddComponent<CanvasGroup>();
         game.packingPanel.buttons = UI("buttons", packing.transform).AddComponent<HorizontalLayoutGroup>();
         game.packingPanel.buttonsCanvasGroup = game.packingPanel.buttons.gameObject.AddComponent<CanvasGroup>();
+        game.packingPanel.smallInventoryButton = InventoryButton("Inventory button", root.transform, "Inventory");
+        Listen(game.packingPanel.smallInventoryButton.gameObject, game.packingPanel, nameof(PackingPanel.OnInventoryButtonPressed));
+        game.packingPanel.exitButton = InventoryButton("Exit button", packing.transform, "Done");
+        UnityEventTools.AddPersistentListener(game.packingPanel.exitButton.GetComponent<Button>().onClick, () => game.packingPanel.Hide(false));
 
         game.storyTitlePage = Share(TitlePage(root.transform));
 
@@ -259,12 +271,53 @@ public static class Scene
         return game;
     }
 
+    // The traveller's HUD in the travel layout, shown by the "travel" snapshot.
+    static void Hud(Player player, GameState game)
+    {
+        var hud = UI("HUD", game.layouts.First(l => l.id == "travel").canvasGroup.transform);
+        hud.SetActive(false);
+        game.snapshots = new[] { new UILayoutSnapshot { name = "travel", show = new[] { hud }, hide = new GameObject[0] } };
+        player.LocationText = Text("LocationText", hud.transform, "");
+        player.DateText = Text("DateText", hud.transform, "");
+        player.MoneyText = Text("MoneyText", hud.transform, "");
+        player.MoodText = Text("MoodText", hud.transform, "");
+        player.StoryDescText = Text("StoryDescText", hud.transform, "");
+        player.energyBar = UI("energyBar", hud.transform).AddComponent<Image>();
+        player.energyText = Text("energyText", player.energyBar.transform, "");
+        player.stressBar = UI("stressBar", hud.transform).AddComponent<Image>();
+        player.stressText = Text("stressText", player.stressBar.transform, "");
+    }
+
+    // What the sample story's scene holds: the river route, the temple label and the notebook panel.
+    static void StoryScene(GameState game)
+    {
+        var route = Root("river_route").AddComponent<MapPath>();
+        foreach (var (lat, lon) in new[] { (13.7563f, 100.5018f), (14.0f, 100.53f), (14.3532f, 100.5689f) })
+            route.positions.Add(new LatLonParser { latlon = new LatLon(lat, lon), inputString = $"{lat},{lon}", valid = true });
+        route.settings.color = new Color(0.3f, 0.5f, 0.9f);
+        route.settings.width = 0.002f;
+        route.OnValidate();
+
+        var wat = UI("@wat", Root("Locations").transform).AddComponent<MapPathLabel>();
+        wat.alignment = LabelAlignment.Global;
+        wat.position = new LatLonParser { latlon = new LatLon(14.3559f, 100.5587f), inputString = "14.3559,100.5587", valid = true };
+        wat.texts.Add(new LabelText { text = "->wat_label" });
+
+        var notes = UI("Notebook", game.uiCanvas).AddComponent<BasicPanel>();
+        notes.Name = "notes";
+        Text("Title", notes.transform, "Notebook");
+        var close = UI("Close", notes.transform, typeof(Image)).AddComponent<DivertButton>();
+        close.VariableAssignments = "notebookPage=market";
+        Label(close.gameObject, "Close the notebook");
+    }
+
     // One story layout: its canvas group with the scrolling story column and backgrounds.
     static StoryLayout Layout(string id, Transform parent)
     {
         var group = UI("Layout " + id, parent);
         var layout = new StoryLayout { id = id, canvasGroup = group.AddComponent<CanvasGroup>() };
         layout.backgroundCanvasGroup = UI("Background", group.transform, typeof(Image)).AddComponent<CanvasGroup>();
+        Palette(layout.backgroundCanvasGroup.gameObject, ("Image/color", "background"));
         layout.backgroundFaderCanvasGroup = UI("Background fader", group.transform, typeof(Image)).AddComponent<CanvasGroup>();
         layout.extraBackgroundForResources = UI("Resources background", group.transform, typeof(Image)).AddComponent<CanvasGroup>();
         layout.backgroundLayout0 = (RectTransform)layout.backgroundCanvasGroup.transform;
@@ -394,8 +447,7 @@ public static class Scene
         p.packHeaderPrefab = Header("Pack header");
         p.inventoryItemPrefab = Item("Inventory item");
         p.packItemPrefab = Item("Pack item");
-        var button = UI("Inventory button", store, typeof(CanvasGroup), typeof(ButtonEx));
-        p.inventoryButtonPrefab = button.AddComponent<InventoryButton>();
+        p.inventoryButtonPrefab = InventoryButton("Bag button", store, null);
         p.inventoryIconPrefab = UI("Inventory icon", store).AddComponent<Image>();
         UI("icon_fill", p.inventoryIconPrefab.transform, typeof(Image));
 
@@ -437,8 +489,8 @@ public static class Scene
         view.isHeader = header;
         view.waitForContentManagerTween = true;
         view.waitForPreviousLine = true;
-        view.wetColor = view.driedColor = Color.white;
         View(view, Text("Text", go.transform, ""));
+        Palette(go, ("ContentView/wetColor", header ? "header" : "text"), ("ContentView/driedColor", header ? "header" : "text dim"));
         return view;
     }
 
@@ -482,6 +534,7 @@ public static class Scene
         var go = UI(name, store, typeof(CanvasGroup), typeof(Image), typeof(ButtonEx), typeof(HorizontalLayoutGroup));
         var view = go.AddComponent<ChoiceView>();
         Listen(go, view, nameof(ChoiceView.OnClick));
+        Palette(go, ("Image/color", "choice"));
         var textLayout = UI("Text layout", go.transform, typeof(HorizontalLayoutGroup));
         var text = Text("Text", textLayout.transform, "");
         var costs = UI("costs", go.transform, typeof(HorizontalLayoutGroup));
@@ -518,6 +571,14 @@ public static class Scene
         var go = UI(name, store, typeof(CanvasGroup));
         UI("icon", go.transform, typeof(Image));
         return go.AddComponent<MapAttacher>();
+    }
+
+    static InventoryButton InventoryButton(string name, Transform parent, string label)
+    {
+        var go = UI(name, parent, typeof(CanvasGroup), typeof(Image), typeof(ButtonEx));
+        if (label != null)
+            Label(go, label);
+        return go.AddComponent<InventoryButton>();
     }
 
     static HeaderWidget Header(string name)
@@ -606,6 +667,14 @@ public static class Scene
         if (text != null)
             Set(view, "textmp", text);
         Set(view, "layoutElement", view.GetComponent<LayoutElement>());
+    }
+
+    // Colours the object from the current palette: (component/member path, palette colour name).
+    static void Palette(GameObject go, params (string path, string colour)[] fields)
+    {
+        var apply = go.AddComponent<ApplyPalette>();
+        foreach (var (path, colour) in fields)
+            apply.fields.Add(new ColorPropertyPath { path = path, colorName = colour });
     }
 
     static T Share<T>(T c) where T : Component
