@@ -42,7 +42,7 @@ public static class Fill
         for (var t = owner.GetType(); t != null && t.Assembly == Game; t = t.BaseType)
             foreach (var f in t.GetFields(Fields))
             {
-                if (f.IsInitOnly || f.IsNotSerialized || !f.IsPublic && !f.IsDefined(typeof(SerializeField)) || f.IsDefined(typeof(HideInInspector)))
+                if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute)) || !f.IsPublic && !f.IsDefined(typeof(SerializeField)) || f.IsDefined(typeof(HideInInspector)))
                     continue;
                 var value = f.GetValue(owner);
                 var ft = f.FieldType;
@@ -86,7 +86,7 @@ public static class Fill
             return null;
         // `canvasGroup` of type CanvasGroup and the like: the one on the owner's own object.
         var own = string.Equals(name, ft.Name, StringComparison.OrdinalIgnoreCase) ? go.GetComponent(ft) : null;
-        if (own != null && own != owner)
+        if (own != null && (object)own != owner)
             return own;
         var found = Named(go, name, ft);
         if (found != null)
