@@ -89,6 +89,8 @@ public static class Scene
         var env = Root("Environment").AddComponent<TileSetup.Environment>();
         env.cameraOperator = worldCamera.GetComponent<WorldCameraOperator>();
         env.standardViewport = env.metaViewport = new Rect(0, 0, 1, 1);
+        env.travelTimeScale = 10;
+        env.movementCurve = AnimationCurve.EaseInOut(0, 0, 1, 1);
         var tool = Root("TileDownloader").AddComponent<TileSetup.TileDownloader>();
         tool.inkDirectory = Path.Combine(AppContext.BaseDirectory, "Resources", "story");
         tool.destinationFolders = Path.Combine(Application.persistentDataPath, "tiles");
@@ -97,6 +99,7 @@ public static class Scene
         tool.settings_horizontal = tool.settings_vertical = env;
         tool.scaler_horizontal = Scaler(UI("Scaler horizontal", tool.transform));
         tool.scaler_vertical = Scaler(UI("Scaler vertical", tool.transform));
+        StoryScene(null);
         foreach (var r in roots)
             Fill.All(r);
         foreach (var r in roots)
@@ -288,7 +291,8 @@ public static class Scene
         player.stressText = Text("stressText", player.stressBar.transform, "");
     }
 
-    // What the sample story's scene holds: the river route, the temple label and the notebook panel.
+    // What the sample story's scene holds: the river route and the temple label on the map, and
+    // (in the game) the notebook panel.
     static void StoryScene(GameState game)
     {
         var route = Root("river_route").AddComponent<MapPath>();
@@ -302,6 +306,8 @@ public static class Scene
         wat.alignment = LabelAlignment.Global;
         wat.position = new LatLonParser { latlon = new LatLon(14.3559f, 100.5587f), inputString = "14.3559,100.5587", valid = true };
         wat.texts.Add(new LabelText { text = "->wat_label" });
+        if (game == null)
+            return;
 
         var notes = UI("Notebook", game.uiCanvas).AddComponent<BasicPanel>();
         notes.Name = "notes";
