@@ -54,8 +54,13 @@ public static class Scene
         Root("EventSystem").AddComponent<EventSystem>();
 
         var globe = Globe(out var worldCamera, out var globeCamera);
+        // The UI camera sees the canvases as Unity's "screen space - camera" mode places them:
+        // one canvas unit a pixel, the screen filling its view.
         var uiCamera = Root("UI Camera").AddComponent<Camera>();
         uiCamera.gameObject.AddComponent<PostProcessingBehaviour>();
+        uiCamera.orthographic = true;
+        uiCamera.orthographicSize = Screen.height / 2f;
+        uiCamera.transform.position = new Vector3(0, 0, -100);
 
         var endView = Share(Root("EndView").AddComponent<EndView>());
         var main = MainObject();
@@ -256,12 +261,15 @@ public static class Scene
 
         game.storyTitlePage = Share(TitlePage(root.transform));
 
+        ((RectTransform)root.transform).sizeDelta = new Vector2(Screen.width, Screen.height);
         var mapUI = UI("Map UI", root.transform);
         mapUI.AddComponent<Canvas>().worldCamera = uiCamera;
+        ((RectTransform)mapUI.transform).sizeDelta = new Vector2(Screen.width, Screen.height);
         game.mapUICanvas = (RectTransform)mapUI.transform;
         var manager = UI("Map choices", root.transform).AddComponent<MapChoicesManager>();
         game.mapChoicesManager = Share(manager);
         manager.cameraOperator = worldCamera.GetComponent<WorldCameraOperator>();
+        manager.additionalChoices = game.layouts[0].alternativeChoiceGroupContainer;
         manager.cameraOperator.mapWidgetsParent = mapUI.transform;
         manager.indicatorsManager = Share(UI("Map indicators", root.transform).AddComponent<MapIndicatorsManager>());
         manager.indicatorsManager.targetsParent = game.mapUICanvas;
@@ -336,6 +344,9 @@ public static class Scene
         layout.contentManager = content.AddComponent<ContentManager>();
         layout.contentParent = (RectTransform)content.transform;
         layout.mapOverlay = UI("Map overlay", group.transform).AddComponent<MapOverlayHUD>();
+        layout.alternativeChoiceGroupContainer = Add<ChoiceGroupContainerView>(UI("Choices strip", group.transform, typeof(CanvasGroup)));
+        layout.alternativeChoiceGroupContainer.choiceGroupId = "@choices";
+        layout.alternativeChoiceGroupContainer.addToGameStateOnAwake = id == Layouts[0];
         layout.interactivityInfo = UI("Interactivity info", group.transform);
         layout.contentViewPrefab = ContentPrefab("Paragraph", false);
         layout.contentViewPrefabs = new[] {
