@@ -129,6 +129,8 @@ public static class Host
         int i = 0;
         foreach (var b in Buttons())
             sb.AppendLine($"[{++i}] {Label(b)}");
+        if (System.Environment.GetEnvironmentVariable("HOSTALL") != null)
+            Walk((go, alpha, inter, inB) => { var b = go.GetComponent<Button>(); if (b != null) sb.AppendLine($"  ({P(go.transform)} a={alpha} i={inter} bi={b.interactable} {Label(b)})"); });
         return sb.ToString();
     }
 
@@ -165,6 +167,7 @@ public static class Host
         return label != "" ? label : b.gameObject.name.Replace("(Clone)", "").Trim();
     }
 
+    static string P(Transform t) => t.parent == null ? t.name : P(t.parent) + "/" + t.name;
     static string TextOf(GameObject go)
     {
         string s = null;

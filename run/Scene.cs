@@ -249,9 +249,11 @@ public static class Scene
         packing.AddComponent<CanvasGroup>();
         game.packingPanel = Share(packing.AddComponent<PackingPanel>());
         game.packingPanel.options = UI("options", packing.transform).AddComponent<VerticalLayoutGroup>();
+        game.packingPanel.optionsHeader = Header("optionsHeader", packing.transform);
         game.packingPanel.optionsCanvasGroup = game.packingPanel.options.gameObject.AddComponent<CanvasGroup>();
         game.packingPanel.backpack = UI("backpack", packing.transform).AddComponent<VerticalLayoutGroup>();
         game.packingPanel.backpackCanvasGroup = game.packingPanel.backpack.gameObject.AddComponent<CanvasGroup>();
+        game.packingPanel.backpackHeader = Header("backpackHeader", packing.transform);
         game.packingPanel.buttons = UI("buttons", packing.transform).AddComponent<HorizontalLayoutGroup>();
         game.packingPanel.buttonsCanvasGroup = game.packingPanel.buttons.gameObject.AddComponent<CanvasGroup>();
         game.packingPanel.smallInventoryButton = InventoryButton("Inventory button", root.transform, "Inventory");
@@ -420,6 +422,7 @@ public static class Scene
     static WorldMapGlobe Globe(out Camera worldCamera, out GlobeCamera globeCamera)
     {
         var root = Root("WorldMapGlobe");
+        root.AddComponent<Collider>();
         var globe = root.AddComponent<WorldMapGlobe>();
         Share(globe);
         var camGo = Root("Main Camera");
@@ -441,7 +444,7 @@ public static class Scene
         p.emotionViewPrefab = ContentPrefab("Margin", false);
         p.choiceMarginViewPrefab = ContentPrefab("Choice margin", false);
         UI("icon", p.choiceMarginViewPrefab.transform, typeof(Image));
-        p.choiceMarginViewPrefab.gameObject.AddComponent<UIAttacher>();
+        p.choiceMarginViewPrefab.gameObject.AddComponent<UIAttacher>().anchor = TextAnchor.MiddleRight;
         p.gameplayInfoViewPrefab = ContentPrefab("Info", false);
         p.gameplayInfoViewPrefab.isGameplayInfo = true;
         p.chevronViewPrefab = Chevron();
@@ -529,7 +532,7 @@ public static class Scene
         container.choiceGroupId = id;
         if (id == "")
         {
-            go.AddComponent<UIAttacher>();
+            go.AddComponent<UIAttacher>().anchor = TextAnchor.LowerCenter;
             go.AddComponent<MapElementSizeCalculator>();
             container.waitForPreviousLine = false;
             container.disableIfOutOfScreen = true;
@@ -598,9 +601,9 @@ public static class Scene
         return go.AddComponent<InventoryButton>();
     }
 
-    static HeaderWidget Header(string name)
+    static HeaderWidget Header(string name, Transform parent = null)
     {
-        var go = UI(name, store);
+        var go = UI(name, parent ?? store);
         Text("Text", go.transform, "");
         UI("line", go.transform, typeof(Image));
         return go.AddComponent<HeaderWidget>();
