@@ -80,11 +80,12 @@ public static class Host
         }
     }
 
-    /// A key held for one frame; Return and Escape also press Unity's default Submit and Cancel.
+    /// A key held for one frame; as Unity's default input settings have it, Return, keypad Enter
+    /// and Space also press Submit, Escape presses Cancel.
     public static void Press(KeyCode key)
     {
         UnityHost.PressKey(key);
-        if (key == KeyCode.Return || key == KeyCode.KeypadEnter)
+        if (key == KeyCode.Return || key == KeyCode.KeypadEnter || key == KeyCode.Space)
             UnityHost.PressButton("Submit");
         if (key == KeyCode.Escape)
             UnityHost.PressButton("Cancel");
@@ -129,8 +130,6 @@ public static class Host
         int i = 0;
         foreach (var b in Buttons())
             sb.AppendLine($"[{++i}] {Label(b)}");
-        if (System.Environment.GetEnvironmentVariable("HOSTALL") != null)
-            Walk((go, alpha, inter, inB) => { var b = go.GetComponent<Button>(); if (b != null) sb.AppendLine($"  ({P(go.transform)} a={alpha} i={inter} bi={b.interactable} {Label(b)})"); });
         return sb.ToString();
     }
 
@@ -167,7 +166,6 @@ public static class Host
         return label != "" ? label : b.gameObject.name.Replace("(Clone)", "").Trim();
     }
 
-    static string P(Transform t) => t.parent == null ? t.name : P(t.parent) + "/" + t.name;
     static string TextOf(GameObject go)
     {
         string s = null;
