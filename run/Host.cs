@@ -80,11 +80,12 @@ public static class Host
         }
     }
 
-    /// A key held for one frame; Return and Escape also press Unity's default Submit and Cancel.
+    /// A key held for one frame; as Unity's default input settings have it, Return, keypad Enter
+    /// and Space also press Submit, Escape presses Cancel.
     public static void Press(KeyCode key)
     {
         UnityHost.PressKey(key);
-        if (key == KeyCode.Return || key == KeyCode.KeypadEnter)
+        if (key == KeyCode.Return || key == KeyCode.KeypadEnter || key == KeyCode.Space)
             UnityHost.PressButton("Submit");
         if (key == KeyCode.Escape)
             UnityHost.PressButton("Cancel");
