@@ -252,11 +252,7 @@ public class GameState : MainState
         s.Serialize("lastFloatingTextTime", ref lastFloatingTextTime);
 
         // Movement
-        SerializeMovement(s);
-        if(s.IsLoading) {
-            // restore
-            yield return ProcessSerializedCommands(lastCustomPathCommands.Split('\n'));
-        }
+        yield return SerializeMovement(s);
 
         //Story
         string storyJson = "";
@@ -350,23 +346,26 @@ public class GameState : MainState
         s.EndGroup();
     }
 
-    void SerializeMovement(Serializer s) {
+    IEnumerator SerializeMovement(Serializer s) {
         s.BeginGroup("mov");
         PathMovement m = GetComponent<PathMovement>();
 
         bool active = m != null;
         s.Serialize("active", ref active);
+        if(active)
+            s.Serialize("lastCustomPathCommands", ref lastCustomPathCommands);
         if(s.IsLoading) {
             if(m != null)
                 Destroy(m);
-            
+
+            // restore the paths the movement runs on
+            yield return ProcessSerializedCommands(lastCustomPathCommands.Split('\n'));
             if(active)
                 m = gameObject.AddComponent<PathMovement>();
         }
 
         if(active) {
             m.Serialize(s);
-            s.Serialize("lastCustomPathCommands", ref lastCustomPathCommands);
         }
 
         s.EndGroup();
