@@ -195,6 +195,7 @@ public static class Scene
         Button("Credits", bottom, "Credits", intro, nameof(GameIntro.OnCreditsClicked));
         intro.adButton = Button("More stories", bottom, "More stories", intro, nameof(GameIntro.OnAdClicked)).gameObject;
         intro.quitButton = Button("Quit", bottom, "Quit", intro, nameof(GameIntro.OnQuitClicked)).gameObject;
+        intro.quitButton.AddComponent<QuitButtonController>();
 
         intro.yesnoPanel = UI("Yes no panel", go.transform).AddComponent<CanvasGroup>();
         Text("Question", intro.yesnoPanel.transform, "Start a new game? The current journey will be lost.");
@@ -369,7 +370,7 @@ public static class Scene
         view.resumeButton = Button("resumeButton", pause.transform, "Resume", view, nameof(SettingsView.OnClickResumeButton));
         Button("Restart", pause.transform, "Restart", view, nameof(SettingsView.OnClickRestartButton));
         Button("Options", pause.transform, "Options", view, nameof(SettingsView.OnClickOptionsButton));
-        Button("Quit", pause.transform, "Quit", view, nameof(SettingsView.OnClickQuitButton));
+        Button("Quit", pause.transform, "Quit", view, nameof(SettingsView.OnClickQuitButton)).gameObject.AddComponent<QuitButtonController>();
 
         var options = UI("optionsPanel", view.transform);
         view.optionsPanelCanvasGroup = options.AddComponent<CanvasGroup>();
