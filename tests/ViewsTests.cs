@@ -1,6 +1,7 @@
 // The rules the story views carry: tweens step to their target and complete once, a curve eases
-// the fraction (or holds the values against time), and the typing thread holds a line until the
-// line before it has ended.
+// the fraction (or holds the values against time), the typing thread holds a line until the
+// line before it has ended, and a choice is laid out in the group its @tag names and goes on from
+// there.
 using UnityEngine;
 using Xunit;
 
@@ -71,6 +72,29 @@ public class ViewsTests
 
 		manager.OnLineEnded();
 		Assert.False(thread.MoveNext());
+	}
+
+	[Fact]
+	public void ChoiceTaggedForAMapLabelIsLaidOutThereAndGoesOn()
+	{
+		Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", Directory.CreateTempSubdirectory("views").FullName);
+		UnityHost.Reset();
+		Scene.Build();
+		Host.Settle();
+		Host.Click("New game");
+		Host.Settle();
+		Host.Click("Continue");
+		Host.Settle();
+		Assert.True(Host.Click("Ask the guesthouse owner for advice"));
+		Host.Settle();
+
+		var groups = Main.Instance.gameState.choiceContainerViews;
+		Assert.Equal(new[] { "Ask about Ayutthaya" }, groups["@ayutthaya"].groupView.choiceViews.Select(v => v.content));
+		Assert.Equal(new[] { "Thank her" }, groups["@story"].groupView.choiceViews.Select(v => v.content));
+
+		Assert.True(Host.Click("Ask about Ayutthaya"));
+		Host.Settle();
+		Assert.Contains("\"It was the capital for four hundred years,\" she says.", Host.Screen());
 	}
 
 	// Adds a line as GameState does: above the bottom buffer, laid out and typing.
