@@ -137,7 +137,7 @@ public static class Host
     public static List<string> Texts()
     {
         var result = new List<string>();
-        Walk((go, alpha, interactable, inButton) => {
+        Walk(result.Clear, (go, alpha, interactable, inButton) => {
             if (inButton || alpha <= 0)
                 return;
             var s = TextOf(go);
@@ -151,7 +151,7 @@ public static class Host
     public static List<Button> Buttons()
     {
         var result = new List<Button>();
-        Walk((go, alpha, interactable, inButton) => {
+        Walk(result.Clear, (go, alpha, interactable, inButton) => {
             var b = go.GetComponent<Button>();
             if (b != null && b.enabled && b.interactable && interactable && alpha > 0)
                 result.Add(b);
@@ -178,15 +178,16 @@ public static class Host
         return s == null ? "" : Regex.Replace(s, "<[^>]*>", "").Trim();
     }
 
-    // Visits active objects depth first, with the group alpha and interactability above them and
-    // whether a button holds them.
-    static void Walk(Action<GameObject, float, bool, bool> visit)
+    // Visits active objects depth first (the order they are drawn in), with the group alpha and
+    // interactability above them and whether a button holds them; a screen-covering panel that is
+    // fully visible (Scene.Covers) hides what was drawn before it.
+    static void Walk(Action cover, Action<GameObject, float, bool, bool> visit)
     {
         foreach (var root in UnityHost.AllObjects.Where(g => g.transform.parent == null).ToList())
-            Walk(root.transform, 1, true, false, visit);
+            Walk(root.transform, 1, true, false, cover, visit);
     }
 
-    static void Walk(Transform t, float alpha, bool interactable, bool inButton, Action<GameObject, float, bool, bool> visit)
+    static void Walk(Transform t, float alpha, bool interactable, bool inButton, Action cover, Action<GameObject, float, bool, bool> visit)
     {
         var go = t.gameObject;
         if (!go.activeSelf)
@@ -201,9 +202,11 @@ public static class Host
             alpha *= g.alpha;
             interactable &= g.interactable && g.blocksRaycasts;
         }
+        if (alpha >= 1 && Scene.Covers.Contains(go))
+            cover();
         visit(go, alpha, interactable, inButton);
         inButton |= go.GetComponent<Button>() != null;
         for (int i = 0; i < t.childCount; i++)
-            Walk(t.GetChild(i), alpha, interactable, inButton, visit);
+            Walk(t.GetChild(i), alpha, interactable, inButton, cover, visit);
     }
 }

@@ -24,6 +24,9 @@ public static class Scene
     // The colour names of the palettes (Resources/Palettes) that ApplyPalette components ask for.
     static readonly string[] PaletteColours = { "background", "text", "text dim", "header", "highlight", "choice", "choice text", "margin", "map dark", "map light", "route", "label" };
 
+    /// Panels that cover the whole screen: fully visible, they hide what is drawn before them.
+    public static readonly List<GameObject> Covers = new List<GameObject>();
+
     static List<GameObject> roots;
     static Transform store;
 
@@ -68,9 +71,9 @@ public static class Scene
         var game = Game(uiCamera, worldCamera);
         Hud(Share(Root("Player").AddComponent<Player>()), game);
         StoryScene(game);
-        Share(Root("StoryPackChooser").AddComponent<StoryPackChooser>());
+        PackChooser(Share(Root("StoryPackChooser").AddComponent<StoryPackChooser>()));
         Share(Root("KeyboardNavigationManager").AddComponent<KeyboardNavigationManager>());
-        Share(Root("WanderlustDebugParadise").AddComponent<WanderlustDebugParadise>());
+        DebugTools(Share(Root("WanderlustDebugParadise").AddComponent<WanderlustDebugParadise>()));
 
         PrefabObjects(prefabs);
         Pools(pools);
@@ -122,6 +125,7 @@ public static class Scene
     {
         roots = new List<GameObject>();
         Fill.Shared.Clear();
+        Covers.Clear();
     }
 
     // ---------------------------------------------------------------- Main
@@ -242,9 +246,6 @@ public static class Scene
         Label(settingsButton.gameObject, "Settings");
 
         Share(UI("Time", root.transform).AddComponent<TimeDisplay>());
-        var fade = UI("Fade panel", root.transform);
-        fade.AddComponent<CanvasGroup>();
-        Share(fade.AddComponent<FadePanel>());
         var packing = UI("Packing panel", root.transform);
         packing.AddComponent<CanvasGroup>();
         game.packingPanel = Share(packing.AddComponent<PackingPanel>());
@@ -272,6 +273,11 @@ public static class Scene
         game.mapChoicesManager = Share(manager);
         manager.cameraOperator = worldCamera.GetComponent<WorldCameraOperator>();
         manager.additionalChoices = game.layouts[0].alternativeChoiceGroupContainer;
+        foreach (var layout in game.layouts)
+        {
+            Listen(layout.mapOverlay.leftArrow, manager, nameof(MapChoicesManager.PreviousPage));
+            Listen(layout.mapOverlay.rightArrow, manager, nameof(MapChoicesManager.NextPage));
+        }
         manager.cameraOperator.mapWidgetsParent = mapUI.transform;
         manager.indicatorsManager = Share(UI("Map indicators", root.transform).AddComponent<MapIndicatorsManager>());
         manager.indicatorsManager.targetsParent = game.mapUICanvas;
@@ -281,7 +287,45 @@ public static class Scene
         game.specialButton_mapZoomIn.SetActive(false);
         game.specialButton_mapZoomOut = Button("Zoom out", root.transform, "Zoom out", game, nameof(GameState.OnSpecialButtonPressed)).gameObject;
         game.specialButton_mapZoomOut.SetActive(false);
+
+        // Drawn over the rest of the game's canvas.
+        var fade = UI("Fade panel", root.transform);
+        fade.AddComponent<CanvasGroup>();
+        Share(fade.AddComponent<FadePanel>());
+        Covers.Add(fade);
         return game;
+    }
+
+    // The story pack list with the chosen pack's title, text and map, and Start.
+    static void PackChooser(StoryPackChooser chooser)
+    {
+        var t = chooser.transform;
+        chooser.canvasGroup = chooser.gameObject.AddComponent<CanvasGroup>();
+        Covers.Add(chooser.gameObject);
+        chooser.bkgMap = UI("bkgMap", t).AddComponent<Image>();
+        chooser.bkgMap.material = new Material(Shader.Find("UI/Scrolling map"));
+        chooser.storyMap = UI("storyMap", t).AddComponent<Image>();
+        chooser.packs = UI("packs", t).AddComponent<VerticalLayoutGroup>();
+        chooser.infoTitle = Text("infoTitle", t, "");
+        chooser.infoText = Text("infoText", t, "");
+        chooser.startButton = Button("startButton", t, "Start", chooser, nameof(StoryPackChooser.StartPack));
+        chooser.startButton.gameObject.AddComponent<CanvasGroup>();
+        Fade(chooser.startButton.gameObject, "show", 0, 1);
+    }
+
+    // The debug panels' switcher and viewer, and the prefabs they clone.
+    static void DebugTools(WanderlustDebugParadise debug)
+    {
+        UI("Switcher", debug.transform, typeof(HorizontalLayoutGroup));
+        var viewer = UI("Universal Viewer", debug.transform);
+        UI("Name", viewer.transform).AddComponent<Text>();
+        UI("Filter", viewer.transform).AddComponent<InputField>();
+        UI("List", UI("Viewport", UI("Scroll View", viewer.transform).transform).transform, typeof(VerticalLayoutGroup));
+        debug.Prefab_VarElement = UI("Variable", store).AddComponent<Text>();
+        debug.Prefab_ButtonElement = UI("Action", store, typeof(Image)).AddComponent<Button>();
+        UI("Text", debug.Prefab_ButtonElement.transform).AddComponent<Text>();
+        debug.Prefab_switcherTile = UI("Tile", store, typeof(Image), typeof(Button));
+        UI("Text", debug.Prefab_switcherTile.transform).AddComponent<Text>();
     }
 
     // The traveller's HUD in the travel layout, shown by the "travel" snapshot.
@@ -346,6 +390,10 @@ public static class Scene
         layout.contentManager = content.AddComponent<ContentManager>();
         layout.contentParent = (RectTransform)content.transform;
         layout.mapOverlay = UI("Map overlay", group.transform).AddComponent<MapOverlayHUD>();
+        layout.mapOverlay.leftArrow = Button("Previous page", layout.mapOverlay.transform, "Previous page", null, null).gameObject;
+        layout.mapOverlay.rightArrow = Button("Next page", layout.mapOverlay.transform, "Next page", null, null).gameObject;
+        layout.mapOverlay.leftArrow.SetActive(false);
+        layout.mapOverlay.rightArrow.SetActive(false);
         layout.alternativeChoiceGroupContainer = Add<ChoiceGroupContainerView>(UI("Choices strip", group.transform, typeof(CanvasGroup)));
         layout.alternativeChoiceGroupContainer.choiceGroupId = "@choices";
         layout.alternativeChoiceGroupContainer.addToGameStateOnAwake = id == Layouts[0];
@@ -363,6 +411,7 @@ public static class Scene
     static void SettingsPanels(SettingsView view)
     {
         var pause = UI("pausePanel", view.transform);
+        Covers.Add(pause);
         view.pausePanelCanvasGroup = pause.AddComponent<CanvasGroup>();
         view.desc = Text("desc", pause.transform, "");
         view.perc = Text("perc", pause.transform, "");
@@ -372,6 +421,7 @@ public static class Scene
         Button("Quit", pause.transform, "Quit", view, nameof(SettingsView.OnClickQuitButton));
 
         var options = UI("optionsPanel", view.transform);
+        Covers.Add(options);
         view.optionsPanelCanvasGroup = options.AddComponent<CanvasGroup>();
         foreach (var (field, label) in new[] {
             ("muteOn", "Mute on"), ("muteOff", "Mute off"), ("windowedOn", "Windowed on"), ("windowedOff", "Windowed off"),
@@ -395,6 +445,7 @@ public static class Scene
     {
         var go = UI("Story title page", parent);
         go.AddComponent<CanvasGroup>();
+        Covers.Add(go);
         var page = go.AddComponent<StoryIntroScreen>();
         Fade(go, "start", 0, 1);
         Fade(go, "end", 1, 0);
