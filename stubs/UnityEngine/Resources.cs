@@ -14,7 +14,6 @@ namespace UnityEngine
         static readonly string[] textExtensions = { ".json", ".txt", ".bytes", ".ink" };
 
         public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
-        public static Object Load(string path) => Load(path, typeof(Object));
         public static Object Load(string path, Type type)
         {
             if (loaded.TryGetValue((path, type), out var asset) && asset) return asset;
@@ -49,10 +48,10 @@ namespace UnityEngine
                         else if (f.FieldType == typeof(Texture2D)) f.SetValue(so, new Texture2D(1, 1) { name = name });
                 });
             }
-            if (type == typeof(TextAsset) || type == typeof(Object))
+            if (type == typeof(TextAsset))
             {
                 var file = textExtensions.Select(e => files.FirstOrDefault(f => f.EndsWith(e))).FirstOrDefault(f => f != null);
-                return file == null ? null : new TextAsset(File.ReadAllBytes(file)) { name = name };
+                return file == null ? null : new TextAsset(File.ReadAllText(file)) { name = name };
             }
             return null;
         }
@@ -62,11 +61,16 @@ namespace UnityEngine
     public partial class AssetBundle : Object
     {
         readonly string folder;
+        readonly Dictionary<(string, Type), Object> assets = new Dictionary<(string, Type), Object>();
         AssetBundle(string folder) { this.folder = folder; name = Path.GetFileName(folder); }
 
         public static AssetBundleCreateRequest LoadFromFileAsync(string path) =>
             UnityHost.NextFrame(new AssetBundleCreateRequest { assetBundle = new AssetBundle(path) });
-        public T LoadAsset<T>(string name) where T : Object => (T)Resources.ReadAsset(folder, name, typeof(T), true);
+        public T LoadAsset<T>(string name) where T : Object
+        {
+            if (!assets.TryGetValue((name, typeof(T)), out var asset) || !asset) assets[(name, typeof(T))] = asset = Resources.ReadAsset(folder, name, typeof(T), true);
+            return (T)asset;
+        }
         public T[] LoadAssetWithSubAssets<T>(string name) where T : Object => new[] { LoadAsset<T>(name) };
         public AssetBundleRequest LoadAssetAsync<T>(string name) where T : Object => UnityHost.NextFrame(new AssetBundleRequest { asset = LoadAsset<T>(name) });
         public string[] GetAllAssetNames() =>

@@ -2,10 +2,10 @@
 // 1920x1080 desktop window; nothing is shown.
 namespace UnityEngine
 {
-    public enum FullScreenMode { ExclusiveFullScreen = 0, FullScreenWindow = 1, MaximizedWindow = 2, Windowed = 3 }
-    public enum ScreenOrientation { Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4, AutoRotation = 5 }
-    public enum CursorMode { Auto = 0, ForceSoftware = 1 }
-    public enum DeviceType { Unknown = 0, Handheld = 1, Console = 2, Desktop = 3 }
+    public enum FullScreenMode { ExclusiveFullScreen = 0, FullScreenWindow = 1, Windowed = 3 }
+    public enum ScreenOrientation { Portrait = 1, LandscapeLeft = 3 }
+    public enum CursorMode { Auto = 0 }
+    public enum DeviceType { Desktop = 3 }
 
     public struct Resolution
     {
@@ -19,7 +19,6 @@ namespace UnityEngine
     {
         public static int width { get; private set; } = 1920;
         public static int height { get; private set; } = 1080;
-        public static float dpi => 96f;
         public static Resolution currentResolution => new Resolution { width = 1920, height = 1080, refreshRate = 60 };
         public static Resolution[] resolutions => new[]
         {
@@ -60,6 +59,5 @@ namespace UnityEngine
         public static string[] names { get; } = { "Mobile Low", "Mobile", "TV", "Desktop", "Switch" };
         public static int level { get; private set; } = 3;
         public static void SetQualityLevel(int index, bool applyExpensiveChanges) => level = index;
-        public static int GetQualityLevel() => level;
     }
 }

@@ -17,10 +17,10 @@ namespace UnityEngine
         static readonly List<ScriptableObject> assets = new List<ScriptableObject>();
         static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
         static readonly List<Coroutine> coroutines = new List<Coroutine>();
-        static readonly List<(Object obj, float time)> pendingDestroys = new List<(Object, float)>();
+        internal static readonly List<Object> pendingDestroys = new List<Object>();
         static readonly List<Func<bool>> pollers = new List<Func<bool>>();
         internal static readonly List<Invocation> invokes = new List<Invocation>();
-        internal sealed class Invocation { public MonoBehaviour target; public string method; public float due, rate; }
+        internal sealed class Invocation { public MonoBehaviour target; public string method; public float due; }
 
         public static bool quitRequested { get; internal set; }
         public static Vector3 mousePosition { get => Input.mousePosition; set => Input.mousePosition = value; }
@@ -57,18 +57,17 @@ namespace UnityEngine
                 if (!c.done && !(c.waitingOn is WaitForEndOfFrame) && Ready(c)) Advance(c);
             foreach (var i in invokes.Where(i => i.due <= Time.time).ToList())
             {
-                if (!i.target) { invokes.Remove(i); continue; }
-                if (i.rate > 0) i.due += i.rate; else invokes.Remove(i);
-                Call(i.target, FindMethod(i.target.GetType(), i.method, 0), null);
+                invokes.Remove(i);
+                if (i.target) Call(i.target, FindMethod(i.target.GetType(), i.method, 0), null);
             }
             foreach (var b in behaviours.ToList())
                 if (b.started && b.isActiveAndEnabled) Send(b, "LateUpdate");
             foreach (var c in coroutines.Where(c => c.waitingOn is WaitForEndOfFrame).ToList())
                 if (!c.done) Advance(c);
-            foreach (var d in pendingDestroys.Where(d => d.time <= Time.time).ToList())
+            foreach (var d in pendingDestroys.ToList())
             {
                 pendingDestroys.Remove(d);
-                DestroyNow(d.obj);
+                DestroyNow(d);
             }
             Input.EndFrame();
         }
@@ -116,8 +115,6 @@ namespace UnityEngine
                 if (g.activeInHierarchy) { Awake(mb); Enable(mb); }
             }
         }
-
-        internal static void ScheduleDestroy(Object obj, float delay) => pendingDestroys.Add((obj, Time.time + delay));
 
         internal static void DestroyNow(Object obj)
         {
@@ -179,12 +176,10 @@ namespace UnityEngine
         {
             if (nowActive)
             {
+                // An Awake may deactivate objects: those (and their children) wait for their next activation.
                 foreach (var x in Subtree(g, true))
                     foreach (var c in x.components.OfType<MonoBehaviour>().ToList())
-                    {
-                        if (!x.activeInHierarchy) break;
-                        Awake(c); Enable(c);
-                    }
+                        if (x.activeInHierarchy) { Awake(c); Enable(c); }
             }
             else
             {
@@ -233,16 +228,6 @@ namespace UnityEngine
             if (m != null) Call(target, m, null);
         }
 
-        internal static void SendMessage(GameObject g, string message, object value)
-        {
-            foreach (var c in g.components.OfType<MonoBehaviour>().ToList())
-            {
-                var m = value == null ? FindMethod(c.GetType(), message, 0) : null;
-                m ??= FindMethod(c.GetType(), message, 1);
-                if (m != null) Call(c, m, m.GetParameters().Length == 0 ? null : new[] { value });
-            }
-        }
-
         // Calls a message or Invoke; an exception is logged and the frame goes on, as in Unity.
         static void Call(Object target, MethodInfo m, object[] args)
         {
@@ -250,18 +235,13 @@ namespace UnityEngine
             try
             {
                 var result = m.Invoke(target, args);
-                if (result is IEnumerator e && target is MonoBehaviour mb) StartCoroutine(mb, e, null);
+                if (result is IEnumerator e && target is MonoBehaviour mb) StartCoroutine(mb, e);
             }
-            catch (TargetInvocationException ex) { Debug.LogException(ex.InnerException); }
+            catch (TargetInvocationException ex) { Debug.HostException(ex.InnerException); }
         }
 
-        internal static Type FindType(string name) =>
-            AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(name)).FirstOrDefault(t => t != null)
-            ?? AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => { try { return a.GetTypes(); } catch { return Type.EmptyTypes; } })
-                .FirstOrDefault(t => t.Name == name);
-
         // --- coroutines and Invoke ---
-        internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine, string methodName)
+        internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
         {
             if (routine == null) throw new NullReferenceException("routine is null");
             if (!owner.gameObject.activeInHierarchy)
@@ -269,7 +249,7 @@ namespace UnityEngine
                 Debug.LogError($"Coroutine couldn't be started because the the game object '{owner.name}' is inactive!");
                 return null;
             }
-            var c = new Coroutine { owner = owner, routine = routine, methodName = methodName };
+            var c = new Coroutine { owner = owner, routine = routine };
             c.stack.Push(routine);
             coroutines.Add(c);
             Advance(c);
@@ -302,11 +282,11 @@ namespace UnityEngine
         {
             while (!c.done)
             {
-                if (c.stack.Count == 0) { c.done = true; coroutines.Remove(c); return; }
+                if (c.stack.Count == 0) { Finish(c); return; }
                 var top = c.stack.Peek();
                 bool more;
                 try { more = top.MoveNext(); }
-                catch (Exception e) { Debug.LogException(e); c.done = true; coroutines.Remove(c); return; }
+                catch (Exception e) { Debug.HostException(e); Finish(c); return; }
                 if (!more) { c.stack.Pop(); continue; }
                 if (top.Current is IEnumerator nested) { c.stack.Push(nested); continue; }
                 c.waitingOn = top.Current;
@@ -325,11 +305,19 @@ namespace UnityEngine
             return op;
         }
 
-        internal static void AddInvoke(MonoBehaviour target, string method, float time, float rate) =>
-            invokes.Add(new Invocation { target = target, method = method, due = Time.time + time, rate = rate });
+        // A coroutine waiting on this one goes on at once, as in Unity.
+        static void Finish(Coroutine c)
+        {
+            c.done = true;
+            coroutines.Remove(c);
+            foreach (var w in coroutines.Where(w => w.waitingOn == c && w.yieldFrame < Time.frameCount).ToList()) Advance(w);
+        }
+
+        internal static void AddInvoke(MonoBehaviour target, string method, float time) =>
+            invokes.Add(new Invocation { target = target, method = method, due = Time.time + time });
 
         // --- Instantiate ---
-        internal static Object Clone(Object original, Transform parent, bool instantiateInWorldSpace, Vector3? position = null, Quaternion? rotation = null)
+        internal static Object Clone(Object original, Transform parent, bool instantiateInWorldSpace)
         {
             if (!original) throw new ArgumentException("The Object you want to instantiate is null.");
             if (original is ScriptableObject so)
@@ -356,16 +344,15 @@ namespace UnityEngine
                 if (pair.Key is Component c && !(c is Transform)) SerializedData.Copy(c, pair.Value, map);
             root.name = source.name + "(Clone)";
             var t = root.transform;
-            if (instantiateInWorldSpace || position.HasValue) { t.position = source.transform.position; t.rotation = source.transform.rotation; t.localScale = source.transform.lossyScale; }
-            if (parent != null) t.SetParent(parent, instantiateInWorldSpace || position.HasValue);
-            if (position.HasValue) { t.position = position.Value; t.rotation = rotation.Value; }
+            if (instantiateInWorldSpace) { t.position = source.transform.position; t.rotation = source.transform.rotation; t.localScale = source.transform.lossyScale; }
+            if (parent != null) t.SetParent(parent, instantiateInWorldSpace);
             root.SetActive(source.active);
             return map[original];
         }
 
         static GameObject CloneTree(GameObject source, Dictionary<Object, Object> map)
         {
-            var g = new GameObject(source.name) { active = false, tag = source.tag, layer = source.layer };
+            var g = new GameObject(source.name) { active = false, tag = source.tag };
             map[source] = g;
             if (source.transform is RectTransform srt)
             {
