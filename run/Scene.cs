@@ -440,15 +440,16 @@ public static class Scene
         view.optionsBackButton = Button("optionsBackButton", options.transform, "Back", view, nameof(SettingsView.OnClickOptionsBackButton));
     }
 
-    // The story title page, faded in by its "start" animation and out by "end" after Continue.
+    // The story title page: faded in by its "start" animation, it holds for a few seconds and
+    // fades out by "end", which Continue plays at once.
     static StoryIntroScreen TitlePage(Transform parent)
     {
         var go = UI("Story title page", parent);
         go.AddComponent<CanvasGroup>();
         Covers.Add(go);
         var page = go.AddComponent<StoryIntroScreen>();
-        Fade(go, "start", 0, 1);
-        Fade(go, "end", 1, 0);
+        Fade(go, "start", 0, 1).playEventOnComplete = "end";
+        Fade(go, "end", 1, 0).animDelay = 3;
         page.bkg = UI("bkg", go.transform).AddComponent<Image>();
         page.img = UI("img", go.transform).AddComponent<Image>();
         page.title = Text("title", go.transform, "");
@@ -458,7 +459,7 @@ public static class Scene
         return page;
     }
 
-    static void Fade(GameObject go, string id, float from, float to)
+    static RTAnimator Fade(GameObject go, string id, float from, float to)
     {
         var anim = go.AddComponent<RTAnimator>();
         anim.id = id;
@@ -466,6 +467,7 @@ public static class Scene
         anim.useGroupAlpha = true;
         anim.initialGroupAlpha = from;
         anim.targetGroupAlpha = to;
+        return anim;
     }
 
     // ---------------------------------------------------------------- globe
