@@ -9,10 +9,12 @@ public class StartTests
 	[Fact]
 	public void NewGameShowsTheSampleStoryAndAChoiceGoesOn()
 	{
-		var saves = Path.Combine(Path.GetTempPath(), "start-tests-" + Guid.NewGuid().ToString("N"));
+		var saves = Directory.CreateTempSubdirectory("start").FullName;
 		Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", saves);
 		UnityHost.Reset();
 		Scene.Build();
+		// A fresh run of the program: nothing left in the save buffer by an earlier test.
+		for (var e = PlayerSaveManager.DeleteAll(); e.MoveNext();) { }
 		Host.Settle();
 		Assert.Contains("[1] New game", Host.Screen());
 
@@ -26,5 +28,6 @@ public class StartTests
 		Assert.True(Host.Click("Wander through the market"));
 		Host.Settle();
 		Assert.Contains("\"Sawasdee kha! Mango, very sweet!\"", Host.Screen());
+		Directory.Delete(saves, true);
 	}
 }
