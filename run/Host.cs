@@ -61,15 +61,20 @@ public static class Host
         }
     }
 
-    /// Steps frames until the screen has not changed for Quiet seconds (or the game quits).
+    /// Steps frames until the screen has not changed for Quiet seconds, or until new choices or a
+    /// new chevron can be clicked and have stayed so for half a second (the game waits for the
+    /// player there, or, while travelling, would go on without them).
     public static void Settle(float quiet = Quiet)
     {
         var last = Screen();
-        float still = 0, total = 0;
+        var before = Choices();
+        var choices = before;
+        float still = 0, choicesStill = 0, total = 0;
         while (still < quiet && total < MaxSettle && !UnityHost.quitRequested)
         {
             UnityHost.Step(3);
             still += 3 * UnityHost.FrameTime;
+            choicesStill += 3 * UnityHost.FrameTime;
             total += 3 * UnityHost.FrameTime;
             var now = Screen();
             if (now != last)
@@ -77,7 +82,21 @@ public static class Host
                 still = 0;
                 last = now;
             }
+            var nowChoices = Choices();
+            if (!nowChoices.SequenceEqual(choices))
+            {
+                choicesStill = 0;
+                choices = nowChoices;
+            }
+            else if (choicesStill >= .5f && choices.Except(before).Any())
+                break;
         }
+    }
+
+    // The clickable story choices and chevrons, each as its object and label.
+    static List<string> Choices()
+    {
+        return Buttons().Where(b => b.GetComponent<StoryElementView>() != null).Select(b => b.GetInstanceID() + " " + Label(b)).ToList();
     }
 
     /// A key held for one frame; as Unity's default input settings have it, Return, keypad Enter

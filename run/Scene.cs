@@ -449,7 +449,7 @@ public static class Scene
         Covers.Add(go);
         var page = go.AddComponent<StoryIntroScreen>();
         Fade(go, "start", 0, 1).playEventOnComplete = "end";
-        Fade(go, "end", 1, 0).animDelay = 3;
+        Fade(go, "end", 1, 0).animDelay = 2;
         page.bkg = UI("bkg", go.transform).AddComponent<Image>();
         page.img = UI("img", go.transform).AddComponent<Image>();
         page.title = Text("title", go.transform, "");
