@@ -795,6 +795,7 @@ public class ChoiceView : StoryElementView, IPointerEnterHandler, IPointerExitHa
 				{
 					costWidget_stress.SetText("±");
 					costWidget_stress.Show();
+					stressEvent = eventName;
 				}
 			}
 			else if ( key.Equals(ChoiceTags.HIDDENENERGY) || key.Equals(ChoiceTags.HIDDENFATIGUE) )

@@ -445,6 +445,8 @@ public class GameState : MainState
     }
 
     void HideSpecialButtons() {
+        specialButton_mapZoomIn.SetActive(false);
+        specialButton_mapZoomOut.SetActive(false);
     }
 
     public void OnSpecialButtonPressed() {

@@ -73,7 +73,7 @@ $EMPTY$
 MARGIN: Hungry
 >>> set heard_tip
 * [Buy mango sticky rice @story:price=60!lunch:minutes=20:hiddenenergy=10] -> eat
-* [Just look around @story:hiddenhours=1:hiddenstress=5:hiddenminutes=10] -> look
+* [Just look around @story:hiddenhours=1:hiddenstress=25!browse:hiddenminutes=10] -> look
 
 = eat
 You point at the mangoes and the vendor starts cutting.
@@ -93,6 +93,7 @@ You drift between the stalls without buying anything. ^"Restless"
 >>> open notes
 You jot a few lines in your notebook.
 >>> wait for click
+>>> !browse
 ~ cmd("audio ui=page")
 >>> wait 0.5 \->hub
 -> DONE

@@ -1,0 +1,43 @@
+// Job 4, costs and the traveller's state: a choice shows its cost badges (while Settings.showCosts),
+// its costs change the clock and the traveller at once or when their `>>> !event` comes, and a change
+// of mood is told in the story.
+using UnityEngine;
+using Xunit;
+
+[Collection("Unity")]
+public class Job04CostsTests
+{
+    [Fact]
+    public void CostsShowAndApplyAtOnceOrAtTheirEvent()
+    {
+        Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", Directory.CreateTempSubdirectory("job04").FullName);
+        UnityHost.Reset();
+        Scene.Build();
+        Host.Settle();
+        Host.Click("New game");
+        Host.Settle();
+        Host.Click("Continue");
+        Host.Settle();
+        var screen = Host.Screen();
+        Assert.Contains("] Buy a bus ticket north €\u200A120 +1 hrs\n", screen);
+        Assert.Contains("€\u200A500 in your pocket at 7:30 a.m.", screen);
+
+        Settings.Instance.showCosts = false;
+        Assert.True(Host.Click("Wander through the market"));
+        Host.Settle();
+        screen = Host.Screen();
+        Assert.Contains("] Just look around\n", screen);
+        Assert.Contains("Cheerful\n8:30 AM\n", screen);
+
+        // hiddenstress=25!browse waits for `>>> !browse`, after the notebook and the chevron.
+        Assert.True(Host.Click("Just look around"));
+        Host.Settle();
+        Assert.Contains("Cheerful\n8:40 AM\n", Host.Screen());
+        Assert.True(Host.Click("Close the notebook"));
+        Assert.True(Host.Click("Chevron"));
+        Host.Settle();
+        screen = Host.Screen();
+        Assert.Contains("(Cheerful → Energetic)", screen);
+        Assert.Contains("Energetic\n8:40 AM\n", screen);
+    }
+}

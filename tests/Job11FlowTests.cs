@@ -1,0 +1,50 @@
+// Job 11, story flow commands in the sample story: a special button diverts and goes away, `divert`
+// returns to the hub, `set` counts a visit, `open` shows the notebook panel whose DivertButton sets a
+// variable and closes it, and `wait 0.5 \->hub` diverts after its wait.
+using UnityEngine;
+using Xunit;
+
+[Collection("Unity")]
+public class Job11FlowTests
+{
+    [Fact]
+    public void FlowCommandsDivertOpenAndSet()
+    {
+        Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", Directory.CreateTempSubdirectory("job11").FullName);
+        UnityHost.Reset();
+        Scene.Build();
+        Host.Settle();
+        Host.Click("New game");
+        Host.Settle();
+        Host.Click("Continue");
+        Host.Settle();
+        Assert.True(Host.Click("Ask the guesthouse owner"));
+        Host.Settle();
+        Assert.True(Host.Click("Zoom out"));
+        Host.Settle();
+        var screen = Host.Screen();
+        Assert.Contains("From high above", screen);
+        Assert.DoesNotContain("Zoom out", screen);
+
+        Assert.True(Host.Click("Thank her"));
+        Host.Settle();
+        Assert.Contains("You fold the map and thank her.\n€\u200A500 in your pocket at 7:45 a.m.\n", Host.Screen());
+
+        Assert.True(Host.Click("Wander through the market"));
+        Host.Settle();
+        Assert.True(Host.Click("Buy mango sticky rice"));
+        Host.Settle();
+        Assert.True(Host.Click("Chevron"));
+        Host.Settle();
+        Assert.Contains("Notebook\n", Host.Screen());
+        Assert.True(Host.Click("Close the notebook"));
+        Assert.True(Host.Click("Chevron"));
+        Host.Settle();
+        screen = Host.Screen();
+        Assert.DoesNotContain("Notebook\n", screen);
+        Assert.Contains("] Buy a bus ticket north", screen);
+        var story = Main.Instance.gameState.story;
+        Assert.Equal("market", story.variablesState["notebookPage"]);
+        Assert.Equal(1, story.state.VisitCountAtPathString("heard_tip"));
+    }
+}
