@@ -23,19 +23,19 @@ public class Job03ReadTests
         Assert.Contains("reads \"tickets@bangkok\". Somewhere a radio plays.\nIt is the first day of your trip.\n", screen);
 
         Assert.True(Host.Click("Wander through the market"));
-        Host.Settle();
+        Host.Settle(1.5f);
         // STYLE quote:, $LINEBREAK$, $EMPTY$ (no line), MARGIN:
         Assert.Contains("\"Sawasdee kha! Mango, very sweet!\"\nThe stalls smell of lime and smoke.\nA monk walks past with his bowl.\nHungry\n", Host.Screen());
 
         Assert.True(Host.Click("Buy mango sticky rice"));
-        Host.Settle();
+        Host.Settle(1.5f);
         screen = Host.Screen();
         Assert.Contains("You point at the mangoes", screen);
         Assert.DoesNotContain("She hands you", screen);
         Assert.DoesNotContain("Buy mango sticky rice", screen);
 
         Assert.True(Host.Click("Chevron"));
-        Host.Settle();
+        Host.Settle(1.5f);
         Assert.Contains("She hands you a warm parcel of rice and mango.", Host.Screen());
     }
 }

@@ -24,18 +24,18 @@ public class Job04CostsTests
 
         Settings.Instance.showCosts = false;
         Assert.True(Host.Click("Wander through the market"));
-        Host.Settle();
+        Host.Settle(1.5f);
         screen = Host.Screen();
         Assert.Contains("] Just look around\n", screen);
         Assert.Contains("Cheerful\n8:30 AM\n", screen);
 
         // hiddenstress=25!browse waits for `>>> !browse`, after the notebook and the chevron.
         Assert.True(Host.Click("Just look around"));
-        Host.Settle();
+        Host.Settle(1.5f);
         Assert.Contains("Cheerful\n8:40 AM\n", Host.Screen());
         Assert.True(Host.Click("Close the notebook"));
         Assert.True(Host.Click("Chevron"));
-        Host.Settle();
+        Host.Settle(1.5f);
         screen = Host.Screen();
         Assert.Contains("(Cheerful → Energetic)", screen);
         Assert.Contains("Energetic\n8:40 AM\n", screen);

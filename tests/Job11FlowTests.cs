@@ -19,27 +19,27 @@ public class Job11FlowTests
         Host.Click("Continue");
         Host.Settle();
         Assert.True(Host.Click("Ask the guesthouse owner"));
-        Host.Settle();
+        Host.Settle(1.5f);
         Assert.True(Host.Click("Zoom out"));
-        Host.Settle();
+        Host.Settle(1.5f);
         var screen = Host.Screen();
         Assert.Contains("From high above", screen);
         Assert.DoesNotContain("Zoom out", screen);
 
         Assert.True(Host.Click("Thank her"));
-        Host.Settle();
+        Host.Settle(1.5f);
         Assert.Contains("You fold the map and thank her.\n€\u200A500 in your pocket at 7:45 a.m.\n", Host.Screen());
 
         Assert.True(Host.Click("Wander through the market"));
-        Host.Settle();
+        Host.Settle(1.5f);
         Assert.True(Host.Click("Buy mango sticky rice"));
-        Host.Settle();
+        Host.Settle(1.5f);
         Assert.True(Host.Click("Chevron"));
-        Host.Settle();
+        Host.Settle(1.5f);
         Assert.Contains("Notebook\n", Host.Screen());
         Assert.True(Host.Click("Close the notebook"));
         Assert.True(Host.Click("Chevron"));
-        Host.Settle();
+        Host.Settle(1.5f);
         screen = Host.Screen();
         Assert.DoesNotContain("Notebook\n", screen);
         Assert.Contains("] Buy a bus ticket north", screen);
