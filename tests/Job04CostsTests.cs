@@ -1,6 +1,6 @@
 // Job 4, costs and the traveller's state: a choice shows its cost badges (while Settings.showCosts),
 // its costs change the clock and the traveller at once or when their `>>> !event` comes, and a change
-// of mood is told in the story.
+// of mood is told in the story; the clock shows the time or the part of the day.
 using UnityEngine;
 using Xunit;
 
@@ -39,5 +39,16 @@ public class Job04CostsTests
         screen = Host.Screen();
         Assert.Contains("(Cheerful → Energetic)", screen);
         Assert.Contains("Energetic\n8:40 AM\n", screen);
+
+        // Without the exact time, the clock names the part of the day from the story's schedule.
+        try
+        {
+            for (var run = Main.Instance.gameState.ParseAndRunCommand("ui \"time-schedule=5:Dawn,9:Morning\" exacttime=0"); run.MoveNext();) { }
+            Assert.Contains("Energetic\nDawn\n", Host.Screen());
+        }
+        finally
+        {
+            TimeDisplay.showExactTime = true;
+        }
     }
 }
