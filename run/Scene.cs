@@ -18,7 +18,7 @@ using WPM;
 public static class Scene
 {
     /// The story layouts; each has its choice pools `<id>_<kind>Choice`.
-    public static readonly string[] Layouts = { "story", "travel" };
+    public static readonly string[] Layouts = { "story", "travel", "meta" };
     static readonly string[] ChoiceKinds = { "Debug", "Icon", "Small", "Standard", "SmallIcon" };
 
     // The colour names of the palettes (Resources/Palettes) that ApplyPalette components ask for.
@@ -256,6 +256,11 @@ public static class Scene
         game.packingPanel.backpackHeader = Header("backpackHeader", packing.transform);
         game.packingPanel.buttons = UI("buttons", packing.transform).AddComponent<HorizontalLayoutGroup>();
         game.packingPanel.buttonsCanvasGroup = game.packingPanel.buttons.gameObject.AddComponent<CanvasGroup>();
+        foreach (var group in new[] { game.packingPanel.backpackCanvasGroup, game.packingPanel.buttonsCanvasGroup })
+        {
+            Fade(group.gameObject, "show", 0, 1);
+            Fade(group.gameObject, "hide", 1, 0);
+        }
         game.packingPanel.smallInventoryButton = InventoryButton("Inventory button", root.transform, "Inventory");
         Listen(game.packingPanel.smallInventoryButton.gameObject, game.packingPanel, nameof(PackingPanel.OnInventoryButtonPressed));
         game.packingPanel.exitButton = InventoryButton("Exit button", packing.transform, "Done");
@@ -325,6 +330,14 @@ public static class Scene
         var close = UI("Close", notes.transform, typeof(Image)).AddComponent<DivertButton>();
         close.VariableAssignments = "notebookPage=market";
         Label(close.gameObject, "Close the notebook");
+
+        // The sound banks of the city and of the road (`>>> audio switch=`), sharing the common bank.
+        var banks = Root("Sound banks").AddComponent<SoundBankSwitcher>();
+        banks.options = new[] { ("city", "SoundBank_City"), ("travel", "SoundBank_Travel") }.Select(o => {
+            var loader = UI(o.Item1, banks.transform).AddComponent<FMODUnity.StudioBankLoader>();
+            loader.Banks = new List<string> { "SoundBank_Common", o.Item2 };
+            return new SoundBankParams { name = o.Item1, studioBankLoader = loader };
+        }).ToArray();
     }
 
     // One story layout: its canvas group with the scrolling story column and backgrounds.

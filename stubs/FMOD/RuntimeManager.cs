@@ -29,6 +29,9 @@ namespace FMODUnity
             else banks.Remove(bankName);
         }
 
+        /// A new start of the program: no banks loaded, buses as new (UnityHost.Reset).
+        internal static void Clear() { banks.Clear(); buses.Clear(); }
+
         /// Loads finish as soon as they are asked for.
         public static void WaitForAllLoads() { }
 

@@ -80,6 +80,7 @@ namespace UnityEngine
             Time.time = Time.deltaTime = Time.unscaledTime = Time.unscaledDeltaTime = 0; Time.timeScale = 1; Time.frameCount = 0;
             Input.Clear();
             Resources.Clear();
+            FMODUnity.RuntimeManager.Clear();
             Debug.unityLogger.logEnabled = true;
             SceneManagement.SceneManager.Clear();
             quitRequested = false;

@@ -47,6 +47,7 @@ EXTERNAL lastRemoved()
 >>> playerlocation 13.7563,100.5018 Bangkok
 >>> centermap preset bangkok
 >>> audio music=sample_theme
+>>> audio switch=city
 HEADER: Bangkok, early morning
 The city is already awake when you step out of the guesthouse. ^"Curious"
 A sign above a travel agency reads "tickets$AT$bangkok".$VBREAK$ Somewhere a radio plays.
@@ -159,6 +160,7 @@ Wat Phra Si Sanphet
 >>> ui allowexacttime=1
 >>> ui exacttime=1
 >>> ui "time-schedule=5:Dawn,9:Morning,12:Noon,17:Afternoon,19:Evening,22:Night"
+>>> packing bag=backpack
 >>> inventory list clear
 >>> inventory backpack clear
 >>> inventory category clothes "Clothes"
@@ -169,7 +171,6 @@ Wat Phra Si Sanphet
 >>> inventory item camera "Camera" 2
 >>> inventory item guidebook "Guidebook" 4 extra
 >>> inventory take shirt
->>> packing bag=backpack
 >>> packing bag-available=suitcase
 >>> packing bag-divert=suitcase,pack_suitcase
 >>> packing "bag-header=MY BACKPACK" "single-header=I COULD TAKE..."
