@@ -68,7 +68,7 @@ public static class Scene
         var game = Game(uiCamera, worldCamera);
         Hud(Share(Root("Player").AddComponent<Player>()), game);
         StoryScene(game);
-        Share(Root("StoryPackChooser").AddComponent<StoryPackChooser>());
+        PackChooser();
         Share(Root("KeyboardNavigationManager").AddComponent<KeyboardNavigationManager>());
         Share(Root("WanderlustDebugParadise").AddComponent<WanderlustDebugParadise>());
 
@@ -187,6 +187,13 @@ public static class Scene
         intro.continueStoryInfo = UI("Continue info", cont.transform);
         intro.continueStoryText = Text("Text", intro.continueStoryInfo.transform, "");
         intro.newGame_newStoriesInfo = Text("New stories info", screen, "").gameObject;
+        // The stamps the stories unlock (`>>> ui unlock-stamp=`), each shown once unlocked.
+        foreach (var (id, place) in new[] { ("ayutthaya", "Ayutthaya"), ("chiangmai", "Chiang Mai") })
+        {
+            var stamp = UI("Stamp " + id, screen, typeof(Image)).AddComponent<Stamp>();
+            stamp.stampId = id;
+            Text("Text", stamp.transform, place + " stamp");
+        }
 
         intro.bottomButtons = UI("Bottom buttons", screen).AddComponent<CanvasGroup>();
         var bottom = intro.bottomButtons.transform;
@@ -218,6 +225,17 @@ public static class Scene
         end.storyCredits = Text("storyCredits", content, "");
         var restart = UI("Restart", content).AddComponent<EndRestartButton>();
         Button("Button", restart.transform, "Restart", restart, nameof(EndRestartButton.OnClickRestartButton));
+    }
+
+    // The story pack chooser: the pack list, the chosen pack's title and text, and its Start button.
+    static void PackChooser()
+    {
+        var chooser = Share(Root("StoryPackChooser").AddComponent<StoryPackChooser>());
+        chooser.gameObject.AddComponent<CanvasGroup>();
+        chooser.packs = UI("packs", chooser.transform).AddComponent<VerticalLayoutGroup>();
+        chooser.startButton = Button("startButton", chooser.transform, "Start", chooser, nameof(StoryPackChooser.StartPack));
+        chooser.startButton.gameObject.AddComponent<CanvasGroup>();
+        Fade(chooser.startButton.gameObject, "show", 0, 1);
     }
 
     // ---------------------------------------------------------------- Game

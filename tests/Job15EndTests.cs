@@ -1,0 +1,46 @@
+// The end (JOBS 15): the sample story's END-STORY ends a single story of its pack: the end screen,
+// then Restart plays the pack's first story again, which now knows it was completed and unlocked the
+// next one and loads it; that one's END-GAME ends the whole game and Restart goes back to the title,
+// where the stamp the first story unlocked is shown.
+using UnityEngine;
+using Xunit;
+
+[Collection("Unity")]
+public class Job15EndTests
+{
+	[Fact]
+	public void EndStoryGoesOnToTheNextStoryAndEndGameBackToTheTitle()
+	{
+		Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", Directory.CreateTempSubdirectory("job15").FullName);
+		UnityHost.Reset();
+		Scene.Build();
+		Host.Settle();
+		foreach (var button in new[] { "New game", "Continue", "Buy a bus ticket north", "Done packing", "Chevron", "Chevron" })
+		{
+			Assert.True(Host.Click(button), button);
+			Host.Settle(1);
+		}
+		Host.Settle();
+		var screen = Host.Screen();
+		Assert.Contains("A Morning in Bangkok\nYou reached the old capital.", screen);
+
+		Assert.True(Host.Click("Restart"));
+		Host.Settle();
+		Assert.Contains("Back in Bangkok\nA letter waits for you at the guesthouse.\nIt is postmarked Chiang Mai.", Host.Screen());
+
+		foreach (var button in new[] { "Open the letter", "Continue", "Stay in the old town", "Chevron" })
+		{
+			Assert.True(Host.Click(button), button);
+			Host.Settle(1);
+		}
+		Host.Settle();
+		Assert.Contains("The Hills of the North\nYour journey ends in the mountains of the north.", Host.Screen());
+
+		Assert.True(Host.Click("Restart"));
+		Host.Settle();
+		screen = Host.Screen();
+		Assert.Contains("Ayutthaya stamp", screen);
+		Assert.DoesNotContain("Chiang Mai stamp", screen);
+		Assert.Contains("[1] Continue The Hills of the North", screen);
+	}
+}
