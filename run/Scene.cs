@@ -191,6 +191,13 @@ public static class Scene
         intro.continueStoryInfo = UI("Continue info", cont.transform);
         intro.continueStoryText = Text("Text", intro.continueStoryInfo.transform, "");
         intro.newGame_newStoriesInfo = Text("New stories info", screen, "").gameObject;
+        // The stamps the stories unlock (`>>> ui unlock-stamp=`), each shown once unlocked.
+        foreach (var (id, place) in new[] { ("ayutthaya", "Ayutthaya"), ("chiangmai", "Chiang Mai") })
+        {
+            var stamp = UI("Stamp " + id, screen, typeof(Image)).AddComponent<Stamp>();
+            stamp.stampId = id;
+            Text("Text", stamp.transform, place + " stamp");
+        }
 
         intro.bottomButtons = UI("Bottom buttons", screen).AddComponent<CanvasGroup>();
         var bottom = intro.bottomButtons.transform;
