@@ -70,7 +70,7 @@ public static class Scene
         StoryScene(game);
         Share(Root("StoryPackChooser").AddComponent<StoryPackChooser>());
         Share(Root("KeyboardNavigationManager").AddComponent<KeyboardNavigationManager>());
-        Share(Root("WanderlustDebugParadise").AddComponent<WanderlustDebugParadise>());
+        DebugPanels(Share(Root("WanderlustDebugParadise").AddComponent<WanderlustDebugParadise>()));
 
         PrefabObjects(prefabs);
         Pools(pools);
@@ -415,6 +415,25 @@ public static class Scene
         anim.useGroupAlpha = true;
         anim.initialGroupAlpha = from;
         anim.targetGroupAlpha = to;
+    }
+
+    // The debug overlay: the switcher strip its tiles go in, and the viewer each panel fills
+    // (name, filter field, list), with the prefabs of its rows, buttons and tiles; and the debug
+    // widgets' button that opens the actions panel.
+    static void DebugPanels(WanderlustDebugParadise debug)
+    {
+        debug.Prefab_VarElement = UI("Var element", store).AddComponent<Text>();
+        debug.Prefab_ButtonElement = UI("Button element", store, typeof(Image)).AddComponent<Button>();
+        UI("Text", debug.Prefab_ButtonElement.transform).AddComponent<Text>();
+        debug.Prefab_switcherTile = UI("Switcher tile", store, typeof(Image), typeof(Button));
+        UI("Text", debug.Prefab_switcherTile.transform).AddComponent<Text>();
+        UI("Switcher", debug.transform, typeof(HorizontalLayoutGroup));
+        var viewer = UI("Universal Viewer", debug.transform);
+        UI("Name", viewer.transform).AddComponent<Text>();
+        UI("Filter", viewer.transform, typeof(Image)).AddComponent<InputField>();
+        UI("List", UI("Viewport", UI("Scroll View", viewer.transform).transform).transform, typeof(VerticalLayoutGroup));
+        var widgets = Root("Debug widgets").AddComponent<ToggleDebugWidgets>();
+        Button("Debug", widgets.transform, "Debug", widgets, nameof(ToggleDebugWidgets.ToggleDebugButtons));
     }
 
     // ---------------------------------------------------------------- globe

@@ -66,7 +66,7 @@ public class WanderlustDebugParadise : MonoSingleton<WanderlustDebugParadise>
         universalViewer = transform.Find("Universal Viewer");
         universalViewer.gameObject.SetActive(false);
 
-        inputField = universalViewer.GetComponentInChildren<InputField>();
+        inputField = universalViewer.GetComponentInChildren<InputField>(true);
     }
 
     void AddSwitcherTile(string name, Type component)
@@ -92,7 +92,7 @@ public class WanderlustDebugParadise : MonoSingleton<WanderlustDebugParadise>
         if (enabledTile == tile)
             enabledTile = -1;
 
-        Destroy(universalViewer.GetComponentInChildren<DebugPanel>());
+        Destroy(universalViewer.GetComponentInChildren<DebugPanel>(true));
         switcher.gameObject.SetActive(false);
 
         if (WanderlustPlatform.keyboardControl)
@@ -120,7 +120,7 @@ public class WanderlustDebugParadise : MonoSingleton<WanderlustDebugParadise>
             return;
         if (enabledTile >= 0)
             DisableTile(enabledTile);
-        switcherTiles[tile].GetComponentInChildren<Text>().text = "[" + switcherTileNames[tile] + "]";
+        switcherTiles[tile].GetComponentInChildren<Text>(true).text = "[" + switcherTileNames[tile] + "]";
         universalViewer.gameObject.SetActive(true);
         universalViewer.gameObject.AddComponent(switcherComponents[tile]);
         enabledTile = tile;
