@@ -1,0 +1,35 @@
+// Debug tools (JOBS 18), enabled the way the code allows: the cheats key in settings.json. Z and X
+// open the player and ink variable panels (one at a time), S exports the save, 2 doubles the time scale.
+using UnityEngine;
+using Xunit;
+
+[Collection("Unity")]
+public class Job18DebugTests
+{
+	[Fact]
+	public void HotkeysOpenPanelsExportTheSaveAndScaleTime()
+	{
+		var data = Path.Combine(Path.GetTempPath(), "job18-" + Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(Path.Combine(data, "Saves"));
+		File.WriteAllText(Path.Combine(data, "Saves", "settings.json"),
+			"{\"keyName\": \"settings\", \"values\": [{\"key\": \"WANDERLUST-CHEATS-ENABLED\", \"value\": \"1\"}]}");
+		Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", data);
+		UnityHost.Reset();
+		Scene.Build();
+		Host.Settle(1);
+
+		Host.Press(KeyCode.Z);
+		UnityHost.Step(2);
+		Assert.Contains("money = 0", Host.Screen());
+		Assert.Contains("[Player]", Host.Screen());
+		Host.Press(KeyCode.X);
+		UnityHost.Step(2);
+		Assert.Contains("[Ink variables]", Host.Screen());
+		Assert.DoesNotContain("money = ", Host.Screen());
+
+		Host.Press(KeyCode.S);
+		Assert.Single(Directory.GetFiles(Path.Combine(data, "Saves"), "Wanderlust_*.json"));
+		Host.Press(KeyCode.Alpha2);
+		Assert.Equal(2, Time.timeScale);
+	}
+}
