@@ -73,7 +73,7 @@ public static class Scene
         StoryScene(game);
         PackChooser(Share(Root("StoryPackChooser").AddComponent<StoryPackChooser>()));
         Share(Root("KeyboardNavigationManager").AddComponent<KeyboardNavigationManager>());
-        DebugTools(Share(Root("WanderlustDebugParadise").AddComponent<WanderlustDebugParadise>()));
+        DebugPanels(Share(Root("WanderlustDebugParadise").AddComponent<WanderlustDebugParadise>()));
 
         PrefabObjects(prefabs);
         Pools(pools);
@@ -325,21 +325,6 @@ public static class Scene
         Fade(chooser.startButton.gameObject, "show", 0, 1);
     }
 
-    // The debug panels' switcher and viewer, and the prefabs they clone.
-    static void DebugTools(WanderlustDebugParadise debug)
-    {
-        UI("Switcher", debug.transform, typeof(HorizontalLayoutGroup));
-        var viewer = UI("Universal Viewer", debug.transform);
-        UI("Name", viewer.transform).AddComponent<Text>();
-        UI("Filter", viewer.transform).AddComponent<InputField>();
-        UI("List", UI("Viewport", UI("Scroll View", viewer.transform).transform).transform, typeof(VerticalLayoutGroup));
-        debug.Prefab_VarElement = UI("Variable", store).AddComponent<Text>();
-        debug.Prefab_ButtonElement = UI("Action", store, typeof(Image)).AddComponent<Button>();
-        UI("Text", debug.Prefab_ButtonElement.transform).AddComponent<Text>();
-        debug.Prefab_switcherTile = UI("Tile", store, typeof(Image), typeof(Button));
-        UI("Text", debug.Prefab_switcherTile.transform).AddComponent<Text>();
-    }
-
     // The traveller's HUD in the travel layout, shown by the "travel" snapshot.
     static void Hud(Player player, GameState game)
     {
@@ -488,6 +473,25 @@ public static class Scene
         anim.initialGroupAlpha = from;
         anim.targetGroupAlpha = to;
         return anim;
+    }
+
+    // The debug overlay: the switcher strip its tiles go in, and the viewer each panel fills
+    // (name, filter field, list), with the prefabs of its rows, buttons and tiles; and the debug
+    // widgets' button that opens the actions panel.
+    static void DebugPanels(WanderlustDebugParadise debug)
+    {
+        debug.Prefab_VarElement = UI("Var element", store).AddComponent<Text>();
+        debug.Prefab_ButtonElement = UI("Button element", store, typeof(Image)).AddComponent<Button>();
+        UI("Text", debug.Prefab_ButtonElement.transform).AddComponent<Text>();
+        debug.Prefab_switcherTile = UI("Switcher tile", store, typeof(Image), typeof(Button));
+        UI("Text", debug.Prefab_switcherTile.transform).AddComponent<Text>();
+        UI("Switcher", debug.transform, typeof(HorizontalLayoutGroup));
+        var viewer = UI("Universal Viewer", debug.transform);
+        UI("Name", viewer.transform).AddComponent<Text>();
+        UI("Filter", viewer.transform, typeof(Image)).AddComponent<InputField>();
+        UI("List", UI("Viewport", UI("Scroll View", viewer.transform).transform).transform, typeof(VerticalLayoutGroup));
+        var widgets = Root("Debug widgets").AddComponent<ToggleDebugWidgets>();
+        Button("Debug", widgets.transform, "Debug", widgets, nameof(ToggleDebugWidgets.ToggleDebugButtons));
     }
 
     // ---------------------------------------------------------------- globe

@@ -66,7 +66,7 @@ public class WanderlustDebugParadise : MonoSingleton<WanderlustDebugParadise>
         universalViewer = transform.Find("Universal Viewer");
         universalViewer.gameObject.SetActive(false);
 
-        inputField = universalViewer.GetComponentInChildren<InputField>();
+        inputField = universalViewer.GetComponentInChildren<InputField>(true);
     }
 
     void AddSwitcherTile(string name, Type component)
@@ -120,7 +120,7 @@ public class WanderlustDebugParadise : MonoSingleton<WanderlustDebugParadise>
             return;
         if (enabledTile >= 0)
             DisableTile(enabledTile);
-        switcherTiles[tile].GetComponentInChildren<Text>().text = "[" + switcherTileNames[tile] + "]";
+        switcherTiles[tile].GetComponentInChildren<Text>(true).text = "[" + switcherTileNames[tile] + "]";
         universalViewer.gameObject.SetActive(true);
         universalViewer.gameObject.AddComponent(switcherComponents[tile]);
         enabledTile = tile;
