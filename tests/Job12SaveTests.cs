@@ -1,0 +1,45 @@
+// Save and continue (JOBS 12): a trip autosaves at its travel texts; the game is left mid-trip and
+// started again on the same folder, where Continue brings back the text, the packed bag and the trip,
+// which runs on to its end; there SAVE-AND-COPY leaves a copy of the save beside it.
+using UnityEngine;
+using Xunit;
+
+[Collection("Unity")]
+public class Job12SaveTests
+{
+	[Fact]
+	public void ContinueMidTripRestoresTheStoryAndTheTripRunsOn()
+	{
+		var data = Directory.CreateTempSubdirectory("job12").FullName;
+		Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", data);
+		UnityHost.Reset();
+		Scene.Build();
+		Host.Settle();
+		foreach (var button in new[] { "New game", "Continue", "Buy a bus ticket north", "Camera", "Done packing" })
+		{
+			Assert.True(Host.Click(button), button);
+			Host.Settle(button == "Done packing" ? 0 : 1);
+		}
+		for (int i = 0; i < 600 && !Host.Screen().Contains("Rice fields slide past the window."); i++)
+			UnityHost.Step();
+		Assert.DoesNotContain("The bus drops you", Host.Screen());
+
+		// Quit mid-trip and start again.
+		UnityHost.Reset();
+		Scene.Build();
+		Host.Settle();
+		Assert.True(Host.Click("Continue A Morning in Bangkok"));
+		for (int i = 0; i < 300 && !Host.Screen().Contains("Rice fields"); i++)
+			UnityHost.Step();
+		var screen = Host.Screen();
+		Assert.Contains("You pack the camera.\nThe bus rattles out of the city and heads north.\nRice fields slide past the window.", screen);
+		Assert.Contains("camera", Player.Instance.playerState.backpackList);
+		Assert.NotNull(Main.Instance.gameState.GetComponent<PathMovement>());
+
+		Host.Settle();
+		Assert.Contains("The bus drops you at the edge of the old city.", Host.Screen());
+		Assert.True(Host.Click("Chevron"));
+		Host.Settle(1);
+		Assert.True(File.Exists(Path.Combine(data, "Saves", "sample-finished0.json")));
+	}
+}

@@ -1,0 +1,39 @@
+// Settings and pause (JOBS 13): the in-game settings button pauses the game and opens the pause
+// screen; an option turned off there is saved in settings.json and holds for the next choices, and
+// Resume goes on with the game.
+using UnityEngine;
+using Xunit;
+
+[Collection("Unity")]
+public class Job13SettingsTests
+{
+	[Fact]
+	public void PauseOptionsAndResume()
+	{
+		var data = Directory.CreateTempSubdirectory("job13").FullName;
+		Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", data);
+		UnityHost.Reset();
+		Scene.Build();
+		Host.Settle();
+		foreach (var button in new[] { "New game", "Continue", "Settings" })
+		{
+			Assert.True(Host.Click(button), button);
+			Host.Settle(1);
+		}
+		Assert.True(Main.Instance.paused);
+		Assert.Equal(0f, Time.timeScale);
+		Assert.Contains("A Morning in Bangkok\nby the traveller\n", Host.Screen());
+
+		foreach (var button in new[] { "Options", "Costs off", "Back", "Resume" })
+		{
+			Assert.True(Host.Click(button), button);
+			Host.Settle(1);
+		}
+		Assert.False(Main.Instance.paused);
+		Assert.Contains("\"_showCosts\",\n      \"value\": \"0\"", File.ReadAllText(Path.Combine(data, "Saves", "settings.json")));
+
+		Assert.True(Host.Click("Wander through the market"));
+		Host.Settle(1);
+		Assert.Contains("] Buy mango sticky rice\n", Host.Screen());
+	}
+}
