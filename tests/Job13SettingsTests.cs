@@ -1,6 +1,6 @@
 // Settings and pause (JOBS 13): the in-game settings button pauses the game and opens the pause
 // screen; an option turned off there is saved in settings.json and holds for the next choices, and
-// Resume goes on with the game.
+// Resume goes on with the game; Restore defaults brings the option back and saves that too.
 using UnityEngine;
 using Xunit;
 
@@ -30,10 +30,19 @@ public class Job13SettingsTests
 			Host.Settle(1);
 		}
 		Assert.False(Main.Instance.paused);
-		Assert.Contains("\"_showCosts\",\n      \"value\": \"0\"", File.ReadAllText(Path.Combine(data, "Saves", "settings.json")));
+		var saved = Path.Combine(data, "Saves", "settings.json");
+		Assert.Contains("\"_showCosts\",\n      \"value\": \"0\"", File.ReadAllText(saved));
 
 		Assert.True(Host.Click("Wander through the market"));
 		Host.Settle(1);
 		Assert.Contains("] Buy mango sticky rice\n", Host.Screen());
+
+		foreach (var button in new[] { "Settings", "Options", "Restore defaults" })
+		{
+			Assert.True(Host.Click(button), button);
+			Host.Settle(1);
+		}
+		Assert.Contains("] Costs off\n", Host.Screen());
+		Assert.Contains("\"_showCosts\",\n      \"value\": \"1\"", File.ReadAllText(saved));
 	}
 }
