@@ -15,10 +15,10 @@ public static class Fill
 {
     /// Scene objects that a field of their type refers to instead of getting a new child.
     public static readonly List<Component> Shared = new List<Component>();
-    /// Fields ("Type.field") a scene leaves empty.
+    /// Fields ("Type.field") the scene leaves empty: the code finds or sets them itself.
     public static readonly HashSet<string> Leave = new HashSet<string> {
         "StoryLayout.mapCameraVieportScaler", "StoryLayout.backgroundCanvasGroup_extra_iphone", "StoryLayout.backgroundLayout_ipad",
-        "StoryElementView.text", "MapPathLabel.mapPath",
+        "StoryElementView.text", "StoryElementView.textmp", "StoryElementView.layoutElement", "MapPathLabel.mapPath",
     };
 
     static readonly Assembly Game = typeof(Main).Assembly;

@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using TMPro;
 using UnityEditor.Events;
 using UnityEngine;
@@ -562,7 +561,7 @@ public static class Scene
         view.isHeader = header;
         view.waitForContentManagerTween = true;
         view.waitForPreviousLine = true;
-        View(view, Text("Text", go.transform, ""));
+        Text("Text", go.transform, "");
         Palette(go, ("ContentView/wetColor", header ? "header" : "text"), ("ContentView/driedColor", header ? "header" : "text dim"));
         return view;
     }
@@ -574,7 +573,6 @@ public static class Scene
         chevron.imageVariants = new[] { UI("Standard", go.transform).AddComponent<Image>(), UI("End of story", go.transform).AddComponent<Image>() };
         chevron.imageVariants[1].gameObject.SetActive(false);
         Listen(go, chevron, nameof(ChevronButtonView.OnClick));
-        View(chevron, null);
         return chevron;
     }
 
@@ -596,9 +594,7 @@ public static class Scene
     static ChoiceGroupView Group(string name, Type layoutGroup)
     {
         var go = UI(name, store, layoutGroup);
-        var group = go.AddComponent<ChoiceGroupView>();
-        Set(group, "layoutGroup", go.GetComponent(layoutGroup));
-        return group;
+        return go.AddComponent<ChoiceGroupView>();
     }
 
     // A choice button: its text, and the cost badges the choice's tags fill in.
@@ -609,7 +605,7 @@ public static class Scene
         Listen(go, view, nameof(ChoiceView.OnClick));
         Palette(go, ("Image/color", "choice"));
         var textLayout = UI("Text layout", go.transform, typeof(HorizontalLayoutGroup));
-        var text = Text("Text", textLayout.transform, "");
+        Text("Text", textLayout.transform, "");
         var costs = UI("costs", go.transform, typeof(HorizontalLayoutGroup));
         foreach (var cost in new[] { "money", "time", "stress", "energy" })
         {
@@ -618,7 +614,6 @@ public static class Scene
             Text("Text", widget.transform, "");
             widget.AddComponent<ChoiceCostWidget>();
         }
-        View(view, text);
         return view;
     }
 
@@ -734,14 +729,6 @@ public static class Scene
         UnityEventTools.AddPersistentListener(button.GetComponent<Button>().onClick, call);
     }
 
-    // The references a story element view finds on itself: its text and layout element.
-    static void View(Component view, TextMeshProUGUI text)
-    {
-        if (text != null)
-            Set(view, "textmp", text);
-        Set(view, "layoutElement", view.GetComponent<LayoutElement>());
-    }
-
     // Colours the object from the current palette: (component/member path, palette colour name).
     static void Palette(GameObject go, params (string path, string colour)[] fields)
     {
@@ -754,18 +741,5 @@ public static class Scene
     {
         Fill.Shared.Add(c);
         return c;
-    }
-
-    /// Sets a field or property by name where the type has it (for types whose members are
-    /// known only from their callers).
-    public static void Set(object o, string name, object value)
-    {
-        for (var t = o.GetType(); t != null; t = t.BaseType)
-        {
-            var f = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-            if (f != null) { f.SetValue(o, value); return; }
-            var p = t.GetProperty(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-            if (p != null && p.CanWrite) { p.SetValue(o, value); return; }
-        }
     }
 }
