@@ -1,7 +1,7 @@
 // The rules the story views carry: tweens step to their target and complete once, a curve eases
 // the fraction (or holds the values against time), the typing thread holds a line until the
 // line before it has ended, and a choice is laid out in the group its @tag names and goes on from
-// there.
+// there, and a saved game comes back with the lines read before.
 using UnityEngine;
 using Xunit;
 
@@ -78,15 +78,7 @@ public class ViewsTests
 	public void ChoiceTaggedForAMapLabelIsLaidOutThereAndGoesOn()
 	{
 		Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", Directory.CreateTempSubdirectory("views").FullName);
-		UnityHost.Reset();
-		Scene.Build();
-		Host.Settle();
-		Host.Click("New game");
-		Host.Settle();
-		Host.Click("Continue");
-		Host.Settle();
-		Assert.True(Host.Click("Ask the guesthouse owner for advice"));
-		Host.Settle();
+		Start("New game", "Continue", "Ask the guesthouse owner for advice");
 
 		var groups = Main.Instance.gameState.choiceContainerViews;
 		Assert.Equal(new[] { "Ask about Ayutthaya" }, groups["@ayutthaya"].groupView.choiceViews.Select(v => v.content));
@@ -95,6 +87,31 @@ public class ViewsTests
 		Assert.True(Host.Click("Ask about Ayutthaya"));
 		Host.Settle();
 		Assert.Contains("\"It was the capital for four hundred years,\" she says.", Host.Screen());
+	}
+
+	[Fact]
+	public void ContinuingTheSavedGameShowsTheLinesReadBefore()
+	{
+		Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", Directory.CreateTempSubdirectory("views").FullName);
+		Start("New game", "Continue", "Ask the guesthouse owner for advice");
+		Start("Continue");
+
+		var screen = Host.Screen();
+		Assert.Contains("The city is already awake when you step out of the guesthouse.", screen);
+		Assert.Single(Host.Texts(), "The owner spreads a map on the counter and traces the road north with her finger.");
+		Assert.Contains("] Thank her", screen);
+	}
+
+	// Starts the program on the scene run/ builds and clicks through.
+	static void Start(params string[] clicks)
+	{
+		UnityHost.Reset();
+		Scene.Build();
+		Host.Settle();
+		foreach (var click in clicks) {
+			Assert.True(Host.Click(click), click + "\n" + Host.Screen());
+			Host.Settle();
+		}
 	}
 
 	// Adds a line as GameState does: above the bottom buffer, laid out and typing.
