@@ -1,6 +1,6 @@
 // The rules the story views carry: tweens step to their target and complete once, a curve eases
 // the fraction (or holds the values against time), the typing thread holds a line until the
-// line before it has ended, and a choice is laid out in the group its @tag names and goes on from
+// line before it has ended, a choice is laid out in the group its @tag names and goes on from
 // there, and a saved game comes back with the lines read before.
 using UnityEngine;
 using Xunit;
