@@ -17,7 +17,7 @@ using WPM;
 public static class Scene
 {
     /// The story layouts; each has its choice pools `<id>_<kind>Choice`.
-    public static readonly string[] Layouts = { "story", "travel" };
+    public static readonly string[] Layouts = { "story", "travel", "meta" };
     static readonly string[] ChoiceKinds = { "Debug", "Icon", "Small", "Standard", "SmallIcon" };
 
     // The colour names of the palettes (Resources/Palettes) that ApplyPalette components ask for.
@@ -72,7 +72,7 @@ public static class Scene
         StoryScene(game);
         PackChooser(Share(Root("StoryPackChooser").AddComponent<StoryPackChooser>()));
         Share(Root("KeyboardNavigationManager").AddComponent<KeyboardNavigationManager>());
-        DebugTools(Share(Root("WanderlustDebugParadise").AddComponent<WanderlustDebugParadise>()));
+        DebugPanels(Share(Root("WanderlustDebugParadise").AddComponent<WanderlustDebugParadise>()));
 
         PrefabObjects(prefabs);
         Pools(pools);
@@ -190,6 +190,13 @@ public static class Scene
         intro.continueStoryInfo = UI("Continue info", cont.transform);
         intro.continueStoryText = Text("Text", intro.continueStoryInfo.transform, "");
         intro.newGame_newStoriesInfo = Text("New stories info", screen, "").gameObject;
+        // The stamps the stories unlock (`>>> ui unlock-stamp=`), each shown once unlocked.
+        foreach (var (id, place) in new[] { ("ayutthaya", "Ayutthaya"), ("chiangmai", "Chiang Mai") })
+        {
+            var stamp = UI("Stamp " + id, screen, typeof(Image)).AddComponent<Stamp>();
+            stamp.stampId = id;
+            Text("Text", stamp.transform, place + " stamp");
+        }
 
         intro.bottomButtons = UI("Bottom buttons", screen).AddComponent<CanvasGroup>();
         var bottom = intro.bottomButtons.transform;
@@ -256,6 +263,11 @@ public static class Scene
         game.packingPanel.backpackHeader = Header("backpackHeader", packing.transform);
         game.packingPanel.buttons = UI("buttons", packing.transform).AddComponent<HorizontalLayoutGroup>();
         game.packingPanel.buttonsCanvasGroup = game.packingPanel.buttons.gameObject.AddComponent<CanvasGroup>();
+        foreach (var group in new[] { game.packingPanel.backpackCanvasGroup, game.packingPanel.buttonsCanvasGroup })
+        {
+            Fade(group.gameObject, "show", 0, 1);
+            Fade(group.gameObject, "hide", 1, 0);
+        }
         game.packingPanel.smallInventoryButton = InventoryButton("Inventory button", root.transform, "Inventory");
         Listen(game.packingPanel.smallInventoryButton.gameObject, game.packingPanel, nameof(PackingPanel.OnInventoryButtonPressed));
         game.packingPanel.exitButton = InventoryButton("Exit button", packing.transform, "Done");
@@ -312,21 +324,6 @@ public static class Scene
         Fade(chooser.startButton.gameObject, "show", 0, 1);
     }
 
-    // The debug panels' switcher and viewer, and the prefabs they clone.
-    static void DebugTools(WanderlustDebugParadise debug)
-    {
-        UI("Switcher", debug.transform, typeof(HorizontalLayoutGroup));
-        var viewer = UI("Universal Viewer", debug.transform);
-        UI("Name", viewer.transform).AddComponent<Text>();
-        UI("Filter", viewer.transform).AddComponent<InputField>();
-        UI("List", UI("Viewport", UI("Scroll View", viewer.transform).transform).transform, typeof(VerticalLayoutGroup));
-        debug.Prefab_VarElement = UI("Variable", store).AddComponent<Text>();
-        debug.Prefab_ButtonElement = UI("Action", store, typeof(Image)).AddComponent<Button>();
-        UI("Text", debug.Prefab_ButtonElement.transform).AddComponent<Text>();
-        debug.Prefab_switcherTile = UI("Tile", store, typeof(Image), typeof(Button));
-        UI("Text", debug.Prefab_switcherTile.transform).AddComponent<Text>();
-    }
-
     // The traveller's HUD in the travel layout, shown by the "travel" snapshot.
     static void Hud(Player player, GameState game)
     {
@@ -368,6 +365,14 @@ public static class Scene
         var close = UI("Close", notes.transform, typeof(Image)).AddComponent<DivertButton>();
         close.VariableAssignments = "notebookPage=market";
         Label(close.gameObject, "Close the notebook");
+
+        // The sound banks of the city and of the road (`>>> audio switch=`), sharing the common bank.
+        var banks = Root("Sound banks").AddComponent<SoundBankSwitcher>();
+        banks.options = new[] { ("city", "SoundBank_City"), ("travel", "SoundBank_Travel") }.Select(o => {
+            var loader = UI(o.Item1, banks.transform).AddComponent<FMODUnity.StudioBankLoader>();
+            loader.Banks = new List<string> { "SoundBank_Common", o.Item2 };
+            return new SoundBankParams { name = o.Item1, studioBankLoader = loader };
+        }).ToArray();
     }
 
     // One story layout: its canvas group with the scrolling story column and backgrounds.
@@ -467,6 +472,25 @@ public static class Scene
         anim.initialGroupAlpha = from;
         anim.targetGroupAlpha = to;
         return anim;
+    }
+
+    // The debug overlay: the switcher strip its tiles go in, and the viewer each panel fills
+    // (name, filter field, list), with the prefabs of its rows, buttons and tiles; and the debug
+    // widgets' button that opens the actions panel.
+    static void DebugPanels(WanderlustDebugParadise debug)
+    {
+        debug.Prefab_VarElement = UI("Var element", store).AddComponent<Text>();
+        debug.Prefab_ButtonElement = UI("Button element", store, typeof(Image)).AddComponent<Button>();
+        UI("Text", debug.Prefab_ButtonElement.transform).AddComponent<Text>();
+        debug.Prefab_switcherTile = UI("Switcher tile", store, typeof(Image), typeof(Button));
+        UI("Text", debug.Prefab_switcherTile.transform).AddComponent<Text>();
+        UI("Switcher", debug.transform, typeof(HorizontalLayoutGroup));
+        var viewer = UI("Universal Viewer", debug.transform);
+        UI("Name", viewer.transform).AddComponent<Text>();
+        UI("Filter", viewer.transform, typeof(Image)).AddComponent<InputField>();
+        UI("List", UI("Viewport", UI("Scroll View", viewer.transform).transform).transform, typeof(VerticalLayoutGroup));
+        var widgets = Root("Debug widgets").AddComponent<ToggleDebugWidgets>();
+        Button("Debug", widgets.transform, "Debug", widgets, nameof(ToggleDebugWidgets.ToggleDebugButtons));
     }
 
     // ---------------------------------------------------------------- globe
