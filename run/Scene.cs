@@ -444,16 +444,15 @@ public static class Scene
         view.optionsBackButton = Button("optionsBackButton", options.transform, "Back", view, nameof(SettingsView.OnClickOptionsBackButton));
     }
 
-    // The story title page: faded in by its "start" animation, it holds for a few seconds and
-    // fades out by "end", which Continue plays at once.
+    // The story title page, faded in by its "start" animation and out by "end" after Continue.
     static StoryIntroScreen TitlePage(Transform parent)
     {
         var go = UI("Story title page", parent);
         go.AddComponent<CanvasGroup>();
         Covers.Add(go);
         var page = go.AddComponent<StoryIntroScreen>();
-        Fade(go, "start", 0, 1).playEventOnComplete = "end";
-        Fade(go, "end", 1, 0).animDelay = 2;
+        Fade(go, "start", 0, 1);
+        Fade(go, "end", 1, 0);
         page.bkg = UI("bkg", go.transform).AddComponent<Image>();
         page.img = UI("img", go.transform).AddComponent<Image>();
         page.title = Text("title", go.transform, "");

@@ -1,5 +1,5 @@
 // The start (JOBS 1-3): the host builds the scene as run/ does, the title menu comes up, New game
-// plays the sample story's title page and its first lines and choices follow; a choice goes on.
+// shows the sample story's title page, then its first lines and choices follow; a choice goes on.
 using UnityEngine;
 using Xunit;
 
@@ -19,6 +19,9 @@ public class StartTests
 		Assert.Contains("[1] New game", Host.Screen());
 
 		Assert.True(Host.Click("New game"));
+		Host.Settle();
+		Assert.Contains("A Morning\nin Bangkok", Host.Screen());
+		Assert.True(Host.Click("Continue"));
 		Host.Settle();
 		var screen = Host.Screen();
 		Assert.Contains("Bangkok, early morning", screen);
