@@ -1,6 +1,6 @@
 // Job 11, story flow commands in the sample story: a special button diverts and goes away, `divert`
 // returns to the hub, `set` counts a visit, `open` shows the notebook panel whose DivertButton sets a
-// variable and closes it, and `wait 0.5 \->hub` diverts after its wait.
+// variable and closes it, and `wait 0.5 \->hub` diverts after its wait; `story load=` goes on to another story.
 using UnityEngine;
 using Xunit;
 
@@ -46,5 +46,26 @@ public class Job11FlowTests
         var story = Main.Instance.gameState.story;
         Assert.Equal("market", story.variablesState["notebookPage"]);
         Assert.Equal(1, story.state.VisitCountAtPathString("heard_tip"));
+    }
+
+    [Fact]
+    public void StoryLoadGoesOnToTheNamedStory()
+    {
+        Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", Directory.CreateTempSubdirectory("job11").FullName);
+        UnityHost.Reset();
+        Scene.Build();
+        Host.Settle();
+        Host.Click("New game");
+        Host.Settle();
+        Host.Click("Continue");
+        Host.Settle(1.5f);
+        // As the ink function cmd() runs a command.
+        var game = Main.Instance.gameState;
+        game.StartCoroutine(game.ParseAndRunCommand("story load=sample_second"));
+        Host.Settle();
+        Assert.Contains("The Hills\nof the North", Host.Screen());
+        Assert.True(Host.Click("Continue"));
+        Host.Settle(1.5f);
+        Assert.Contains("This is chapter 1 of your journey.", Host.Screen());
     }
 }
