@@ -445,6 +445,8 @@ public class GameState : MainState
     }
 
     void HideSpecialButtons() {
+        specialButton_mapZoomIn.SetActive(false);
+        specialButton_mapZoomOut.SetActive(false);
     }
 
     public void OnSpecialButtonPressed() {
@@ -3020,10 +3022,12 @@ public class GameState : MainState
                         waitForTraveltextList.Add(waitForTraveltextData);
                         WaitForEndOfFrame wait = new WaitForEndOfFrame();
                         var heldInkRunningCounter = new List<string>(inkRunningCounter); // the trip runs ink for its texts meanwhile
+                        var heldState = story.state.jsonToken; // and the story goes on from here after
                         inkRunningCounter.Clear();
                         while(!waitForTraveltextData.waitComplete) {
                             yield return wait;
                         }
+                        story.state.jsonToken = heldState;
                         inkRunningCounter.AddRange(heldInkRunningCounter);
                         waitForTraveltextList.Remove(waitForTraveltextData);
                         Debug.Log("waiting for traveltext complete");

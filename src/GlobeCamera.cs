@@ -185,6 +185,7 @@ public class GlobeCamera : MonoBehaviour {
     float lastAspectFraction;
 
     public void SetParameters(NewGlobeCameraParams camparams, bool invokeHandler = true, bool immediate = true) {
+        animator.Stop();
         destparams = null;
         cur = Instantiate(camparams);
         Simulate();

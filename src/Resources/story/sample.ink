@@ -226,7 +226,7 @@ You open your bag once more.
 >>> showpathdesc route 1.0 "Ayutthaya"
 ~ SetTravelTextUpdateInterval(3.0)
 ~ TRAVEL_DEFINE_ROUTE(1, 30, "", "cam:bangkok:ayutthaya")
-~ TRAVEL_ROUTE("route", "trip_text", "trip_choices", "arrive", 1, 2, 0, 1)
+~ TRAVEL_ROUTE("route", "trip_text", "trip_choices", "arrive", 1, 3, 0, 1)
 The bus rattles out of the city and heads north.
 -> DONE
 

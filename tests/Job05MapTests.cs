@@ -1,0 +1,41 @@
+// Map (JOBS 5): the sample story's advice scene centres the camera, draws the route and the river,
+// puts up labels (one from the story's own text, one with an added line), constrains the map and
+// shows the zoom special button; thanking the owner hides them all and the camera takes the preset.
+using UnityEngine;
+using Xunit;
+
+[Collection("Unity")]
+public class Job05MapTests
+{
+	[Fact]
+	public void AdviceDrawsRouteAndLabelsAndLeavingClearsThem()
+	{
+		Job06TravelTests.StartSample();
+		var game = Main.Instance.gameState;
+		var camera = game.worldCamera.GetComponent<GlobeCamera>();
+
+		Assert.True(Host.Click("Ask the guesthouse owner"));
+		Host.Settle();
+		var screen = Host.Screen();
+		Assert.Contains("Ayutthaya\nThe old capital\nWat Phra Si Sanphet", screen);
+		Assert.Contains("] Zoom out", screen);
+		Assert.Equal(new[] { "route", "river" }, Routes(game));
+		Assert.Equal(14.0547f, camera.cur.latlon.x, 3);
+		Assert.Equal(40f, camera.cur.dist);
+		Assert.True(game.map.constraintPositionEnabled);
+
+		Assert.True(Host.Click("Thank her"));
+		Host.Settle();
+		screen = Host.Screen();
+		Assert.DoesNotContain("The old capital", screen);
+		Assert.DoesNotContain("Wat Phra", screen);
+		Assert.DoesNotContain("Zoom out", screen);
+		Assert.Empty(Routes(game));
+		Assert.Equal(new Vector2(13.7563f, 100.5018f), camera.cur.latlon);
+		Assert.Equal(20f, camera.cur.dist);
+		Assert.False(game.map.constraintPositionEnabled);
+	}
+
+	static IEnumerable<string> Routes(GameState game) =>
+		Enumerable.Range(0, game.map.markersLayer.transform.childCount).Select(i => game.map.markersLayer.transform.GetChild(i).name);
+}
