@@ -61,15 +61,20 @@ public static class Host
         }
     }
 
-    /// Steps frames until the screen has not changed for Quiet seconds (or the game quits).
+    /// Steps frames until the screen has not changed for Quiet seconds, or until new choices or a
+    /// new chevron can be clicked and have stayed so for half a second (the game waits for the
+    /// player there, or, while travelling, would go on without them).
     public static void Settle(float quiet = Quiet)
     {
         var last = Screen();
-        float still = 0, total = 0;
+        var before = Choices();
+        var choices = before;
+        float still = 0, choicesStill = 0, total = 0;
         while (still < quiet && total < MaxSettle && !UnityHost.quitRequested)
         {
             UnityHost.Step(3);
             still += 3 * UnityHost.FrameTime;
+            choicesStill += 3 * UnityHost.FrameTime;
             total += 3 * UnityHost.FrameTime;
             var now = Screen();
             if (now != last)
@@ -77,7 +82,21 @@ public static class Host
                 still = 0;
                 last = now;
             }
+            var nowChoices = Choices();
+            if (!nowChoices.SequenceEqual(choices))
+            {
+                choicesStill = 0;
+                choices = nowChoices;
+            }
+            else if (choicesStill >= .5f && choices.Except(before).Any())
+                break;
         }
+    }
+
+    // The clickable story choices and chevrons, each as its object and label.
+    static List<string> Choices()
+    {
+        return Buttons().Where(b => b.GetComponent<StoryElementView>() != null).Select(b => b.GetInstanceID() + " " + Label(b)).ToList();
     }
 
     /// A key held for one frame; as Unity's default input settings have it, Return, keypad Enter
@@ -137,7 +156,7 @@ public static class Host
     public static List<string> Texts()
     {
         var result = new List<string>();
-        Walk((go, alpha, interactable, inButton) => {
+        Walk(result.Clear, (go, alpha, interactable, inButton) => {
             if (inButton || alpha <= 0)
                 return;
             var s = TextOf(go);
@@ -151,7 +170,7 @@ public static class Host
     public static List<Button> Buttons()
     {
         var result = new List<Button>();
-        Walk((go, alpha, interactable, inButton) => {
+        Walk(result.Clear, (go, alpha, interactable, inButton) => {
             var b = go.GetComponent<Button>();
             if (b != null && b.enabled && b.interactable && interactable && alpha > 0)
                 result.Add(b);
@@ -178,15 +197,16 @@ public static class Host
         return s == null ? "" : Regex.Replace(s, "<[^>]*>", "").Trim();
     }
 
-    // Visits active objects depth first, with the group alpha and interactability above them and
-    // whether a button holds them.
-    static void Walk(Action<GameObject, float, bool, bool> visit)
+    // Visits active objects depth first (the order they are drawn in), with the group alpha and
+    // interactability above them and whether a button holds them; a screen-covering panel that is
+    // fully visible (Scene.Covers) hides what was drawn before it.
+    static void Walk(Action cover, Action<GameObject, float, bool, bool> visit)
     {
         foreach (var root in UnityHost.AllObjects.Where(g => g.transform.parent == null).ToList())
-            Walk(root.transform, 1, true, false, visit);
+            Walk(root.transform, 1, true, false, cover, visit);
     }
 
-    static void Walk(Transform t, float alpha, bool interactable, bool inButton, Action<GameObject, float, bool, bool> visit)
+    static void Walk(Transform t, float alpha, bool interactable, bool inButton, Action cover, Action<GameObject, float, bool, bool> visit)
     {
         var go = t.gameObject;
         if (!go.activeSelf)
@@ -201,9 +221,11 @@ public static class Host
             alpha *= g.alpha;
             interactable &= g.interactable && g.blocksRaycasts;
         }
+        if (alpha >= 1 && Scene.Covers.Contains(go))
+            cover();
         visit(go, alpha, interactable, inButton);
         inButton |= go.GetComponent<Button>() != null;
         for (int i = 0; i < t.childCount; i++)
-            Walk(t.GetChild(i), alpha, interactable, inButton, visit);
+            Walk(t.GetChild(i), alpha, interactable, inButton, cover, visit);
     }
 }
