@@ -484,6 +484,11 @@ public static class Scene
         p.inventoryIconPrefab = UI("Inventory icon", store).AddComponent<Image>();
         UI("icon_fill", p.inventoryIconPrefab.transform, typeof(Image));
 
+        // The market sign that the sample's `>>> easy-anim market_sign` timeline shows over the map.
+        var sign = UI("Market sign", store, typeof(CanvasGroup));
+        Text("Text", sign.transform, "MANGO 60 BAHT");
+        Resources.Prefabs["easy/market_sign_prefab"] = sign;
+
         p.cursor = new Texture2D(32, 32);
         p.cursorButtonOver = new Texture2D(32, 32);
         p.cursorButtonPressed = new Texture2D(32, 32);

@@ -12,25 +12,26 @@ public class Job08PackingTests
 		Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", Directory.CreateTempSubdirectory("job08").FullName);
 		UnityHost.Reset();
 		Scene.Build();
-		Host.Settle(1);
+		for (var e = PlayerSaveManager.DeleteAll(); e.MoveNext();) { }
+		Host.Settle();
 		foreach (var button in new[] { "New game", "Continue", "Buy a bus ticket north" })
 		{
 			Assert.True(Host.Click(button));
-			Host.Settle(1);
+			Host.Settle();
 		}
 		var state = Player.Instance.playerState;
 		Assert.Equal(new[] { "passport", "shirt" }, state.backpackList.OrderBy(id => id));
 
 		Assert.True(Host.Click("Camera"));
-		Host.Settle(1);
+		Host.Settle();
 		Assert.Contains("You pack the camera.", Host.Screen());
-		Assert.Contains("camera", state.backpackList);
+		Assert.Equal(new[] { "camera", "passport", "shirt" }, state.backpackList.OrderBy(id => id));
 		Assert.Equal(5, state.currentBackpackSize);
 
 		Assert.True(Host.Click("Linen shirt"));
-		Host.Settle(1);
+		Host.Settle();
 		Assert.Contains("You take the shirt out again.", Host.Screen());
-		Assert.DoesNotContain("shirt", state.backpackList);
+		Assert.Equal(new[] { "camera", "passport" }, state.backpackList.OrderBy(id => id));
 		Assert.Equal(3, state.currentBackpackSize);
 	}
 }

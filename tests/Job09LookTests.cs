@@ -1,5 +1,6 @@
 // Look and layout (JOBS 9): the market scene of the sample story switches to the travel layout, shows
-// the traveller's HUD through its snapshot and colours the scene from the day palette at once.
+// the traveller's HUD through its snapshot, colours the scene from the day palette at once and plays
+// the market sign's timeline.
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -13,12 +14,21 @@ public class Job09LookTests
 		Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", Directory.CreateTempSubdirectory("job09").FullName);
 		UnityHost.Reset();
 		Scene.Build();
-		Host.Settle(1);
-		foreach (var button in new[] { "New game", "Continue", "Wander through the market" })
+		for (var e = PlayerSaveManager.DeleteAll(); e.MoveNext();) { }
+		Host.Settle();
+		foreach (var button in new[] { "New game", "Continue" })
 		{
 			Assert.True(Host.Click(button));
-			Host.Settle(1);
+			Host.Settle();
 		}
+		// The easy-anim timeline fades the market sign in over the map and out again.
+		Assert.True(Host.Click("Wander through the market"));
+		var signSeen = false;
+		for (var t = 0f; t < 6 && !signSeen; t += UnityHost.FrameTime, UnityHost.Step())
+			signSeen = Host.Texts().Contains("MANGO 60 BAHT");
+		Assert.True(signSeen);
+		Host.Settle();
+		Assert.DoesNotContain("MANGO 60 BAHT", Host.Screen());
 		var game = Main.Instance.gameState;
 		Assert.Equal("travel", game.storyLayout.id);
 		Assert.False(game.layouts[0].canvasGroup.gameObject.activeSelf);

@@ -1,6 +1,7 @@
 // Audio (JOBS 10): the sample story plays its music and ambience, and on the road switches the sound
 // banks from the city's to the travel ones, unloading those the road does not share.
 using FMODUnity;
+using UnityEngine;
 using Xunit;
 
 [Collection("Unity")]
@@ -12,11 +13,12 @@ public class Job10AudioTests
 		Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", Directory.CreateTempSubdirectory("job10").FullName);
 		UnityHost.Reset();
 		Scene.Build();
-		Host.Settle(1);
+		for (var e = PlayerSaveManager.DeleteAll(); e.MoveNext();) { }
+		Host.Settle();
 		foreach (var button in new[] { "New game", "Continue" })
 		{
 			Assert.True(Host.Click(button));
-			Host.Settle(1);
+			Host.Settle();
 		}
 		Assert.Contains("SoundBank_City", RuntimeManager.LoadedBanks);
 		Assert.Contains("event:/music/sample_theme,", Playing());
@@ -24,7 +26,7 @@ public class Job10AudioTests
 		foreach (var button in new[] { "Buy a bus ticket north", "Done packing" })
 		{
 			Assert.True(Host.Click(button));
-			Host.Settle(1);
+			Host.Settle();
 		}
 		Assert.Contains("Brick towers lean in the afternoon light.", Host.Screen());
 		Assert.Contains("SoundBank_Travel", RuntimeManager.LoadedBanks);

@@ -1,6 +1,6 @@
 // Stand-in for Unity's Resources (UnityEngine): assets read from the Resources folder beside the program.
 // TextAsset from a text file, a ScriptableObject from `path.json`, Sprite/Texture2D a blank placeholder when any file
-// is there, nothing for prefabs; each asset is loaded once and then shared, as in Unity.
+// is there, a prefab that the host built for that path (Prefabs); each asset is loaded once and then shared, as in Unity.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -13,15 +13,19 @@ namespace UnityEngine
         static readonly Dictionary<(string, Type), Object> loaded = new Dictionary<(string, Type), Object>();
         static readonly string[] textExtensions = { ".json", ".txt", ".bytes", ".ink" };
 
+        /// The prefabs the project keeps under Resources, by path; the host builds them.
+        public static readonly Dictionary<string, GameObject> Prefabs = new Dictionary<string, GameObject>();
+
         public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
         public static Object Load(string path, Type type)
         {
+            if (type == typeof(GameObject)) return Prefabs.TryGetValue(path, out var prefab) ? prefab : null;
             if (loaded.TryGetValue((path, type), out var asset) && asset) return asset;
             asset = ReadAsset(Path.Combine(AppContext.BaseDirectory, "Resources"), path, type, false);
             if (asset != null) loaded[(path, type)] = asset;
             return asset;
         }
-        internal static void Clear() => loaded.Clear();
+        internal static void Clear() { loaded.Clear(); Prefabs.Clear(); }
         public static AsyncOperation UnloadUnusedAssets() => UnityHost.NextFrame(new AsyncOperation());
 
         // Reads the asset `path` (without extension) below `folder`; with placeholders, missing art is a blank placeholder.
