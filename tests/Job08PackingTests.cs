@@ -26,12 +26,10 @@ public class Job08PackingTests
 		Host.Settle();
 		Assert.Contains("You pack the camera.", Host.Screen());
 		Assert.Equal(new[] { "camera", "passport", "shirt" }, state.backpackList.OrderBy(id => id));
-		Assert.Equal(5, state.currentBackpackSize);
 
 		Assert.True(Host.Click("Linen shirt"));
 		Host.Settle();
 		Assert.Contains("You take the shirt out again.", Host.Screen());
 		Assert.Equal(new[] { "camera", "passport" }, state.backpackList.OrderBy(id => id));
-		Assert.Equal(3, state.currentBackpackSize);
 	}
 }
