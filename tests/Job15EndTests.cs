@@ -43,4 +43,29 @@ public class Job15EndTests
 		Assert.DoesNotContain("Chiang Mai stamp", screen);
 		Assert.Contains("[1] Continue The Hills of the North", screen);
 	}
+
+	// END-STORY in the pack's first story ends the whole game, and deletes the save, when the pack
+	// completes with its first story: Restart leads back to a title with no journey to continue.
+	[Fact]
+	public void EndStoryEndsTheWholeGameWhenThePackCompletesWithItsFirstStory()
+	{
+		Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", Directory.CreateTempSubdirectory("job15").FullName);
+		UnityHost.Reset();
+		Scene.Build();
+		InitializerData.Instance.product.storyPacks.storypackDefinitions[0].completeWithInitialStory = true;
+		Host.Settle();
+		Assert.True(Host.Click("New game"));
+		Host.Settle();
+		Assert.True(Host.Click("Continue"));
+		Host.Settle(1);
+		Main.Instance.gameState.AdvanceStory("arrive");
+		foreach (var button in new[] { "Chevron", "Chevron", "Restart" })
+		{
+			Assert.True(Host.Click(button), button);
+			Host.Settle();
+		}
+		var screen = Host.Screen();
+		Assert.Contains("[1] New game\n[2] Options", screen);
+		Assert.DoesNotContain("Continue", screen);
+	}
 }
