@@ -1,6 +1,7 @@
 // Story packs, credits and more stories (JOBS 14): a local server stands in for the ad link service,
-// whose answer shows the "more stories" button that plays the ad story; a player who has finished the
-// first pack (its completion tag kept in persistent.json) chooses the pack that the tag unlocks.
+// whose answer shows the "more stories" button that plays the ad story, which rolls the credits; a
+// player who has finished the first pack (its completion tag kept in persistent.json) then chooses
+// the pack that the tag unlocks.
 using System.Net;
 using System.Text;
 using UnityEngine;
@@ -10,7 +11,7 @@ using Xunit;
 public class Job14StoryPackTests
 {
 	[Fact]
-	public void MoreStoriesPlaysTheAdStoryAndNewGameOffersTheUnlockedPack()
+	public void MoreStoriesPlaysTheAdStoryThenTheCreditsAndNewGameOffersTheUnlockedPack()
 	{
 		var data = Directory.CreateTempSubdirectory("job14").FullName;
 		Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", data);
@@ -45,7 +46,11 @@ public class Job14StoryPackTests
 		Assert.True(Host.Click("MORE STORIES"));
 		Host.Settle();
 		Assert.Contains("More stories\nNew journeys are being written", Host.Screen());
-		Assert.True(Host.Click("Back to the menu"));
+		// END-GAME-FAST "credits" skips the end screen and goes on to the credits, whose END-GAME returns to the title.
+		Assert.True(Host.Click("Roll the credits"));
+		Host.Settle();
+		Assert.Contains("Credits\nWriting, maps and routes: the sample story team.", Host.Screen());
+		Assert.True(Host.Click("Chevron"));
 		Host.Settle(1);
 		Assert.True(Host.Click("Chevron"));
 		Host.Settle();
