@@ -205,6 +205,7 @@ public static class Scene
         Button("Credits", bottom, "Credits", intro, nameof(GameIntro.OnCreditsClicked));
         intro.adButton = Button("More stories", bottom, "More stories", intro, nameof(GameIntro.OnAdClicked)).gameObject;
         intro.quitButton = Button("Quit", bottom, "Quit", intro, nameof(GameIntro.OnQuitClicked)).gameObject;
+        intro.quitButton.AddComponent<QuitButtonController>();
 
         intro.yesnoPanel = UI("Yes no panel", go.transform).AddComponent<CanvasGroup>();
         Text("Question", intro.yesnoPanel.transform, "Start a new game? The current journey will be lost.");
@@ -422,7 +423,7 @@ public static class Scene
         view.resumeButton = Button("resumeButton", pause.transform, "Resume", view, nameof(SettingsView.OnClickResumeButton));
         Button("Restart", pause.transform, "Restart", view, nameof(SettingsView.OnClickRestartButton));
         Button("Options", pause.transform, "Options", view, nameof(SettingsView.OnClickOptionsButton));
-        Button("Quit", pause.transform, "Quit", view, nameof(SettingsView.OnClickQuitButton));
+        Button("Quit", pause.transform, "Quit", view, nameof(SettingsView.OnClickQuitButton)).gameObject.AddComponent<QuitButtonController>();
 
         var options = UI("optionsPanel", view.transform);
         Covers.Add(options);
@@ -545,6 +546,11 @@ public static class Scene
         p.inventoryButtonPrefab = InventoryButton("Bag button", store, null);
         p.inventoryIconPrefab = UI("Inventory icon", store).AddComponent<Image>();
         UI("icon_fill", p.inventoryIconPrefab.transform, typeof(Image));
+
+        // The market sign that the sample's `>>> easy-anim market_sign` timeline shows over the map.
+        var sign = UI("Market sign", store, typeof(CanvasGroup));
+        Text("Text", sign.transform, "MANGO 60 BAHT");
+        Resources.Prefabs["easy/market_sign_prefab"] = sign;
 
         p.cursor = new Texture2D(32, 32);
         p.cursorButtonOver = new Texture2D(32, 32);
