@@ -63,9 +63,6 @@ public class Job11FlowTests
         var game = Main.Instance.gameState;
         game.StartCoroutine(game.ParseAndRunCommand("story load=sample_second"));
         Host.Settle();
-        Assert.Contains("The Hills\nof the North", Host.Screen());
-        Assert.True(Host.Click("Continue"));
-        Host.Settle(1.5f);
-        Assert.Contains("This is chapter 1 of your journey.", Host.Screen());
+        Assert.Contains("Chiang Mai, Wed, Jun 3\nRested\nThe night train left you in the cool hills of the north.\nThis is chapter 1 of your journey.", Host.Screen());
     }
 }
