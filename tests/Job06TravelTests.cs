@@ -9,7 +9,7 @@ using Xunit;
 public class Job06TravelTests
 {
 	/// New game on the sample story, past its title page.
-	public static void StartSample()
+	internal static void StartSample()
 	{
 		Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", Directory.CreateTempSubdirectory("jobs").FullName);
 		UnityHost.Reset();
