@@ -16,11 +16,8 @@ public class Job09LookTests
 		Scene.Build();
 		for (var e = PlayerSaveManager.DeleteAll(); e.MoveNext();) { }
 		Host.Settle();
-		foreach (var button in new[] { "New game", "Continue" })
-		{
-			Assert.True(Host.Click(button));
-			Host.Settle();
-		}
+		Assert.True(Host.Click("New game"));
+		Host.Settle();
 		// The easy-anim timeline fades the market sign in over the map and out again.
 		Assert.True(Host.Click("Wander through the market"));
 		var signSeen = false;

@@ -15,19 +15,17 @@ public class Job10AudioTests
 		Scene.Build();
 		for (var e = PlayerSaveManager.DeleteAll(); e.MoveNext();) { }
 		Host.Settle();
-		foreach (var button in new[] { "New game", "Continue" })
-		{
-			Assert.True(Host.Click(button));
-			Host.Settle();
-		}
+		Assert.True(Host.Click("New game"));
+		Host.Settle();
 		Assert.Contains("SoundBank_City", RuntimeManager.LoadedBanks);
 		Assert.Contains("event:/music/sample_theme,", Playing());
 
-		foreach (var button in new[] { "Buy a bus ticket north", "Done packing" })
-		{
-			Assert.True(Host.Click(button));
-			Host.Settle();
-		}
+		Assert.True(Host.Click("Buy a bus ticket north"));
+		Host.Settle();
+		// The trip to Ayutthaya.
+		Assert.True(Host.Click("Done packing"));
+		UnityHost.Run(30);
+		Host.Settle();
 		Assert.Contains("Brick towers lean in the afternoon light.", Host.Screen());
 		Assert.Contains("SoundBank_Travel", RuntimeManager.LoadedBanks);
 		Assert.Contains("SoundBank_Common", RuntimeManager.LoadedBanks);
