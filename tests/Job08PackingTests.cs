@@ -14,7 +14,7 @@ public class Job08PackingTests
 		Scene.Build();
 		for (var e = PlayerSaveManager.DeleteAll(); e.MoveNext();) { }
 		Host.Settle();
-		foreach (var button in new[] { "New game", "Buy a bus ticket north" })
+		foreach (var button in new[] { "New game", "Continue", "Buy a bus ticket north" })
 		{
 			Assert.True(Host.Click(button));
 			Host.Settle();

@@ -18,6 +18,8 @@ public class Job09LookTests
 		Host.Settle();
 		Assert.True(Host.Click("New game"));
 		Host.Settle();
+		Assert.True(Host.Click("Continue"));
+		Host.Settle();
 		// The easy-anim timeline fades the market sign in over the map and out again.
 		Assert.True(Host.Click("Wander through the market"));
 		var signSeen = false;

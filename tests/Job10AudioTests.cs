@@ -17,6 +17,8 @@ public class Job10AudioTests
 		Host.Settle();
 		Assert.True(Host.Click("New game"));
 		Host.Settle();
+		Assert.True(Host.Click("Continue"));
+		Host.Settle();
 		Assert.Contains("SoundBank_City", RuntimeManager.LoadedBanks);
 		Assert.Contains("event:/music/sample_theme,", Playing());
 

@@ -63,6 +63,8 @@ public class Job11FlowTests
         var game = Main.Instance.gameState;
         game.StartCoroutine(game.ParseAndRunCommand("story load=sample_second"));
         Host.Settle();
+        Assert.True(Host.Click("Continue"));
+        Host.Settle();
         Assert.Contains("Chiang Mai, Wed, Jun 3\nRested\nThe night train left you in the cool hills of the north.\nThis is chapter 1 of your journey.", Host.Screen());
     }
 }

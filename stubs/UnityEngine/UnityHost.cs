@@ -75,7 +75,7 @@ namespace UnityEngine
         public static void Reset()
         {
             foreach (var g in objects.ToList()) if (g.transform.parent == null) DestroyNow(g);
-            foreach (var s in assets.ToList()) DestroyNow(s);
+            // assets (ScriptableObjects) outlive the scene, as they outlive a scene load in Unity
             objects.Clear(); assets.Clear(); behaviours.Clear(); coroutines.Clear(); pendingDestroys.Clear(); invokes.Clear(); pollers.Clear();
             Time.time = Time.deltaTime = Time.unscaledTime = Time.unscaledDeltaTime = 0; Time.timeScale = 1; Time.frameCount = 0;
             Input.Clear();
