@@ -77,8 +77,7 @@ public class ViewsTests
 	[Fact]
 	public void ChoiceTaggedForAMapLabelIsLaidOutThereAndGoesOn()
 	{
-		Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", Directory.CreateTempSubdirectory("views").FullName);
-		Start("New game", "Continue", "Ask the guesthouse owner for advice");
+		Start(true, "New game", "Ask the guesthouse owner for advice");
 
 		var groups = Main.Instance.gameState.choiceContainerViews;
 		Assert.Equal(new[] { "Ask about Ayutthaya" }, groups["@ayutthaya"].groupView.choiceViews.Select(v => v.content));
@@ -92,21 +91,24 @@ public class ViewsTests
 	[Fact]
 	public void ContinuingTheSavedGameShowsTheLinesReadBefore()
 	{
-		Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", Directory.CreateTempSubdirectory("views").FullName);
-		Start("New game", "Continue", "Ask the guesthouse owner for advice");
-		Start("Continue");
+		Start(true, "New game", "Ask the guesthouse owner for advice");
+		Start(false, "Continue");
 
-		var screen = Host.Screen();
-		Assert.Contains("The city is already awake when you step out of the guesthouse.", screen);
+		Assert.Contains("The city is already awake when you step out of the guesthouse.", Host.Texts());
 		Assert.Single(Host.Texts(), "The owner spreads a map on the counter and traces the road north with her finger.");
-		Assert.Contains("] Thank her", screen);
+		Assert.Equal(new[] { "Thank her" }, Main.Instance.gameState.choiceContainerViews["@story"].groupView.choiceViews.Select(v => v.content));
 	}
 
-	// Starts the program on the scene run/ builds and clicks through.
-	static void Start(params string[] clicks)
+	// Starts the program on the scene run/ builds, with no save yet or with the last one, and clicks
+	// through.
+	static void Start(bool noSave, params string[] clicks)
 	{
+		if (noSave)
+			Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", Directory.CreateTempSubdirectory("views").FullName);
 		UnityHost.Reset();
 		Scene.Build();
+		if (noSave)
+			for (var e = PlayerSaveManager.DeleteAll(); e.MoveNext();) { }
 		Host.Settle();
 		foreach (var click in clicks) {
 			Assert.True(Host.Click(click), click + "\n" + Host.Screen());
