@@ -1,6 +1,7 @@
 // Audio (JOBS 10): the sample story plays its music and ambience, and on the road switches the sound
 // banks from the city's to the travel ones, unloading those the road does not share.
 using FMODUnity;
+using UnityEngine;
 using Xunit;
 
 [Collection("Unity")]

@@ -19,6 +19,8 @@ public class Job15EndTests
 		{
 			Assert.True(Host.Click(button), button);
 			Host.Settle(1);
+			if (button == "Done packing")
+				UnityHost.Run(20); // the bus trip
 		}
 		Host.Settle();
 		var screen = Host.Screen();
