@@ -13,7 +13,9 @@ public class Job15EndTests
 	{
 		Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", Directory.CreateTempSubdirectory("job15").FullName);
 		UnityHost.Reset();
+		GlobeCamera.newPresets.Clear();
 		Scene.Build();
+		for (var e = PlayerSaveManager.DeleteAll(); e.MoveNext();) { }
 		Host.Settle();
 		foreach (var button in new[] { "New game", "Continue", "Buy a bus ticket north", "Done packing", "Chevron", "Chevron" })
 		{
@@ -53,7 +55,9 @@ public class Job15EndTests
 	{
 		Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", Directory.CreateTempSubdirectory("job15").FullName);
 		UnityHost.Reset();
+		GlobeCamera.newPresets.Clear();
 		Scene.Build();
+		for (var e = PlayerSaveManager.DeleteAll(); e.MoveNext();) { }
 		InitializerData.Instance.product.storyPacks.storypackDefinitions[0].completeWithInitialStory = true;
 		Host.Settle();
 		Assert.True(Host.Click("New game"));

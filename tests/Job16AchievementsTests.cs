@@ -18,7 +18,9 @@ public class Job16AchievementsTests
 		File.WriteAllText(Path.Combine(data, "Saves", "persistent.json"),
 			"{\"keyName\": \"persistent\", \"values\": [{\"key\": \"specialTags\", \"value\": \"#sample-completed\"}]}");
 		UnityHost.Reset();
+		GlobeCamera.newPresets.Clear();
 		Scene.Build();
+		for (var e = PlayerSaveManager.DeleteAll(); e.MoveNext();) { }
 		Host.Settle();
 		// The game turns its logs off after the intro; the test reads the services' log lines.
 		Debug.unityLogger.logEnabled = true;
