@@ -32,6 +32,8 @@ public static class Scene
     /// Builds the main scene and wakes it; the first UnityHost.Step starts the game.
     public static void Build()
     {
+        // The game's web requests go to this machine (a local server stands in) unless the setting names one.
+        System.Environment.SetEnvironmentVariable("WEB_REQUEST_HOST", System.Environment.GetEnvironmentVariable("WEB_REQUEST_HOST") ?? "http://127.0.0.1:8080");
         Begin();
         var initializer = Root("InitializerData").AddComponent<InitializerData>();
         initializer.product = Resources.Load<WanderlustProductDefinition>("product");

@@ -77,7 +77,7 @@ public class ViewsTests
 	[Fact]
 	public void ChoiceTaggedForAMapLabelIsLaidOutThereAndGoesOn()
 	{
-		Start(true, "New game", "Ask the guesthouse owner for advice");
+		Start(true, "New game", "Continue", "Ask the guesthouse owner for advice");
 
 		var groups = Main.Instance.gameState.choiceContainerViews;
 		Assert.Equal(new[] { "Ask about Ayutthaya" }, groups["@ayutthaya"].groupView.choiceViews.Select(v => v.content));
@@ -91,7 +91,7 @@ public class ViewsTests
 	[Fact]
 	public void ContinuingTheSavedGameShowsTheLinesReadBefore()
 	{
-		Start(true, "New game", "Ask the guesthouse owner for advice");
+		Start(true, "New game", "Continue", "Ask the guesthouse owner for advice");
 		Start(false, "Continue");
 
 		Assert.Contains("The city is already awake when you step out of the guesthouse.", Host.Texts());
