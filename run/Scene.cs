@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using TMPro;
 using UnityEditor.Events;
 using UnityEngine;
@@ -33,6 +32,8 @@ public static class Scene
     /// Builds the main scene and wakes it; the first UnityHost.Step starts the game.
     public static void Build()
     {
+        // The game's web requests go to this machine (a local server stands in) unless the setting names one.
+        System.Environment.SetEnvironmentVariable("WEB_REQUEST_HOST", System.Environment.GetEnvironmentVariable("WEB_REQUEST_HOST") ?? "http://127.0.0.1:8080");
         Begin();
         var initializer = Root("InitializerData").AddComponent<InitializerData>();
         initializer.product = Resources.Load<WanderlustProductDefinition>("product");
@@ -446,16 +447,15 @@ public static class Scene
         view.optionsBackButton = Button("optionsBackButton", options.transform, "Back", view, nameof(SettingsView.OnClickOptionsBackButton));
     }
 
-    // The story title page: faded in by its "start" animation, it holds for a few seconds and
-    // fades out by "end", which Continue plays at once.
+    // The story title page, faded in by its "start" animation and out by "end" after Continue.
     static StoryIntroScreen TitlePage(Transform parent)
     {
         var go = UI("Story title page", parent);
         go.AddComponent<CanvasGroup>();
         Covers.Add(go);
         var page = go.AddComponent<StoryIntroScreen>();
-        Fade(go, "start", 0, 1).playEventOnComplete = "end";
-        Fade(go, "end", 1, 0).animDelay = 2;
+        Fade(go, "start", 0, 1);
+        Fade(go, "end", 1, 0);
         page.bkg = UI("bkg", go.transform).AddComponent<Image>();
         page.img = UI("img", go.transform).AddComponent<Image>();
         page.title = Text("title", go.transform, "");
@@ -549,6 +549,11 @@ public static class Scene
         p.inventoryIconPrefab = UI("Inventory icon", store).AddComponent<Image>();
         UI("icon_fill", p.inventoryIconPrefab.transform, typeof(Image));
 
+        // The market sign that the sample's `>>> easy-anim market_sign` timeline shows over the map.
+        var sign = UI("Market sign", store, typeof(CanvasGroup));
+        Text("Text", sign.transform, "MANGO 60 BAHT");
+        Resources.Prefabs["easy/market_sign_prefab"] = sign;
+
         p.cursor = new Texture2D(32, 32);
         p.cursorButtonOver = new Texture2D(32, 32);
         p.cursorButtonPressed = new Texture2D(32, 32);
@@ -587,7 +592,7 @@ public static class Scene
         view.isHeader = header;
         view.waitForContentManagerTween = true;
         view.waitForPreviousLine = true;
-        View(view, Text("Text", go.transform, ""));
+        Text("Text", go.transform, "");
         Palette(go, ("ContentView/wetColor", header ? "header" : "text"), ("ContentView/driedColor", header ? "header" : "text dim"));
         return view;
     }
@@ -599,7 +604,6 @@ public static class Scene
         chevron.imageVariants = new[] { UI("Standard", go.transform).AddComponent<Image>(), UI("End of story", go.transform).AddComponent<Image>() };
         chevron.imageVariants[1].gameObject.SetActive(false);
         Listen(go, chevron, nameof(ChevronButtonView.OnClick));
-        View(chevron, null);
         return chevron;
     }
 
@@ -621,9 +625,7 @@ public static class Scene
     static ChoiceGroupView Group(string name, Type layoutGroup)
     {
         var go = UI(name, store, layoutGroup);
-        var group = go.AddComponent<ChoiceGroupView>();
-        Set(group, "layoutGroup", go.GetComponent(layoutGroup));
-        return group;
+        return go.AddComponent<ChoiceGroupView>();
     }
 
     // A choice button: its text, and the cost badges the choice's tags fill in.
@@ -634,7 +636,7 @@ public static class Scene
         Listen(go, view, nameof(ChoiceView.OnClick));
         Palette(go, ("Image/color", "choice"));
         var textLayout = UI("Text layout", go.transform, typeof(HorizontalLayoutGroup));
-        var text = Text("Text", textLayout.transform, "");
+        Text("Text", textLayout.transform, "");
         var costs = UI("costs", go.transform, typeof(HorizontalLayoutGroup));
         foreach (var cost in new[] { "money", "time", "stress", "energy" })
         {
@@ -643,7 +645,6 @@ public static class Scene
             Text("Text", widget.transform, "");
             widget.AddComponent<ChoiceCostWidget>();
         }
-        View(view, text);
         return view;
     }
 
@@ -759,14 +760,6 @@ public static class Scene
         UnityEventTools.AddPersistentListener(button.GetComponent<Button>().onClick, call);
     }
 
-    // The references a story element view finds on itself: its text and layout element.
-    static void View(Component view, TextMeshProUGUI text)
-    {
-        if (text != null)
-            Set(view, "textmp", text);
-        Set(view, "layoutElement", view.GetComponent<LayoutElement>());
-    }
-
     // Colours the object from the current palette: (component/member path, palette colour name).
     static void Palette(GameObject go, params (string path, string colour)[] fields)
     {
@@ -779,18 +772,5 @@ public static class Scene
     {
         Fill.Shared.Add(c);
         return c;
-    }
-
-    /// Sets a field or property by name where the type has it (for types whose members are
-    /// known only from their callers).
-    public static void Set(object o, string name, object value)
-    {
-        for (var t = o.GetType(); t != null; t = t.BaseType)
-        {
-            var f = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-            if (f != null) { f.SetValue(o, value); return; }
-            var p = t.GetProperty(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-            if (p != null && p.CanWrite) { p.SetValue(o, value); return; }
-        }
     }
 }

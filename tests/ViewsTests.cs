@@ -1,7 +1,7 @@
 // The rules the story views carry: tweens step to their target and complete once, a curve eases
 // the fraction (or holds the values against time), the typing thread holds a line until the
-// line before it has ended, and a choice is laid out in the group its @tag names and goes on from
-// there.
+// line before it has ended, a choice is laid out in the group its @tag names and goes on from
+// there, and a saved game comes back with the lines read before.
 using UnityEngine;
 using Xunit;
 
@@ -77,16 +77,7 @@ public class ViewsTests
 	[Fact]
 	public void ChoiceTaggedForAMapLabelIsLaidOutThereAndGoesOn()
 	{
-		Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", Directory.CreateTempSubdirectory("views").FullName);
-		UnityHost.Reset();
-		Scene.Build();
-		Host.Settle();
-		Host.Click("New game");
-		Host.Settle();
-		Host.Click("Continue");
-		Host.Settle();
-		Assert.True(Host.Click("Ask the guesthouse owner for advice"));
-		Host.Settle();
+		Start(true, "New game", "Continue", "Ask the guesthouse owner for advice");
 
 		var groups = Main.Instance.gameState.choiceContainerViews;
 		Assert.Equal(new[] { "Ask about Ayutthaya" }, groups["@ayutthaya"].groupView.choiceViews.Select(v => v.content));
@@ -95,6 +86,34 @@ public class ViewsTests
 		Assert.True(Host.Click("Ask about Ayutthaya"));
 		Host.Settle();
 		Assert.Contains("\"It was the capital for four hundred years,\" she says.", Host.Screen());
+	}
+
+	[Fact]
+	public void ContinuingTheSavedGameShowsTheLinesReadBefore()
+	{
+		Start(true, "New game", "Continue", "Ask the guesthouse owner for advice");
+		Start(false, "Continue");
+
+		Assert.Contains("The city is already awake when you step out of the guesthouse.", Host.Texts());
+		Assert.Single(Host.Texts(), "The owner spreads a map on the counter and traces the road north with her finger.");
+		Assert.Equal(new[] { "Thank her" }, Main.Instance.gameState.choiceContainerViews["@story"].groupView.choiceViews.Select(v => v.content));
+	}
+
+	// Starts the program on the scene run/ builds, with no save yet or with the last one, and clicks
+	// through.
+	static void Start(bool noSave, params string[] clicks)
+	{
+		if (noSave)
+			Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", Directory.CreateTempSubdirectory("views").FullName);
+		UnityHost.Reset();
+		Scene.Build();
+		if (noSave)
+			for (var e = PlayerSaveManager.DeleteAll(); e.MoveNext();) { }
+		Host.Settle();
+		foreach (var click in clicks) {
+			Assert.True(Host.Click(click), click + "\n" + Host.Screen());
+			Host.Settle();
+		}
 	}
 
 	// Adds a line as GameState does: above the bottom buffer, laid out and typing.
