@@ -13,33 +13,41 @@ public class Job12SaveTests
 		var data = Directory.CreateTempSubdirectory("job12").FullName;
 		Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", data);
 		UnityHost.Reset();
+		GlobeCamera.newPresets.Clear(); // presets cached by an earlier test were destroyed by the reset
 		Scene.Build();
+		for (var e = PlayerSaveManager.DeleteAll(); e.MoveNext();) { } // a fresh run: an empty save buffer
 		Host.Settle();
 		foreach (var button in new[] { "New game", "Continue", "Buy a bus ticket north", "Camera", "Done packing" })
 		{
 			Assert.True(Host.Click(button), button);
 			Host.Settle(button == "Done packing" ? 0 : 1);
 		}
-		for (int i = 0; i < 600 && !Host.Screen().Contains("Rice fields slide past the window."); i++)
-			UnityHost.Step();
+		StepUntil("Rice fields slide past the window.");
 		Assert.DoesNotContain("The bus drops you", Host.Screen());
 
 		// Quit mid-trip and start again.
 		UnityHost.Reset();
+		GlobeCamera.newPresets.Clear();
 		Scene.Build();
 		Host.Settle();
 		Assert.True(Host.Click("Continue A Morning in Bangkok"));
-		for (int i = 0; i < 300 && !Host.Screen().Contains("Rice fields"); i++)
-			UnityHost.Step();
+		StepUntil("Rice fields");
 		var screen = Host.Screen();
 		Assert.Contains("You pack the camera.\nThe bus rattles out of the city and heads north.\nRice fields slide past the window.", screen);
 		Assert.Contains("camera", Player.Instance.playerState.backpackList);
 		Assert.NotNull(Main.Instance.gameState.GetComponent<PathMovement>());
 
-		Host.Settle();
-		Assert.Contains("The bus drops you at the edge of the old city.", Host.Screen());
+		StepUntil("The bus drops you at the edge of the old city.");
+		Host.Settle(1);
 		Assert.True(Host.Click("Chevron"));
 		Host.Settle(1);
 		Assert.True(File.Exists(Path.Combine(data, "Saves", "sample-finished0.json")));
+	}
+
+	static void StepUntil(string text)
+	{
+		for (int i = 0; i < 900 && !Host.Screen().Contains(text); i++)
+			UnityHost.Step();
+		Assert.Contains(text, Host.Screen());
 	}
 }
