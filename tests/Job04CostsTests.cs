@@ -10,10 +10,7 @@ public class Job04CostsTests
     [Fact]
     public void CostsShowAndApplyAtOnceOrAtTheirEvent()
     {
-        Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", Directory.CreateTempSubdirectory("job04").FullName);
-        UnityHost.Reset();
-        Scene.Build();
-        Host.Settle();
+        Play.Fresh("job04");
         Host.Click("New game");
         Host.Settle();
         Host.Click("Continue");

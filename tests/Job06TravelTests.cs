@@ -11,11 +11,7 @@ public class Job06TravelTests
 	/// New game on the sample story, past its title page.
 	internal static void StartSample()
 	{
-		Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", Directory.CreateTempSubdirectory("jobs").FullName);
-		UnityHost.Reset();
-		GlobeCamera.newPresets.Clear(); // presets load once a run
-		Scene.Build();
-		Host.Settle(1f);
+		Play.Fresh("jobs");
 		Assert.True(Host.Click("New game"));
 		Host.Settle(1f);
 		Assert.True(Host.Click("Continue"));

@@ -9,11 +9,7 @@ public class Job08PackingTests
 	[Fact]
 	public void ClickingItemsTakesAndRemovesThemWithTheirDiverts()
 	{
-		Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", Directory.CreateTempSubdirectory("job08").FullName);
-		UnityHost.Reset();
-		Scene.Build();
-		for (var e = PlayerSaveManager.DeleteAll(); e.MoveNext();) { }
-		Host.Settle();
+		Play.Fresh("job08");
 		foreach (var button in new[] { "New game", "Continue", "Buy a bus ticket north" })
 		{
 			Assert.True(Host.Click(button));

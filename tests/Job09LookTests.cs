@@ -11,11 +11,7 @@ public class Job09LookTests
 	[Fact]
 	public void MarketSwitchesLayoutSnapshotAndPalette()
 	{
-		Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", Directory.CreateTempSubdirectory("job09").FullName);
-		UnityHost.Reset();
-		Scene.Build();
-		for (var e = PlayerSaveManager.DeleteAll(); e.MoveNext();) { }
-		Host.Settle();
+		Play.Fresh("job09");
 		Assert.True(Host.Click("New game"));
 		Host.Settle();
 		Assert.True(Host.Click("Continue"));

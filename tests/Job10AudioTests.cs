@@ -10,11 +10,7 @@ public class Job10AudioTests
 	[Fact]
 	public void TripSwitchesBanksAndArrivalChangesTheSound()
 	{
-		Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", Directory.CreateTempSubdirectory("job10").FullName);
-		UnityHost.Reset();
-		Scene.Build();
-		for (var e = PlayerSaveManager.DeleteAll(); e.MoveNext();) { }
-		Host.Settle();
+		Play.Fresh("job10");
 		Assert.True(Host.Click("New game"));
 		Host.Settle();
 		Assert.True(Host.Click("Continue"));

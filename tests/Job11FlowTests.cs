@@ -10,10 +10,7 @@ public class Job11FlowTests
     [Fact]
     public void FlowCommandsDivertOpenAndSet()
     {
-        Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", Directory.CreateTempSubdirectory("job11").FullName);
-        UnityHost.Reset();
-        Scene.Build();
-        Host.Settle();
+        Play.Fresh("job11");
         Host.Click("New game");
         Host.Settle();
         Host.Click("Continue");
@@ -51,10 +48,7 @@ public class Job11FlowTests
     [Fact]
     public void StoryLoadGoesOnToTheNamedStory()
     {
-        Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", Directory.CreateTempSubdirectory("job11").FullName);
-        UnityHost.Reset();
-        Scene.Build();
-        Host.Settle();
+        Play.Fresh("job11");
         Host.Click("New game");
         Host.Settle();
         Host.Click("Continue");

@@ -11,12 +11,7 @@ public class Job15EndTests
 	[Fact]
 	public void EndStoryGoesOnToTheNextStoryAndEndGameBackToTheTitle()
 	{
-		Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", Directory.CreateTempSubdirectory("job15").FullName);
-		UnityHost.Reset();
-		GlobeCamera.newPresets.Clear();
-		Scene.Build();
-		for (var e = PlayerSaveManager.DeleteAll(); e.MoveNext();) { }
-		Host.Settle();
+		Play.Fresh("job15");
 		foreach (var button in new[] { "New game", "Continue", "Buy a bus ticket north", "Done packing", "Chevron", "Chevron" })
 		{
 			Assert.True(Host.Click(button), button);
@@ -53,11 +48,7 @@ public class Job15EndTests
 	[Fact]
 	public void EndStoryEndsTheWholeGameWhenThePackCompletesWithItsFirstStory()
 	{
-		Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", Directory.CreateTempSubdirectory("job15").FullName);
-		UnityHost.Reset();
-		GlobeCamera.newPresets.Clear();
-		Scene.Build();
-		for (var e = PlayerSaveManager.DeleteAll(); e.MoveNext();) { }
+		Play.Fresh("job15");
 		InitializerData.Instance.product.storyPacks.storypackDefinitions[0].completeWithInitialStory = true;
 		Host.Settle();
 		Assert.True(Host.Click("New game"));

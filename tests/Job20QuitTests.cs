@@ -8,12 +8,7 @@ public class Job20QuitTests
 	[Fact]
 	public void QuitFromThePauseScreenEndsTheHost()
 	{
-		Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", Directory.CreateTempSubdirectory("job20").FullName);
-		UnityHost.Reset();
-		GlobeCamera.newPresets.Clear(); // presets cached by an earlier test were destroyed by the reset
-		Scene.Build();
-		for (var e = PlayerSaveManager.DeleteAll(); e.MoveNext();) { } // a fresh run: an empty save buffer
-		Host.Settle();
+		Play.Fresh("job20");
 		Assert.Contains("] Quit", Host.Screen());
 		foreach (var button in new[] { "New game", "Continue", "Settings", "Quit" })
 		{
