@@ -13,7 +13,6 @@ public class Job12SaveTests
 		var data = Directory.CreateTempSubdirectory("job12").FullName;
 		Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", data);
 		UnityHost.Reset();
-		GlobeCamera.newPresets.Clear(); // presets cached by an earlier test were destroyed by the reset
 		Scene.Build();
 		for (var e = PlayerSaveManager.DeleteAll(); e.MoveNext();) { } // a fresh run: an empty save buffer
 		Host.Settle();
@@ -27,7 +26,6 @@ public class Job12SaveTests
 
 		// Quit mid-trip and start again.
 		UnityHost.Reset();
-		GlobeCamera.newPresets.Clear();
 		Scene.Build();
 		Host.Settle();
 		Assert.True(Host.Click("Continue A Morning in Bangkok"));

@@ -13,7 +13,6 @@ public class Job13SettingsTests
 		var data = Directory.CreateTempSubdirectory("job13").FullName;
 		Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", data);
 		UnityHost.Reset();
-		GlobeCamera.newPresets.Clear(); // presets cached by an earlier test were destroyed by the reset
 		Scene.Build();
 		for (var e = PlayerSaveManager.DeleteAll(); e.MoveNext();) { } // a fresh run: an empty save buffer
 		Host.Settle();

@@ -33,7 +33,6 @@ public class Job14StoryPackTests
 		try
 		{
 			UnityHost.Reset();
-			GlobeCamera.newPresets.Clear();
 			Scene.Build();
 			for (var e = PlayerSaveManager.DeleteAll(); e.MoveNext();) { }
 			Host.Settle();

@@ -18,7 +18,6 @@ public class Job16AchievementsTests
 		File.WriteAllText(Path.Combine(data, "Saves", "persistent.json"),
 			"{\"keyName\": \"persistent\", \"values\": [{\"key\": \"specialTags\", \"value\": \"#sample-completed\"}]}");
 		UnityHost.Reset();
-		GlobeCamera.newPresets.Clear();
 		Scene.Build();
 		for (var e = PlayerSaveManager.DeleteAll(); e.MoveNext();) { }
 		Host.Settle();

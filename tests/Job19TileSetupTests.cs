@@ -11,7 +11,6 @@ public class Job19TileSetupTests
 	{
 		Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", Path.Combine(Path.GetTempPath(), "job19-" + Guid.NewGuid().ToString("N")));
 		UnityHost.Reset();
-		GlobeCamera.newPresets.Clear();	// the presets an earlier test cached were destroyed with its scene
 		Scene.BuildTileSetup();
 		for (int s = 0; s < 600 && !Host.Screen().Contains("Done!"); s += 5)
 			UnityHost.Run(5);

@@ -12,7 +12,6 @@ public class StartTests
 		var saves = Directory.CreateTempSubdirectory("start").FullName;
 		Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", saves);
 		UnityHost.Reset();
-		GlobeCamera.newPresets.Clear(); // presets cached by an earlier test were destroyed by the reset
 		Scene.Build();
 		// A fresh run of the program: nothing left in the save buffer by an earlier test.
 		for (var e = PlayerSaveManager.DeleteAll(); e.MoveNext();) { }
