@@ -18,11 +18,13 @@ public class InkTests
     [Fact]
     public void InkCallsChangeTheTravellerAndReadItBack()
     {
+        State.inventoryList.Add(new InventoryItem { id = "torch" });
         var line = story.Continue();
 
         Assert.Equal(12f, State.Money);
         Assert.Equal(80f, State.Stress);
         Assert.Equal("At 12:45 a.m. on Tue, Jun 2 I have €\u200A12 and feel annoyed.", line.Trim());
+        Assert.Equal("Torch packed: true, kite packed: false.", story.Continue().Trim());
     }
 
     [Fact]

@@ -8,6 +8,7 @@ EXTERNAL getMoneyString(v, symbol)
 EXTERNAL getTimeString()
 EXTERNAL getDateString()
 EXTERNAL getEmotionalState()
+EXTERNAL inInventoryList(id)
 VAR tips = 0
 VAR city = "Bangkok"
 
@@ -16,6 +17,7 @@ VAR city = "Bangkok"
 ~ addTime(1, 15)
 ~ addStress(80)
 At {getTimeString()} on {getDateString()} I have {getMoneyString(getMoney(), true)} and feel {getEmotionalState()}.
+Torch packed: {inInventoryList("torch")}, kite packed: {inInventoryList("kite")}.
 -> END
 
 === function tip(n)
