@@ -1,6 +1,7 @@
 // The rules the story views carry: tweens step to their target and complete once, a curve eases
 // the fraction (or holds the values against time), the typing thread holds a line until the
-// line before it has ended, a choice is laid out in the group its @tag names and goes on from
+// line before it has ended, an animated line types only after the pause that follows the line
+// before it, a choice is laid out in the group its @tag names and goes on from
 // there, and a saved game comes back with the lines read before.
 using UnityEngine;
 using Xunit;
@@ -75,6 +76,29 @@ public class ViewsTests
 	}
 
 	[Fact]
+	public void AnimatedLineTypesOnlyAfterThePauseThatFollowsTheLineBefore()
+	{
+		Rig.Build();
+		var column = new GameObject("Content", typeof(RectTransform)).transform;
+		var first = AnimatedLine(column);
+		first.blocked = true;
+		var second = AnimatedLine(column);
+		second.LayoutText("We wait on the platform.");
+		UnityHost.Run(.5f);
+		// The second line has begun; the first only now types, and the second holds while it does
+		// and for the pause after it: a second at the default paragraph speed for 100 characters.
+		first.blocked = false;
+		first.LayoutText("The train leaves at dawn, so we sit on our bags and watch the porters load the mail and parcel carriage.");
+		while (first.isTyping)
+			UnityHost.Step();
+
+		UnityHost.Run(1.2f);
+		Assert.True(second.isTyping);
+		UnityHost.Run(1f);
+		Assert.False(second.isTyping);
+	}
+
+	[Fact]
 	public void ChoiceTaggedForAMapLabelIsLaidOutThereAndGoesOn()
 	{
 		Start(true, "New game", "Continue", "Ask the guesthouse owner for advice");
@@ -114,6 +138,19 @@ public class ViewsTests
 			Assert.True(Host.Click(click), click + "\n" + Host.Screen());
 			Host.Settle();
 		}
+	}
+
+	static ContentView AnimatedLine(Transform column)
+	{
+		var go = new GameObject("Line", typeof(RectTransform));
+		go.SetActive(false);
+		go.transform.SetParent(column, false);
+		new GameObject("Text", typeof(RectTransform), typeof(TMPro.TextMeshProUGUI)).transform.SetParent(go.transform, false);
+		var line = go.AddComponent<ContentView>();
+		line.effect = ContentEffect.animating_new;
+		line.waitForPreviousLine = true;
+		go.SetActive(true);
+		return line;
 	}
 
 	// Adds a line as GameState does: above the bottom buffer, laid out and typing.
