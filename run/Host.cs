@@ -99,26 +99,32 @@ public static class Host
         return Buttons().Where(b => b.GetComponent<StoryElementView>() != null).Select(b => b.GetInstanceID() + " " + Label(b)).ToList();
     }
 
-    /// A key held for one frame; as Unity's default input settings have it, Return, keypad Enter
-    /// and Space also press Submit, Escape presses Cancel.
+    /// Which keys press which input button: Unity's default input settings put Return, keypad Enter
+    /// and Space on Submit and Escape on Cancel; the game's own settings (keys no debug hotkey uses)
+    /// put P on Pause, Escape on Debug/Pause (a pause outside debug builds), F on Skip, I on Inventory.
+    static readonly (KeyCode key, string button)[] InputButtons = {
+        (KeyCode.Return, "Submit"), (KeyCode.KeypadEnter, "Submit"), (KeyCode.Space, "Submit"), (KeyCode.Escape, "Cancel"),
+        (KeyCode.P, "Pause"), (KeyCode.Escape, "Debug/Pause"), (KeyCode.F, "Skip"), (KeyCode.I, "Inventory"),
+    };
+
+    /// A key held for one frame, with the input buttons it presses.
     public static void Press(KeyCode key)
     {
         UnityHost.PressKey(key);
-        if (key == KeyCode.Return || key == KeyCode.KeypadEnter || key == KeyCode.Space)
-            UnityHost.PressButton("Submit");
-        if (key == KeyCode.Escape)
-            UnityHost.PressButton("Cancel");
+        foreach (var (k, button) in InputButtons)
+            if (k == key)
+                UnityHost.PressButton(button);
         UnityHost.Step();
     }
 
-    /// Clicks button N of the screen, or the first whose label is (or else contains) the text,
+    /// Clicks button (or slider) N of the screen, or the first whose label is (or else contains) the text,
     /// with the pointer events a mouse click sends. Waits up to 10 s for it to become clickable.
     public static bool Click(string what)
     {
         for (float t = 0; t < 10 && !UnityHost.quitRequested; t += UnityHost.FrameTime)
         {
             var buttons = Buttons();
-            Button b = null;
+            Selectable b = null;
             if (int.TryParse(what, out var n))
                 b = n >= 1 && n <= buttons.Count ? buttons[n - 1] : null;
             else
@@ -140,7 +146,7 @@ public static class Host
         return false;
     }
 
-    /// The screen: visible texts in hierarchy order, then the buttons a player can click.
+    /// The screen: visible texts in drawing order, then the buttons and sliders (with their value) a player can click.
     public static string Screen()
     {
         var sb = new StringBuilder();
@@ -148,11 +154,11 @@ public static class Host
             sb.AppendLine(t);
         int i = 0;
         foreach (var b in Buttons())
-            sb.AppendLine($"[{++i}] {Label(b)}");
+            sb.AppendLine($"[{++i}] {Label(b)}" + (b is Slider s ? $": {s.value:0.##}" : ""));
         return sb.ToString();
     }
 
-    /// Visible texts that are not on a button.
+    /// Visible texts that are not the label of a button or slider a player can click.
     public static List<string> Texts()
     {
         var result = new List<string>();
@@ -166,19 +172,25 @@ public static class Host
         return result;
     }
 
-    /// Buttons a player can click: active, visible, interactable, in groups that take clicks.
-    public static List<Button> Buttons()
+    /// Buttons and sliders a player can click: active, visible, interactable, in groups that take clicks.
+    public static List<Selectable> Buttons()
     {
-        var result = new List<Button>();
+        var result = new List<Selectable>();
         Walk(result.Clear, (go, alpha, interactable, inButton) => {
-            var b = go.GetComponent<Button>();
-            if (b != null && b.enabled && b.interactable && interactable && alpha > 0)
+            var b = Clickable(go, alpha, interactable);
+            if (b != null)
                 result.Add(b);
         });
         return result;
     }
 
-    public static string Label(Button b)
+    static Selectable Clickable(GameObject go, float alpha, bool interactable)
+    {
+        var b = (Selectable)go.GetComponent<Button>() ?? go.GetComponent<Slider>();
+        return b != null && b.enabled && b.interactable && interactable && alpha > 0 ? b : null;
+    }
+
+    public static string Label(Selectable b)
     {
         var texts = b.GetComponentsInChildren<Transform>().Select(t => TextOf(t.gameObject)).Where(s => s != "");
         var label = string.Join(" ", texts).Replace("\n", " ");
@@ -197,16 +209,30 @@ public static class Host
         return s == null ? "" : Regex.Replace(s, "<[^>]*>", "").Trim();
     }
 
-    // Visits active objects depth first (the order they are drawn in), with the group alpha and
-    // interactability above them and whether a button holds them; a screen-covering panel that is
-    // fully visible (Scene.Covers) hides what was drawn before it.
+    // Visits active objects in the order they are drawn: canvases by sorting order (roots, and nested
+    // canvases that override sorting, in hierarchy order within one order), each depth first, with the
+    // group alpha and interactability above them and whether a clickable button or slider holds them;
+    // a screen-covering panel that is fully visible (Scene.Covers) hides what was drawn before it.
     static void Walk(Action cover, Action<GameObject, float, bool, bool> visit)
     {
+        var layers = new List<(int order, Action walk)>();
+        void Layer(Transform t, float alpha, bool interactable, bool inButton)
+        {
+            var canvas = t.GetComponent<Canvas>();
+            layers.Add((canvas != null ? canvas.sortingOrder : 0, () => Walk(t, alpha, interactable, inButton, cover, visit, Layer)));
+        }
         foreach (var root in UnityHost.AllObjects.Where(g => g.transform.parent == null).ToList())
-            Walk(root.transform, 1, true, false, cover, visit);
+            Layer(root.transform, 1, true, false);
+        while (layers.Count > 0)
+        {
+            var next = layers.First(l => l.order == layers.Min(m => m.order));
+            layers.Remove(next);
+            next.walk();
+        }
     }
 
-    static void Walk(Transform t, float alpha, bool interactable, bool inButton, Action cover, Action<GameObject, float, bool, bool> visit)
+    static void Walk(Transform t, float alpha, bool interactable, bool inButton, Action cover, Action<GameObject, float, bool, bool> visit,
+        Action<Transform, float, bool, bool> layer)
     {
         var go = t.gameObject;
         if (!go.activeSelf)
@@ -224,8 +250,15 @@ public static class Host
         if (alpha >= 1 && Scene.Covers.Contains(go))
             cover();
         visit(go, alpha, interactable, inButton);
-        inButton |= go.GetComponent<Button>() != null;
+        inButton |= Clickable(go, alpha, interactable) != null;
         for (int i = 0; i < t.childCount; i++)
-            Walk(t.GetChild(i), alpha, interactable, inButton, cover, visit);
+        {
+            var child = t.GetChild(i);
+            var canvas = child.GetComponent<Canvas>();
+            if (canvas != null && canvas.overrideSorting)
+                layer(child, alpha, interactable, inButton);
+            else
+                Walk(child, alpha, interactable, inButton, cover, visit, layer);
+        }
     }
 }

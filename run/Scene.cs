@@ -173,6 +173,7 @@ public static class Scene
     {
         var go = UI("Game Intro", parent);
         go.AddComponent<CanvasGroup>();
+        Covers.Add(go);
         var intro = go.AddComponent<GameIntro>();
         Share(intro);
 
@@ -220,6 +221,7 @@ public static class Scene
     static void EndScreen(EndState end, EndView view)
     {
         var t = view.transform;
+        Covers.Add(view.gameObject);
         end.background = UI("background", t).AddComponent<Image>();
         end.scroll = UI("scroll", t).AddComponent<ScrollRect>();
         end.scroll.content = (RectTransform)UI("content", end.scroll.transform).transform;
@@ -237,9 +239,11 @@ public static class Scene
 
     static GameState Game(Camera uiCamera, Camera worldCamera)
     {
-        // The game's canvas wakes before the Game object, whose Awake hides parts of it.
+        // The game's canvas wakes before the Game object, whose Awake hides parts of it. It is drawn
+        // under the title menu, the end view and the other canvases; its settings view and fade panel
+        // are canvases of their own drawn over all of them.
         var root = Root("Game UI");
-        root.AddComponent<Canvas>();
+        root.AddComponent<Canvas>().sortingOrder = -1;
         var game = Root("Game").AddComponent<GameState>();
         Share(game);
         game.uiCamera = uiCamera;
@@ -248,6 +252,7 @@ public static class Scene
         game.inventoryBagTypes = new[] { new InventoryBag { name = "backpack", size = 10 }, new InventoryBag { name = "suitcase", size = 20 } };
 
         var settingsView = UI("Settings view", root.transform).AddComponent<SettingsView>();
+        Over(settingsView.gameObject, 1);
         game.settingsView = Share(settingsView);
         SettingsPanels(settingsView);
         var settingsButton = UI("Settings button", root.transform, typeof(CanvasGroup), typeof(Image), typeof(ButtonEx)).AddComponent<SettingsButton>();
@@ -258,12 +263,12 @@ public static class Scene
         var packing = UI("Packing panel", root.transform);
         packing.AddComponent<CanvasGroup>();
         game.packingPanel = Share(packing.AddComponent<PackingPanel>());
-        game.packingPanel.options = UI("options", packing.transform).AddComponent<VerticalLayoutGroup>();
         game.packingPanel.optionsHeader = Header("optionsHeader", packing.transform);
+        game.packingPanel.options = UI("options", packing.transform).AddComponent<VerticalLayoutGroup>();
         game.packingPanel.optionsCanvasGroup = game.packingPanel.options.gameObject.AddComponent<CanvasGroup>();
+        game.packingPanel.backpackHeader = Header("backpackHeader", packing.transform);
         game.packingPanel.backpack = UI("backpack", packing.transform).AddComponent<VerticalLayoutGroup>();
         game.packingPanel.backpackCanvasGroup = game.packingPanel.backpack.gameObject.AddComponent<CanvasGroup>();
-        game.packingPanel.backpackHeader = Header("backpackHeader", packing.transform);
         game.packingPanel.buttons = UI("buttons", packing.transform).AddComponent<HorizontalLayoutGroup>();
         game.packingPanel.buttonsCanvasGroup = game.packingPanel.buttons.gameObject.AddComponent<CanvasGroup>();
         foreach (var group in new[] { game.packingPanel.backpackCanvasGroup, game.packingPanel.buttonsCanvasGroup })
@@ -302,8 +307,8 @@ public static class Scene
         game.specialButton_mapZoomOut = Button("Zoom out", root.transform, "Zoom out", game, nameof(GameState.OnSpecialButtonPressed)).gameObject;
         game.specialButton_mapZoomOut.SetActive(false);
 
-        // Drawn over the rest of the game's canvas.
         var fade = UI("Fade panel", root.transform);
+        Over(fade, 2);
         fade.AddComponent<CanvasGroup>();
         Share(fade.AddComponent<FadePanel>());
         Covers.Add(fade);
@@ -431,6 +436,9 @@ public static class Scene
         Covers.Add(options);
         view.optionsPanelCanvasGroup = options.AddComponent<CanvasGroup>();
         foreach (var (field, label) in new[] {
+            ("musicVol", "Music volume"), ("sfxVol", "Sound effects volume"), ("textSpeed", "Text speed"), ("paragraphSpeed", "Paragraph speed") })
+            Label(UI(field, options.transform, typeof(Slider)), label);
+        foreach (var (field, label) in new[] {
             ("muteOn", "Mute on"), ("muteOff", "Mute off"), ("windowedOn", "Windowed on"), ("windowedOff", "Windowed off"),
             ("contrastOn", "Contrast on"), ("contrastOff", "Contrast off"),
             ("showGameInfoOn", "Emotional states on"), ("showGameInfoOff", "Emotional states off"),
@@ -463,6 +471,14 @@ public static class Scene
         page.attributionText = Text("attributionText", go.transform, "");
         Button("Continue", go.transform, "Continue", page, nameof(StoryIntroScreen.Continue));
         return page;
+    }
+
+    // A nested canvas drawn by its own sorting order.
+    static void Over(GameObject go, int order)
+    {
+        var canvas = go.AddComponent<Canvas>();
+        canvas.overrideSorting = true;
+        canvas.sortingOrder = order;
     }
 
     static RTAnimator Fade(GameObject go, string id, float from, float to)

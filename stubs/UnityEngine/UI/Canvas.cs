@@ -6,8 +6,13 @@ namespace UnityEngine
     public class Canvas : Behaviour
     {
         [SerializeField] Camera m_Camera;
+        [SerializeField] bool m_OverrideSorting;
+        [SerializeField] int m_SortingOrder;
 
         public Camera worldCamera { get => m_Camera; set => m_Camera = value; }
+        /// A nested canvas with overrideSorting is drawn by its own sortingOrder, not within its parent's.
+        public bool overrideSorting { get => m_OverrideSorting; set => m_OverrideSorting = value; }
+        public int sortingOrder { get => m_SortingOrder; set => m_SortingOrder = value; }
 
         public static void ForceUpdateCanvases() { }
     }
