@@ -46,4 +46,31 @@ public class Job13SettingsTests
 		Assert.Contains("] Costs off\n", Host.Screen());
 		Assert.Contains("\"_showCosts\",\n      \"value\": \"1\"", File.ReadAllText(saved));
 	}
+
+	// The pause key (P) pauses and the pause screen covers the story, whose choices no click reaches; an
+	// option slider selected by a click steps with the arrow keys, and its value reaches its bus and settings.json.
+	[Fact]
+	public void PauseKeyCoversTheStoryAndASliderStepsByArrowKey()
+	{
+		var data = Play.Fresh("job13");
+		foreach (var button in new[] { "New game", "Continue" })
+		{
+			Assert.True(Host.Click(button), button);
+			Host.Settle(1);
+		}
+		Host.Press(KeyCode.P);
+		Host.Settle(1);
+		Assert.True(Main.Instance.paused);
+		Assert.DoesNotContain("Wander through the market", Host.Screen());
+
+		Assert.True(Host.Click("Options"));
+		Host.Settle(1);
+		Assert.True(Host.Click("Music volume"));
+		Host.Press(KeyCode.LeftArrow);
+		Host.Settle(1);
+		Assert.Contains("] Music volume: 0.9\n", Host.Screen());
+		FMODUnity.RuntimeManager.GetBus("bus:/Master/Music").getVolume(out var volume);
+		Assert.Equal(.9f, volume);
+		Assert.Contains("\"_musicVolume\",\n      \"value\": \".9\"", File.ReadAllText(Path.Combine(data, "Saves", "settings.json")));
+	}
 }
