@@ -293,6 +293,8 @@ public static class Scene
             Listen(layout.mapOverlay.rightArrow, manager, nameof(MapChoicesManager.NextPage));
         }
         manager.cameraOperator.mapWidgetsParent = mapUI.transform;
+        // The map canvas's size in its own units, against which the operator sizes the map widgets.
+        manager.cameraOperator.referenceCanvasSize = ((RectTransform)mapUI.transform).sizeDelta;
         manager.indicatorsManager = Share(UI("Map indicators", root.transform).AddComponent<MapIndicatorsManager>());
         manager.indicatorsManager.targetsParent = game.mapUICanvas;
         manager.indicatorsManager.viewport = game.mapUICanvas;
@@ -508,6 +510,8 @@ public static class Scene
         camGo.AddComponent<PostProcessingBehaviour>();
         globeCamera = camGo.AddComponent<GlobeCamera>();
         globeCamera.globe = root.transform;
+        // The globe's sphere radius (0.5 at scale 1): the camera's platform sits on the surface.
+        globeCamera.radius = 0.5f;
         globeCamera.cur = ScriptableObject.CreateInstance<NewGlobeCameraParams>();
         Share(globeCamera);
         Share(camGo.AddComponent<WorldCameraOperator>());
