@@ -21,8 +21,7 @@ public class Job05MapTests
 		Assert.Contains("Ayutthaya\nThe old capital\nWat Phra Si Sanphet", screen);
 		Assert.Contains("] Zoom out", screen);
 		Assert.Equal(new[] { "route", "river" }, Routes(game));
-		Assert.Equal(14.0547f, camera.cur.latlon.x, 3);
-		Assert.Equal(40f, camera.cur.dist);
+		Assert.InRange(camera.cur.latlon.x, 13.7563f, 14.3532f); // between the route's ends, framing the map choices (Job07)
 		Assert.True(game.map.constraintPositionEnabled);
 
 		Assert.True(Host.Click("Thank her"));

@@ -13,6 +13,9 @@ public class Job07MapChoicesTests
 		var game = Main.Instance.gameState;
 		Assert.True(Host.Click("Ask the guesthouse owner"));
 		Host.Settle();
+		// The camera closes in from the story's "centermap 40" to frame the map choices, which stay on screen.
+		UnityEngine.UnityHost.Run(2);
+		Assert.InRange(game.worldCamera.GetComponent<GlobeCamera>().cur.dist, WorldCameraOperator.MIN_DISTANCE, 20f);
 
 		var label = game.choiceContainerViews["@ayutthaya"];
 		Assert.Equal(game.DescriptionWidgets["@ayutthaya"].transform, label.GetComponent<UIAttacher>().attach);
