@@ -53,6 +53,7 @@ public class ChoiceGroupView : UIMonoBehaviour, IPoolable
 	public event Action ChoiceRemoved;
 
 	Vector3[] corners = new Vector3[4];
+	Choice chosenChoice;
 
 	void Awake()
 	{
@@ -116,15 +117,34 @@ public class ChoiceGroupView : UIMonoBehaviour, IPoolable
 	public IEnumerator FadeOutAndContinue(Choice choice)
 	{
 		isBeingDestroyed = true;
+		chosenChoice = choice;
 		foreach (var cv in choiceViews.ToArray()) {
 			if (cv.gameObject.activeInHierarchy)
 				cv.StartCoroutine(cv.FadeOut(FADE_OUT_TIME));
 		}
 		yield return new WaitForSeconds(FADE_OUT_TIME);
 
+		chosenChoice = null;
 		ObjectPool.Despawn(transform);
 		if (choice != null)
 			MonoSingleton<Main>.Instance.gameState.ChooseChoice(choice);
+	}
+
+	/// <summary>
+	/// Despawned before its fade ends (a travel text clears the story column), the group ends its
+	/// fade's coroutine; the picked choice is still chosen, the next frame.
+	/// </summary>
+	void OnDisable()
+	{
+		if (chosenChoice != null)
+			MonoSingleton<Main>.Instance.gameState.StartCoroutine(ChooseNextFrame(chosenChoice));
+		chosenChoice = null;
+	}
+
+	static IEnumerator ChooseNextFrame(Choice choice)
+	{
+		yield return null;
+		MonoSingleton<Main>.Instance.gameState.ChooseChoice(choice);
 	}
 
 	public void RemoveChoice(ChoiceView cv)

@@ -1,6 +1,7 @@
 // Travel (JOBS 6): the sample story's bus trip north. The marker moves along the route, the clock runs,
-// travel texts and the trip's choices come in, a dozing choice waits for the next travel text, the
-// trip saves itself, and at the end the movement functions have run and the story arrives.
+// travel texts and the trip's choices come in, a dozing choice waits for the next travel text (and is
+// chosen though a travel text clears the choices within its fade), the trip saves itself, and at the end
+// the movement functions have run and the story arrives.
 // Then the rules of the trip's events: each fires once, when the marker crosses its mark.
 using UnityEngine;
 using Xunit;
@@ -65,6 +66,16 @@ public class Job06TravelTests
 		Assert.False(trip);
 		Assert.Equal(false, game.story.variablesState["travelling"]);
 		Assert.Equal(left + new TimeSpan(1, 50, 0), Clock());
+	}
+
+	[Fact]
+	public void AChoiceClickedAsATravelTextArrivesIsStillChosen()
+	{
+		Depart();
+		Assert.True(RunUntil(() => Host.Screen().Contains("] Doze off")));
+		Assert.True(Host.Click("Doze off"));
+		Main.Instance.gameState.CreateContentView("A travel text within the choice's fade.");
+		Assert.True(RunUntil(() => Host.Texts().Contains("You doze off against the window.")));
 	}
 
 	[Fact]
