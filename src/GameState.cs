@@ -352,8 +352,7 @@ public class GameState : MainState
 
         bool active = m != null;
         s.Serialize("active", ref active);
-        if(active)
-            s.Serialize("lastCustomPathCommands", ref lastCustomPathCommands);
+        s.Serialize("lastCustomPathCommands", ref lastCustomPathCommands);
         if(s.IsLoading) {
             if(m != null)
                 Destroy(m);
@@ -3353,6 +3352,7 @@ public class GameState : MainState
     }
 
     IEnumerator cmdAddLabel(string[] words) {
+        AddElementToCustomPathCommand(lastCommand);
         if(words.Length != 3) {
             Debug.LogError("Format is: addlabel @label \"text\"");
             yield break;

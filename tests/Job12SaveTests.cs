@@ -1,6 +1,7 @@
 // Save and continue (JOBS 12): a trip autosaves at its travel texts; the game is left mid-trip and
 // started again on the same folder, where Continue brings back the text, the packed bag and the trip,
-// which runs on to its end; there SAVE-AND-COPY leaves a copy of the save beside it.
+// which runs on to its end; there SAVE-AND-COPY leaves a copy of the save beside it. Continue at a map
+// step brings back its path labels and the map choice on them.
 using UnityEngine;
 using Xunit;
 
@@ -42,7 +43,27 @@ public class Job12SaveTests
 		Assert.True(File.Exists(Path.Combine(data, "Saves", "sample-finished0.json")));
 	}
 
-	static void StepUntil(string text)
+	[Fact]
+	public void ContinueAtAMapStepRestoresItsLabelsAndTheMapChoiceOnThem()
+	{
+		Play.Fresh("job12map");
+		foreach (var button in new[] { "New game", "Continue", "Ask the guesthouse owner", "Ask about Ayutthaya" })
+		{
+			Assert.True(Host.Click(button), button);
+			Host.Settle(1);
+		}
+
+		// Quit at the map step and start again.
+		UnityHost.Reset();
+		Scene.Build();
+		Host.Settle();
+		Assert.True(Host.Click("Continue"));
+		Host.Settle();
+		Assert.Contains("The old capital", Host.Screen());
+		Assert.Contains("] Ask about Ayutthaya", Host.Screen());
+	}
+
+		static void StepUntil(string text)
 	{
 		for (int i = 0; i < 900 && !Host.Screen().Contains(text); i++)
 			UnityHost.Step();
