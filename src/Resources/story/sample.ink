@@ -3,6 +3,7 @@
 // the chevron wait, map and camera commands, labels and label choices on the map, packing and inventory,
 // palettes, layout, snapshot and animation commands, audio, a panel, a special button, special tags,
 // a trip with its travel texts, map choices and completion knots, unlockstory and END-STORY.
+// Its debug knot (the debug menu, with debug on) jumps to its parts.
 // When it is played again after END-STORY it sends the player on to the second story (story load=).
 
 LIST memoriesThailand = m_wentNorth, m_wentSouth, m_sawPalace
@@ -302,6 +303,14 @@ A letter waits for you at the guesthouse.
 + [Open the letter @story]
     >>> story load=sample_second
     -> DONE
+
+// The debug menu runs this knot; its @debug choices jump to the story's parts.
+=== debug ===
++ [@debug The market] -> market
++ [@debug The map advice] -> advice
++ [@debug The packing] -> pack
++ [@debug The trip] -> depart
++ [@debug The arrival] -> arrive
 
 === function remember(place) ===
 ~ lastPlace = place
