@@ -3025,7 +3025,12 @@ public class GameState : MainState
                         while(!waitForTraveltextData.waitComplete) {
                             yield return wait;
                         }
+                        var tripVisits = story.visitCounts; // the travel texts' visits stay counted
                         story.state.jsonToken = heldState;
+                        var heldVisits = story.visitCounts;
+                        foreach(var kv in tripVisits)
+                            for(int i = heldVisits.TryGetValue(kv.Key, out var n) ? n : 0; i < kv.Value; i++)
+                                story.state.IncrementVisitCount(kv.Key);
                         inkRunningCounter.AddRange(heldInkRunningCounter);
                         waitForTraveltextList.Remove(waitForTraveltextData);
                         Debug.Log("waiting for traveltext complete");

@@ -63,6 +63,7 @@ public class Job06TravelTests
 		Assert.True(texts.IndexOf("You wake up as the bus brakes for a village market.") > texts.IndexOf("You doze off against the window.") + 1);
 
 		Assert.True(RunUntil(() => Host.Texts().Contains("The bus drops you at the edge of the old city.")));
+		Assert.Single(Host.Texts(), t => t.StartsWith("The fields give way")); // the wait kept the travel texts' visits
 		Assert.False(trip);
 		Assert.Equal(false, game.story.variablesState["travelling"]);
 		Assert.Equal(left + new TimeSpan(1, 50, 0), Clock());
