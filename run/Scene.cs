@@ -245,7 +245,8 @@ public static class Scene
         game.uiCamera = uiCamera;
         game.uiCanvas = (RectTransform)root.transform;
         game.layouts = Layouts.Select(id => Layout(id, root.transform)).ToArray();
-        game.inventoryBagTypes = new[] { new InventoryBag { name = "backpack", size = 10 }, new InventoryBag { name = "suitcase", size = 20 } };
+        // The backpack holds less than the sample's whole packing list; the suitcase holds it all.
+        game.inventoryBagTypes = new[] { new InventoryBag { name = "backpack", size = 6 }, new InventoryBag { name = "suitcase", size = 20 } };
 
         var settingsView = UI("Settings view", root.transform).AddComponent<SettingsView>();
         game.settingsView = Share(settingsView);
@@ -547,6 +548,7 @@ public static class Scene
         p.packItemPrefab = Item("Pack item");
         p.inventoryButtonPrefab = InventoryButton("Bag button", store, null);
         p.inventoryIconPrefab = UI("Inventory icon", store).AddComponent<Image>();
+        p.inventoryIconPrefab.gameObject.AddComponent<SLayout>();
         UI("icon_fill", p.inventoryIconPrefab.transform, typeof(Image));
 
         // The market sign that the sample's `>>> easy-anim market_sign` timeline shows over the map.

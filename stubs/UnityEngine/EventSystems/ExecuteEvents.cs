@@ -1,5 +1,6 @@
 // Stand-in for Unity's ExecuteEvents (UnityEngine.EventSystems): sends an event to every handler of that kind on
-// one GameObject (components that are active and enabled), as the input module and the host do.
+// one GameObject (components that are active and enabled), as the input module and the host do; a handler's
+// exception is logged and the others still run, as in Unity.
 using System.Collections.Generic;
 
 namespace UnityEngine.EventSystems
@@ -30,7 +31,10 @@ namespace UnityEngine.EventSystems
                 if (component is T handler && (component is not Behaviour b || b.isActiveAndEnabled))
                     handlers.Add(handler);
             foreach (var handler in handlers)
-                functor(handler, eventData);
+            {
+                try { functor(handler, eventData); }
+                catch (System.Exception e) { Debug.HostException(e); }
+            }
             return handlers.Count > 0;
         }
     }
