@@ -379,11 +379,12 @@ public static class Scene
         }).ToArray();
     }
 
-    // One story layout: its canvas group with the scrolling story column and backgrounds.
+    // One story layout: its canvas group (faded in by its "show" animation) with the scrolling story column and backgrounds.
     static StoryLayout Layout(string id, Transform parent)
     {
         var group = UI("Layout " + id, parent);
         var layout = new StoryLayout { id = id, canvasGroup = group.AddComponent<CanvasGroup>() };
+        Fade(group, "show", 0, 1);
         layout.backgroundCanvasGroup = UI("Background", group.transform, typeof(Image)).AddComponent<CanvasGroup>();
         Palette(layout.backgroundCanvasGroup.gameObject, ("Image/color", "background"));
         layout.backgroundFaderCanvasGroup = UI("Background fader", group.transform, typeof(Image)).AddComponent<CanvasGroup>();
