@@ -133,7 +133,7 @@ public static class Scene
 
     static Main MainObject()
     {
-        var root = Root("Main");
+        var root = Root("UI Canvas");
         root.AddComponent<Canvas>();
         var main = root.AddComponent<Main>();
         var scaler = Scaler(root);
@@ -146,7 +146,10 @@ public static class Scene
 
         main.introState.logosGroup = UI("Logos", root.transform).AddComponent<CanvasGroup>();
 
-        var intro = TitleMenu(root.transform);
+        // The title menu and the debug actions' FPS counter, where those actions find them.
+        var panel = UI("MAIN_PANEL", root.transform).transform;
+        var intro = TitleMenu(panel);
+        Text("FPS", panel, "FPS").gameObject.SetActive(false);
         main.gameIntroView = intro;
         main.introState.intro = intro;
         main.introState.introGroup = intro.GetComponent<CanvasGroup>();
@@ -192,6 +195,7 @@ public static class Scene
         intro.continueStoryInfo = UI("Continue info", cont.transform);
         intro.continueStoryText = Text("Text", intro.continueStoryInfo.transform, "");
         intro.newGame_newStoriesInfo = Text("New stories info", screen, "").gameObject;
+        UI("Loading log", screen, typeof(LoadingLogger)).SetActive(false);
         // The stamps the stories unlock (`>>> ui unlock-stamp=`), each shown once unlocked.
         foreach (var (id, place) in new[] { ("ayutthaya", "Ayutthaya"), ("chiangmai", "Chiang Mai") })
         {
@@ -595,6 +599,8 @@ public static class Scene
         view.isHeader = header;
         view.waitForContentManagerTween = true;
         view.waitForPreviousLine = true;
+        // Opaque, as the prefab holds them: the palette sets their RGB and keeps their alpha.
+        view.wetColor = view.driedColor = Color.white;
         Text("Text", go.transform, "");
         Palette(go, ("ContentView/wetColor", header ? "header" : "text"), ("ContentView/driedColor", header ? "header" : "text dim"));
         return view;

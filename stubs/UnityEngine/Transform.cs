@@ -83,9 +83,18 @@ namespace UnityEngine
         public void SetAsFirstSibling() => SetSiblingIndex(0);
         public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
 
-        // A child by name, or a path of names ("a/b/c") below this transform.
+        // A child by name, or a path of names ("a/b/c") below this transform; a path that begins with "/" starts
+        // at a root of the scene.
         public Transform Find(string n)
         {
+            if (n.StartsWith("/"))
+            {
+                var parts = n.Substring(1).Split('/', 2);
+                foreach (var root in UnityHost.Roots())
+                    if (root.name == parts[0] && (parts.Length == 1 ? root.transform : root.transform.Find(parts[1])) is Transform found)
+                        return found;
+                return null;
+            }
             var t = this;
             foreach (var part in n.Split('/'))
             {
