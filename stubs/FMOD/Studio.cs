@@ -1,7 +1,8 @@
 // Stand-in for FMOD Studio's C# API (namespaces FMOD and FMOD.Studio): event instances keep their
 // path, parameters, playback state and timeline position, and buses their volume, as plain state.
 // No sound is made. An instance's timeline runs with unscaled game time while it plays. A released
-// instance is destroyed once it stops; nothing is heard here, so a released instance stops at once.
+// instance is destroyed once it stops; nothing is heard here, so a released event stops at once, while
+// a released snapshot stays active until it is stopped, as in FMOD.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -93,7 +94,7 @@ namespace FMOD.Studio
             state.position = CurrentPosition();
             state.startedAt = Time.unscaledTime;
             state.playing = true;
-            if (state.released) Stop();
+            if (state.released && !Lasts) Stop();
             return RESULT.OK;
         }
 
@@ -108,7 +109,7 @@ namespace FMOD.Studio
         {
             if (!isValid()) return RESULT.ERR_INVALID_HANDLE;
             state.released = true;
-            Stop();
+            if (!Lasts) Stop();
             return RESULT.OK;
         }
 
@@ -168,6 +169,9 @@ namespace FMOD.Studio
             state.parameters[name] = value;
             return RESULT.OK;
         }
+
+        // A playing snapshot stays active after its release, until it is stopped.
+        bool Lasts => state.playing && state.path.StartsWith("snapshot:");
 
         int CurrentPosition()
         {
