@@ -133,7 +133,7 @@ public static class Scene
 
     static Main MainObject()
     {
-        var root = Root("Main");
+        var root = Root("UI Canvas");
         root.AddComponent<Canvas>();
         var main = root.AddComponent<Main>();
         var scaler = Scaler(root);
@@ -146,7 +146,10 @@ public static class Scene
 
         main.introState.logosGroup = UI("Logos", root.transform).AddComponent<CanvasGroup>();
 
-        var intro = TitleMenu(root.transform);
+        // The title menu and the debug actions' FPS counter, where those actions find them.
+        var panel = UI("MAIN_PANEL", root.transform).transform;
+        var intro = TitleMenu(panel);
+        Text("FPS", panel, "FPS").gameObject.SetActive(false);
         main.gameIntroView = intro;
         main.introState.intro = intro;
         main.introState.introGroup = intro.GetComponent<CanvasGroup>();
@@ -193,6 +196,7 @@ public static class Scene
         intro.continueStoryInfo = UI("Continue info", cont.transform);
         intro.continueStoryText = Text("Text", intro.continueStoryInfo.transform, "");
         intro.newGame_newStoriesInfo = Text("New stories info", screen, "").gameObject;
+        UI("Loading log", screen, typeof(LoadingLogger)).SetActive(false);
         // The stamps the stories unlock (`>>> ui unlock-stamp=`), each shown once unlocked.
         foreach (var (id, place) in new[] { ("ayutthaya", "Ayutthaya"), ("chiangmai", "Chiang Mai") })
         {
@@ -249,7 +253,8 @@ public static class Scene
         game.uiCamera = uiCamera;
         game.uiCanvas = (RectTransform)root.transform;
         game.layouts = Layouts.Select(id => Layout(id, root.transform)).ToArray();
-        game.inventoryBagTypes = new[] { new InventoryBag { name = "backpack", size = 10 }, new InventoryBag { name = "suitcase", size = 20 } };
+        // The backpack holds less than the sample's whole packing list; the suitcase holds it all.
+        game.inventoryBagTypes = new[] { new InventoryBag { name = "backpack", size = 6 }, new InventoryBag { name = "suitcase", size = 20 } };
 
         var settingsView = UI("Settings view", root.transform).AddComponent<SettingsView>();
         Over(settingsView.gameObject, 1);
@@ -385,11 +390,12 @@ public static class Scene
         }).ToArray();
     }
 
-    // One story layout: its canvas group with the scrolling story column and backgrounds.
+    // One story layout: its canvas group (faded in by its "show" animation) with the scrolling story column and backgrounds.
     static StoryLayout Layout(string id, Transform parent)
     {
         var group = UI("Layout " + id, parent);
         var layout = new StoryLayout { id = id, canvasGroup = group.AddComponent<CanvasGroup>() };
+        Fade(group, "show", 0, 1);
         layout.backgroundCanvasGroup = UI("Background", group.transform, typeof(Image)).AddComponent<CanvasGroup>();
         Palette(layout.backgroundCanvasGroup.gameObject, ("Image/color", "background"));
         layout.backgroundFaderCanvasGroup = UI("Background fader", group.transform, typeof(Image)).AddComponent<CanvasGroup>();
@@ -567,6 +573,7 @@ public static class Scene
         p.packItemPrefab = Item("Pack item");
         p.inventoryButtonPrefab = InventoryButton("Bag button", store, null);
         p.inventoryIconPrefab = UI("Inventory icon", store).AddComponent<Image>();
+        p.inventoryIconPrefab.gameObject.AddComponent<SLayout>();
         UI("icon_fill", p.inventoryIconPrefab.transform, typeof(Image));
 
         // The market sign that the sample's `>>> easy-anim market_sign` timeline shows over the map.
@@ -612,6 +619,8 @@ public static class Scene
         view.isHeader = header;
         view.waitForContentManagerTween = true;
         view.waitForPreviousLine = true;
+        // Opaque, as the prefab holds them: the palette sets their RGB and keeps their alpha.
+        view.wetColor = view.driedColor = Color.white;
         Text("Text", go.transform, "");
         Palette(go, ("ContentView/wetColor", header ? "header" : "text"), ("ContentView/driedColor", header ? "header" : "text dim"));
         return view;
