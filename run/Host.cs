@@ -225,7 +225,7 @@ public static class Host
             Layer(root.transform, 1, true, false);
         while (layers.Count > 0)
         {
-            var next = layers.First(l => l.order == layers.Min(m => m.order));
+            var next = layers.MinBy(l => l.order);
             layers.Remove(next);
             next.walk();
         }

@@ -52,12 +52,7 @@ public class Job13SettingsTests
 	[Fact]
 	public void PauseKeyCoversTheStoryAndASliderStepsByArrowKey()
 	{
-		var data = Play.Fresh("job13");
-		foreach (var button in new[] { "New game", "Continue" })
-		{
-			Assert.True(Host.Click(button), button);
-			Host.Settle(1);
-		}
+		Job06TravelTests.StartSample();
 		Host.Press(KeyCode.P);
 		Host.Settle(1);
 		Assert.True(Main.Instance.paused);
@@ -71,6 +66,6 @@ public class Job13SettingsTests
 		Assert.Contains("] Music volume: 0.9\n", Host.Screen());
 		FMODUnity.RuntimeManager.GetBus("bus:/Master/Music").getVolume(out var volume);
 		Assert.Equal(.9f, volume);
-		Assert.Contains("\"_musicVolume\",\n      \"value\": \".9\"", File.ReadAllText(Path.Combine(data, "Saves", "settings.json")));
+		Assert.Contains("\"_musicVolume\",\n      \"value\": \".9\"", File.ReadAllText(Path.Combine(Application.persistentDataPath, "Saves", "settings.json")));
 	}
 }
