@@ -17,7 +17,7 @@ public static class Host
     public const float Quiet = 4f;
     const float MaxSettle = 120f;
 
-    /// Reads commands (click N|TEXT, key NAME, wait S, screen, quit), printing the screen after each.
+    /// Reads commands (click N|TEXT, key NAME, wait S, screen, quit), printing the screen after each line.
     public static void Run(TextReader input, TextWriter output)
     {
         Settle();
@@ -28,42 +28,49 @@ public static class Host
             line = line.Trim();
             if (line == "")
                 continue;
-            var parts = line.Split(' ', 2);
-            var arg = parts.Length > 1 ? parts[1].Trim() : "";
             output.WriteLine("> " + line);
-            switch (parts[0].ToLowerInvariant())
+            // Commands joined by ';' run one after another (e.g. `click 2; wait 1; key F`); the screen is settled after
+            // the last, unless it is a wait, which shows the screen as it is then (a line typing in, say).
+            var commands = line.Split(';');
+            foreach (var command in commands)
             {
-                case "quit":
-                    return;
-                case "click":
-                    if (!Click(arg))
-                        output.WriteLine("no button to click: " + arg);
-                    break;
-                case "key":
-                    if (!Enum.TryParse(arg, true, out KeyCode key))
-                    {
-                        output.WriteLine("no such key: " + arg);
-                        continue;
-                    }
-                    Press(key);
-                    break;
-                case "wait":
-                    UnityHost.Run(float.Parse(arg, System.Globalization.CultureInfo.InvariantCulture));
-                    break;
-                case "screen":
-                    break;
-                default:
-                    output.WriteLine("commands: click N|TEXT, key NAME, wait S, screen, quit");
-                    continue;
+                var parts = command.Trim().Split(' ', 2);
+                var arg = parts.Length > 1 ? parts[1].Trim() : "";
+                switch (parts[0].ToLowerInvariant())
+                {
+                    case "quit":
+                        return;
+                    case "click":
+                        if (!Click(arg))
+                            output.WriteLine("no button to click: " + arg);
+                        break;
+                    case "key":
+                        if (!Enum.TryParse(arg, true, out KeyCode key))
+                        {
+                            output.WriteLine("no such key: " + arg);
+                            break;
+                        }
+                        Press(key);
+                        break;
+                    case "wait":
+                        UnityHost.Run(float.Parse(arg, System.Globalization.CultureInfo.InvariantCulture));
+                        break;
+                    case "screen":
+                        break;
+                    default:
+                        output.WriteLine("commands: click N|TEXT, key NAME, wait S, screen, quit");
+                        break;
+                }
             }
-            Settle();
+            if (!commands[^1].Trim().StartsWith("wait ", StringComparison.OrdinalIgnoreCase))
+                Settle();
             output.WriteLine(UnityHost.quitRequested ? "(quit)" : Screen());
         }
     }
 
     /// Steps frames until the screen has not changed for Quiet seconds, or until new choices or a
-    /// new chevron can be clicked and have stayed so for half a second (the game waits for the
-    /// player there, or, while travelling, would go on without them).
+    /// new chevron can be clicked and have stayed so for half a second with no line typing in (the
+    /// game waits for the player there, or, while travelling, would go on without them).
     public static void Settle(float quiet = Quiet)
     {
         var last = Screen();
@@ -88,10 +95,13 @@ public static class Host
                 choicesStill = 0;
                 choices = nowChoices;
             }
-            else if (choicesStill >= .5f && choices.Except(before).Any())
+            else if (choicesStill >= .5f && choices.Except(before).Any() && !Typing())
                 break;
         }
     }
+
+    // A story line is still to type in (the game goes on, though it may offer choices on the map meanwhile).
+    static bool Typing() => UnityEngine.Object.FindObjectsOfType<ContentView>().Any(v => v.isTyping);
 
     // The clickable story choices and chevrons, each as its object and label.
     static List<string> Choices()
@@ -202,11 +212,22 @@ public static class Host
         string s = null;
         var tmp = go.GetComponent<TMP_Text>();
         if (tmp != null && tmp.enabled)
-            s = tmp.text;
+            s = Typed(tmp) ?? tmp.text;
         var text = go.GetComponent<Text>();
         if (text != null && text.enabled)
             s = text.text;
         return s == null ? "" : Regex.Replace(s, "<[^>]*>", "").Trim();
+    }
+
+    // The characters a typing effect has shown so far (up to the first past maxVisibleCharacters or with vertex
+    // alpha 0), or null when all are shown.
+    static string Typed(TMP_Text tmp)
+    {
+        var info = tmp.textInfo;
+        int shown = 0;
+        while (shown < info.characterCount && shown < tmp.maxVisibleCharacters && info.characterInfo[shown].color.a > 0)
+            shown++;
+        return shown < info.characterCount ? new string(info.characterInfo.Take(shown).Select(c => c.character).ToArray()) : null;
     }
 
     // Visits active objects in the order they are drawn: canvases by sorting order (roots, and nested

@@ -615,13 +615,15 @@ public static class Scene
     {
         var go = UI(name, store, typeof(CanvasGroup), typeof(LayoutElement));
         var view = go.AddComponent<ContentView>();
-        view.effect = ContentEffect.fade;
+        view.effect = ContentEffect.animating_new;
+        view.computeHeight = true;
         view.isHeader = header;
         view.waitForContentManagerTween = true;
         view.waitForPreviousLine = true;
         // Opaque, as the prefab holds them: the palette sets their RGB and keeps their alpha.
         view.wetColor = view.driedColor = Color.white;
-        Text("Text", go.transform, "");
+        // As wide as the story column (the viewport's 600), so a line wraps into rows as it does there.
+        Text("Text", go.transform, "").rectTransform.sizeDelta = new Vector2(600, 100);
         Palette(go, ("ContentView/wetColor", header ? "header" : "text"), ("ContentView/driedColor", header ? "header" : "text dim"));
         return view;
     }

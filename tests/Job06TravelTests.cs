@@ -58,7 +58,7 @@ public class Job06TravelTests
 		Assert.True(Host.Click("Doze off"));
 		Assert.True(RunUntil(() => Host.Texts().Contains("You doze off against the window.")));
 		Assert.DoesNotContain("You wake up", Host.Screen());
-		Assert.True(RunUntil(() => Host.Screen().Contains("You wake up")));
+		Assert.True(RunUntil(() => Host.Texts().Contains("You wake up as the bus brakes for a village market.")));
 		var texts = Host.Texts();
 		Assert.True(texts.IndexOf("You wake up as the bus brakes for a village market.") > texts.IndexOf("You doze off against the window.") + 1);
 

@@ -35,7 +35,7 @@ public class Job13SettingsTests
 		Assert.Contains("\"_showCosts\",\n      \"value\": \"0\"", File.ReadAllText(saved));
 
 		Assert.True(Host.Click("Wander through the market"));
-		Host.Settle(1);
+		Host.Settle();
 		Assert.Contains("] Buy mango sticky rice\n", Host.Screen());
 
 		foreach (var button in new[] { "Settings", "Options", "Restore defaults" })
@@ -67,5 +67,36 @@ public class Job13SettingsTests
 		FMODUnity.RuntimeManager.GetBus("bus:/Master/Music").getVolume(out var volume);
 		Assert.Equal(.9f, volume);
 		Assert.Contains("\"_musicVolume\",\n      \"value\": \".9\"", File.ReadAllText(Path.Combine(Application.persistentDataPath, "Saves", "settings.json")));
+	}
+
+	// Text speed sets how fast a story line types in (0 the fastest: whole in the frame it starts; 1 the slowest:
+	// a 34-character line takes near two seconds of game time), and Skip (F) after a choice shows the typing line whole.
+	[Fact]
+	public void TextSpeedSetsHowLongALineTypesAndSkipFinishesIt()
+	{
+		Job06TravelTests.StartSample();
+		Settings.Instance.textSpeed = 0;
+		Assert.True(Host.Click("Wander through the market"));
+		Assert.Equal(0f, TypingTime("The market"));
+		Settings.Instance.textSpeed = 1;
+		Assert.InRange(TypingTime("\"Sawasdee kha! Mango, very sweet!\""), 1.5f, 2.5f);
+
+		var line = "The stalls smell of lime and smoke.\nA monk walks past with his bowl.";
+		for (int i = 0; i < 900 && !Host.Texts().Any(t => t.StartsWith("The stalls")); i++)
+			UnityHost.Step();
+		Assert.DoesNotContain(line, Host.Texts());
+		Host.Press(KeyCode.F);
+		Assert.Contains(line, Host.Texts());
+	}
+
+	// Game time from the frame a line's first characters show to the frame it shows whole.
+	static float TypingTime(string line)
+	{
+		for (int i = 0; i < 900 && !Host.Texts().Any(t => t != "" && line.StartsWith(t)); i++)
+			UnityHost.Step();
+		var start = Time.time;
+		for (int i = 0; i < 900 && !Host.Texts().Contains(line); i++)
+			UnityHost.Step();
+		return Time.time - start;
 	}
 }

@@ -54,7 +54,7 @@ public class Job15EndTests
 		Assert.True(Host.Click("New game"));
 		Host.Settle();
 		Assert.True(Host.Click("Continue"));
-		Host.Settle(1);
+		Host.Settle();
 		Main.Instance.gameState.AdvanceStory("arrive");
 		foreach (var button in new[] { "Chevron", "Chevron", "Restart" })
 		{

@@ -18,7 +18,7 @@ public class Job17KeyboardTests
 		foreach (var label in new[] { "New game", "Continue", "Wander through the market", "Buy mango sticky rice" })
 		{
 			Assert.True(Host.Click(label));
-			Host.Settle(1);
+			Host.Settle();
 		}
 		var chevron = Host.Buttons().First(b => Host.Label(b) == "Chevron");
 		ExecuteEvents.Execute(chevron.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerEnterHandler);
