@@ -31,12 +31,13 @@ public static class Host
             output.WriteLine("> " + line);
             // Commands joined by ';' run one after another (e.g. `click 2; wait 1; key F`); the screen is settled after
             // the last, unless it is a wait, which shows the screen as it is then (a line typing in, say).
-            var commands = line.Split(';');
-            foreach (var command in commands)
+            string verb = null;
+            foreach (var command in line.Split(';'))
             {
                 var parts = command.Trim().Split(' ', 2);
                 var arg = parts.Length > 1 ? parts[1].Trim() : "";
-                switch (parts[0].ToLowerInvariant())
+                verb = parts[0].ToLowerInvariant();
+                switch (verb)
                 {
                     case "quit":
                         return;
@@ -62,7 +63,7 @@ public static class Host
                         break;
                 }
             }
-            if (!commands[^1].Trim().StartsWith("wait ", StringComparison.OrdinalIgnoreCase))
+            if (verb != "wait")
                 Settle();
             output.WriteLine(UnityHost.quitRequested ? "(quit)" : Screen());
         }
@@ -227,7 +228,7 @@ public static class Host
         int shown = 0;
         while (shown < info.characterCount && shown < tmp.maxVisibleCharacters && info.characterInfo[shown].color.a > 0)
             shown++;
-        return shown < info.characterCount ? new string(info.characterInfo.Take(shown).Select(c => c.character).ToArray()) : null;
+        return shown < info.characterCount ? tmp.GetParsedText().Substring(0, shown) : null;
     }
 
     // Visits active objects in the order they are drawn: canvases by sorting order (roots, and nested

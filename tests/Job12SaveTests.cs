@@ -63,7 +63,7 @@ public class Job12SaveTests
 		Assert.Contains("] Ask about Ayutthaya", Host.Screen());
 	}
 
-	static void StepUntil(string text)
+	internal static void StepUntil(string text)
 	{
 		for (int i = 0; i < 900 && !Host.Screen().Contains(text); i++)
 			UnityHost.Step();

@@ -82,8 +82,7 @@ public class Job13SettingsTests
 		Assert.InRange(TypingTime("\"Sawasdee kha! Mango, very sweet!\""), 1.5f, 2.5f);
 
 		var line = "The stalls smell of lime and smoke.\nA monk walks past with his bowl.";
-		for (int i = 0; i < 900 && !Host.Texts().Any(t => t.StartsWith("The stalls")); i++)
-			UnityHost.Step();
+		Job12SaveTests.StepUntil("The stalls");
 		Assert.DoesNotContain(line, Host.Texts());
 		Host.Press(KeyCode.F);
 		Assert.Contains(line, Host.Texts());
@@ -92,11 +91,10 @@ public class Job13SettingsTests
 	// Game time from the frame a line's first characters show to the frame it shows whole.
 	static float TypingTime(string line)
 	{
-		for (int i = 0; i < 900 && !Host.Texts().Any(t => t != "" && line.StartsWith(t)); i++)
+		for (int i = 0; i < 900 && !Host.Texts().Any(line.StartsWith); i++)
 			UnityHost.Step();
 		var start = Time.time;
-		for (int i = 0; i < 900 && !Host.Texts().Contains(line); i++)
-			UnityHost.Step();
+		Job12SaveTests.StepUntil(line);
 		return Time.time - start;
 	}
 }
