@@ -58,10 +58,10 @@ public static class Achievements
 				{
 					Debug.LogFormat("[achievement][gamekit] unlock achievement {0} failed: {1}", id, error);
 				};
-                GameCenterManager.reportAchievementFinishedEvent += (error) =>
+                GameCenterManager.reportAchievementFinishedEvent += (reported) =>
 				{
-					Debug.LogFormat("[achievement][gamekit] unlock achievement {0} finished: {1}", id, error);
-                    Analytics.LogAchievement(id);
+					Debug.LogFormat("[achievement][gamekit] unlock achievement {0} finished", reported);
+                    Analytics.LogAchievement(reported.Substring("grp.".Length));
 				};
                 GameCenterBinding.reportAchievement("grp." + id, 100);
                 Social.ReportProgress("grp." + id, 100, (unlocked) =>

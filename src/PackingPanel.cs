@@ -82,7 +82,8 @@ public class PackingPanel : MonoSingleton<PackingPanel>
 		s.Serialize("currentInventoryBagType", ref bagTypeString);
 		if (s.IsLoading)
 		{
-			SetInventoryBagType(bagTypeString);
+			if (bagTypeString != "")
+				SetInventoryBagType(bagTypeString);
 			UpdateInventoryButtonVisibility();
 		}
 
@@ -600,7 +601,7 @@ public class PackingPanel : MonoSingleton<PackingPanel>
 
 	void Update()
 	{
-		canvasGroup.interactable = !MonoSingleton<Main>.Instance.gameState.storyLayout.contentManager.typingForbidden;
+		canvasGroup.interactable = inventoryVisible && !MonoSingleton<Main>.Instance.gameState.storyLayout.contentManager.typingForbidden;
 
 		if (alphaTween.tweening)
 			alphaTween.Loop();

@@ -714,6 +714,7 @@ public static class PlayerSaveManager
             if (!string.IsNullOrEmpty(error))
             {
               Debug.LogWarningFormat("[cloud save] Load save game {0} error: {1}", keyName, error);
+              chooseLocalFile = true;
             }
             else if (data.Length != 0)
             {

@@ -320,7 +320,7 @@ public struct PlayerState {
 	public void AdvanceToTime( int t ){
 		t = t % 1440;
 		if( t < GetTimeInt() ){
-			int daysInMonth = DateTime.DaysInMonth( 2018, date_m );
+			int daysInMonth = DateTime.DaysInMonth( date_y, date_m );
 			if( date_d+1 > daysInMonth ){
 				date_d = 1;
 				date_m = (date_m % 12) + 1;
@@ -431,7 +431,7 @@ public struct PlayerState {
 		} else {
 			Debug.LogError( "Trying to add undefined item to backpack: " + id );
 		}
-		return true;
+		return false;
 	}
 
 	public void RemoveItem( string id, bool playRemoveDivert = false ){

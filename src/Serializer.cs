@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 using Ink.Runtime;
 using System.Linq;
@@ -213,7 +214,7 @@ public class Serializer
 		}
 		else if (mode == Mode.load)
 		{
-			var name = PlayerSaveManager.GetString(GetPath(id), val.name);
+			var name = PlayerSaveManager.GetString(GetPath(id), val == null ? "" : val.name);
 			if (name != "")
 			{
 				val = MonoSingleton<Main>.Instance.gameState.inventoryBagTypes.First( (b) => b.name == name );
@@ -495,7 +496,7 @@ public class Serializer
 			for (int i = 0; i < splt.Length; i++)
 			{
 				string[] ckData = splt[i].Split(new char[] { '|' });
-				if (ckData.Length >= 11)
+				if (ckData.Length >= 12)
 				{
 					NewGlobeCameraParams ngcp = ScriptableObject.CreateInstance<NewGlobeCameraParams>();
 					ngcp.latlon = new LatLon(float.Parse(ckData[2]), float.Parse(ckData[3]));
@@ -587,7 +588,7 @@ public class Serializer
 					sb.Append(innerkvp.Key);
 					sb.Append(",");
 					var innerval = innerkvp.Value;
-					sb.Append(innerval.paramValue);
+					sb.Append(innerval.paramValue.ToString(CultureInfo.InvariantCulture));
 					sb.Append(",");
 					
 					sb.Append(innerval.coroutine==null?0:1);
@@ -614,7 +615,7 @@ public class Serializer
 						if (datsplt.Length > 1)
 						{
 							var ident = datsplt[0];
-							float paramValue = float.Parse(datsplt[1]);
+							float paramValue = float.Parse(datsplt[1], CultureInfo.InvariantCulture);
 							float coroutineActive = float.Parse(datsplt[2]);
 							Main.Audio.DelayedParamData paramdat = new Main.Audio.DelayedParamData();
 							paramdat.paramValue = paramValue;
@@ -655,7 +656,7 @@ public class Serializer
 			float startValue = float.Parse(splt[i++]);
 			float targetValue = float.Parse(splt[i++]);
 			bool tweening = splt[i++]=="1";
-			if (splt.Length < i + 5)
+			if (splt.Length < i + 7)
 				return;
 			TimerState tstate = (TimerState)Enum.Parse(typeof(TimerState), splt[i++]);
 			float currentTime = float.Parse(splt[i++]);
@@ -676,8 +677,8 @@ public class Serializer
 				val.tweenTimer.targetRepeats = targetRepeats;
 				val.tweenTimer.repeatForever = repeatForever;
 				val.tweenTimer.currentTime = currentTime;
-				val.currentValue = currentVal;
 			}
+			val.currentValue = currentVal;
 
 		}
 	}
@@ -752,8 +753,7 @@ public class Serializer
 
 	public void Serialize<T>(string id, ref T val) where T : struct, IConvertible
 	{
-		int idx = (int)(object)val;
-		string strName = Enum.GetValues(typeof(T)).GetValue(idx).ToString();
+		string strName = val.ToString();
 
 		if (mode == Mode.save)
 		{

@@ -377,7 +377,7 @@ public class Settings : MonoSingleton<Settings> {
         _textSpeed = PlayerSaveManager.GetFloat(key + "_textSpeed", _textSpeed);
         _paragraphSpeed = PlayerSaveManager.GetFloat(key + "_paragraphSpeed", _paragraphSpeed);
 
-        _windowed = PlayerSaveManager.GetInt(key + "_windowed", 0) == 1;
+        _windowed = PlayerSaveManager.GetInt(key + "_windowed", _windowed ? 1 : 0) == 1;
 
         _muteSound = PlayerSaveManager.GetInt(key + "_muteSound", _muteSound ? 1 : 0) == 1;
         _contrast = PlayerSaveManager.GetInt(key + "_contrast", _contrast ? 1 : 0) == 1;

@@ -61,6 +61,7 @@ public class Job12SaveTests
 		Host.Settle();
 		Assert.Contains("The old capital", Host.Screen());
 		Assert.Contains("] Ask about Ayutthaya", Host.Screen());
+		Assert.Equal(100, Player.Instance.playerState.maxBackpackSize); // saved before any bag was set
 	}
 
 	internal static void StepUntil(string text)

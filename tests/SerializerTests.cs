@@ -1,5 +1,6 @@
 // Every kind of value the game saves goes through the save file (persistentDataPath/Saves) and comes
 // back the same after a restart: the file keeps ints, floats and strings apart by their form alone.
+using System.Globalization;
 using Ink.Runtime;
 using UnityEngine;
 using Xunit;
@@ -25,12 +26,16 @@ public class SerializerTests
         s.EndLoad();
     }
 
+    enum Gap { Low = 1, High = 5 }
+
     [Fact]
     public void ScalarsAndVectorsComeBack()
     {
         bool flag = true; int count = -7; float whole = 3f, part = -.25f;
         string digits = "42", empty = "", text = "Bangkok";
         var element = ContentManager.StoryElementType.Content;
+        var gap = Gap.High;
+        InventoryBag noBag = null;
         var when = new DateTime(2018, 6, 2, 0, 45, 0);
         var where = new LatLon(13.75f, 100.5f);
         var offset = new Vector2(1.5f, -2f);
@@ -43,10 +48,11 @@ public class SerializerTests
             s.Serialize("digits", ref digits); s.Serialize("empty", ref empty); s.Serialize("text", ref text);
             s.Serialize("element", ref element); s.Serialize("when", ref when); s.Serialize("where", ref where);
             s.Serialize("offset", ref offset); s.Serialize("position", ref position);
+            s.Serialize("gap", ref gap); s.Serialize("noBag", ref noBag);
         }, () =>
         {
             flag = false; count = 0; whole = part = 0f; digits = empty = text = null;
-            element = default; when = default; where = default; offset = default; position = default;
+            element = default; when = default; where = default; offset = default; position = default; gap = Gap.Low;
         });
 
         Assert.True(flag);
@@ -55,6 +61,7 @@ public class SerializerTests
         Assert.Equal(-.25f, part);
         Assert.Equal(new[] { "42", "", "Bangkok" }, new[] { digits, empty, text });
         Assert.Equal(ContentManager.StoryElementType.Content, element);
+        Assert.Equal((Gap.High, null), (gap, noBag));
         Assert.Equal(new DateTime(2018, 6, 2, 0, 45, 0), when);
         Assert.Equal(new LatLon(13.75f, 100.5f), where);
         Assert.Equal(new Vector2(1.5f, -2f), offset);
@@ -122,14 +129,17 @@ public class SerializerTests
         var tween = new FloatTween();
         tween.Tween(0f, 1f, 10f);
         tween.Loop(4f);
+        var done = new FloatTween(0f, 1f, 1f);
+        done.Loop(2f);
 
         RoundTrip(s =>
         {
             s.Serialize("vars", ref saved); s.Serialize("path", ref path);
             s.Serialize("tween", ref tween, AnimationCurve.Linear(0f, 0f, 1f, 1f));
+            s.Serialize("done", ref done, null);
         }, () =>
         {
-            saved = new GameState.InkVariables(); path = null; tween = new FloatTween();
+            saved = new GameState.InkVariables(); path = null; tween = new FloatTween(); done = new FloatTween();
         });
 
         // Variable names are kept; their values are the story's own (its state is saved apart).
@@ -139,5 +149,22 @@ public class SerializerTests
         Assert.True(tween.tweening);
         Assert.Equal(.4f, tween.currentValue, 3);
         Assert.Equal(.5f, tween.Loop(1f), 3);
+        Assert.Equal(1f, done.currentValue);
+    }
+
+    // Delayed audio parameters are saved with commas between their fields, under any culture.
+    [Fact]
+    public void AudioParamsComeBackUnderADecimalComma()
+    {
+        var was = CultureInfo.CurrentCulture;
+        var comma = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+        comma.NumberFormat.NumberDecimalSeparator = ",";
+        var audio = new Dictionary<string, Dictionary<string, Main.Audio.DelayedParamData>>
+            { ["event:/music"] = new() { ["intensity"] = new Main.Audio.DelayedParamData { paramValue = .5f } } };
+        CultureInfo.CurrentCulture = comma;
+        try { RoundTrip(s => s.Serialize("audio", ref audio), () => audio = new()); }
+        finally { CultureInfo.CurrentCulture = was; }
+
+        Assert.Equal(.5f, audio["event:/music"]["intensity"].paramValue);
     }
 }
