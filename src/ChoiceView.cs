@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using Ink.Runtime;
 using TMPro;
 using UnityEngine;
@@ -88,6 +89,7 @@ public class ChoiceView : StoryElementView, IPointerEnterHandler, IPointerExitHa
 	private string energyEvent = "";
 
 	private bool choiceIsVisible;
+	private Coroutine fadeInCoroutine;
 	internal bool choiceShouldBeVisible;
 
 	internal float myAlpha = 1f;
@@ -283,7 +285,7 @@ public class ChoiceView : StoryElementView, IPointerEnterHandler, IPointerExitHa
 
 		LayoutText(content);
 
-		StartCoroutine(FadeIn(0.5f, delay));
+		fadeInCoroutine = StartCoroutine(FadeIn(0.5f, delay));
 	}
 
 	void SetInitialSettings()
@@ -487,7 +489,8 @@ public class ChoiceView : StoryElementView, IPointerEnterHandler, IPointerExitHa
 
 	public IEnumerator FadeOut(float fadeTime, bool destroy = false)
 	{
-		StopCoroutine("FadeIn");
+		if (fadeInCoroutine != null)
+			StopCoroutine(fadeInCoroutine);
 
 		choiceShouldBeVisible = false;
 
@@ -607,7 +610,7 @@ public class ChoiceView : StoryElementView, IPointerEnterHandler, IPointerExitHa
 
 				string[] nearArgs = value.Split(',');
 				LatLon latlon = (gameState.Paths.ContainsKey(origTag)) ? gameState.Paths[origTag].latlons[0] : gameState.playerLocation;
-				float distance = float.Parse(nearArgs[0]) * 1000f;
+				float distance = float.Parse(nearArgs[0], CultureInfo.InvariantCulture) * 1000f;
 				if (nearArgs.Length > 1)
 					latlon = (LatLon)GameState.GetLatLonFromString(nearArgs[1], true);
 				pm.RegisterToEvent(new MovementEventData(MovementEventType.CloserThan, latlon, distance, ShowChoice));
@@ -629,7 +632,7 @@ public class ChoiceView : StoryElementView, IPointerEnterHandler, IPointerExitHa
 				if (beforeArgs.Length > 1)
 					latlon = GameState.GetLatLonFromString(beforeArgs[1], true);
 				float distanceAlreadyOnThePath = pm.path.GetDistanceOnPath(latlon);
-				float distance = float.Parse(beforeArgs[0]) * 1000f;
+				float distance = float.Parse(beforeArgs[0], CultureInfo.InvariantCulture) * 1000f;
 				float newFraction = (distanceAlreadyOnThePath + distance) / pm.path.length;
 
 				newFraction = Mathf.Clamp(newFraction, pm.GetPathStartFraction(), pm.GetPathFinishFraction());
@@ -649,7 +652,7 @@ public class ChoiceView : StoryElementView, IPointerEnterHandler, IPointerExitHa
 				if (afterArgs.Length > 1)
 					latlon = GameState.GetLatLonFromString(afterArgs[1], true);
 				float distanceAlreadyOnThePath = pm.path.GetDistanceOnPath(latlon);
-				float distance = float.Parse(afterArgs[0]) * 1000f;
+				float distance = float.Parse(afterArgs[0], CultureInfo.InvariantCulture) * 1000f;
 				float newFraction = (distanceAlreadyOnThePath + distance) / pm.path.length;
 
 				newFraction = Mathf.Clamp(newFraction, pm.GetPathStartFraction(), pm.GetPathFinishFraction());
@@ -661,7 +664,7 @@ public class ChoiceView : StoryElementView, IPointerEnterHandler, IPointerExitHa
 			else if (key.Equals(ChoiceTags.PRICE))
 			{
 				++priceChoices;
-				float price = float.Parse(value);
+				float price = float.Parse(value, CultureInfo.InvariantCulture);
 
 				// Transactions could go over 0 if credit is allowed, so don't mark it as reduce
 				if (!MonoSingleton<Player>.Instance.playerState.allowCredit && price > MonoSingleton<Player>.Instance.playerState.Money)
@@ -678,7 +681,7 @@ public class ChoiceView : StoryElementView, IPointerEnterHandler, IPointerExitHa
 			else if (key.Equals(ChoiceTags.FAKEPRICE))
 			{
 				++priceChoices;
-				float price = float.Parse(value);
+				float price = float.Parse(value, CultureInfo.InvariantCulture);
 				
 				if (!MonoSingleton<Player>.Instance.playerState.allowCredit && price > MonoSingleton<Player>.Instance.playerState.Money)
 				{
@@ -701,29 +704,29 @@ public class ChoiceView : StoryElementView, IPointerEnterHandler, IPointerExitHa
 			{
 				costWidget_time.SetText("+" + value + " days");
 				costWidget_time.Show();
-				timeCost = float.Parse(value) * 24f;
+				timeCost = float.Parse(value, CultureInfo.InvariantCulture) * 24f;
 				timeEvent = eventName;
 			}
 			else if (key.Equals(ChoiceTags.MINUTES))
 			{
 				costWidget_time.SetText("+" + value + " min");
 				costWidget_time.Show();
-				timeCost = (float.Parse(value) / 60f);
+				timeCost = (float.Parse(value, CultureInfo.InvariantCulture) / 60f);
 				timeEvent = eventName;
 			}
 			else if (key.Equals(ChoiceTags.HIDDENHOURS))
 			{
-				timeCost = float.Parse(value);
+				timeCost = float.Parse(value, CultureInfo.InvariantCulture);
 				timeEvent = eventName;
 			}
 			else if (key.Equals(ChoiceTags.HIDDENMINUTES))
 			{
-				timeCost = (float.Parse(value) / 60f);
+				timeCost = (float.Parse(value, CultureInfo.InvariantCulture) / 60f);
 				timeEvent = eventName;
 			}
 			else if (key.Equals(ChoiceTags.HOURS))
 			{
-				float f = float.Parse(value);
+				float f = float.Parse(value, CultureInfo.InvariantCulture);
 
 				if (f < 1)
 				{
@@ -747,7 +750,7 @@ public class ChoiceView : StoryElementView, IPointerEnterHandler, IPointerExitHa
 			}
 			else if (key.Equals(ChoiceTags.STRESS))
 			{
-				stressCost = -(float.Parse(value));
+				stressCost = -(float.Parse(value, CultureInfo.InvariantCulture));
 				if ((stressCost <= 0 || MonoSingleton<Player>.Instance.playerState.Stress != 0) &&
 					(stressCost >= 0 || MonoSingleton<Player>.Instance.playerState.Stress != 100))
 				{
@@ -768,7 +771,7 @@ public class ChoiceView : StoryElementView, IPointerEnterHandler, IPointerExitHa
 			}
 			else if (key.Equals(ChoiceTags.ENERGY) || key.Equals(ChoiceTags.FATIGUE))
 			{
-				energyCost = float.Parse(value) * (key.Equals(ChoiceTags.ENERGY) ? -1 : 1);
+				energyCost = float.Parse(value, CultureInfo.InvariantCulture) * (key.Equals(ChoiceTags.ENERGY) ? -1 : 1);
 				if ((energyCost <= 0 || MonoSingleton<Player>.Instance.playerState.Energy != 0) &&
 					(energyCost >= 0 || MonoSingleton<Player>.Instance.playerState.Energy != 100))
 				{
@@ -789,7 +792,7 @@ public class ChoiceView : StoryElementView, IPointerEnterHandler, IPointerExitHa
 			}
 			else if (key.Equals(ChoiceTags.HIDDENSTRESS))
 			{
-				stressCost = -(float.Parse(value));
+				stressCost = -(float.Parse(value, CultureInfo.InvariantCulture));
 				if ((stressCost <= 0 || MonoSingleton<Player>.Instance.playerState.Stress != 0) &&
 					(stressCost >= 0 || MonoSingleton<Player>.Instance.playerState.Stress != 100))
 				{
@@ -800,7 +803,7 @@ public class ChoiceView : StoryElementView, IPointerEnterHandler, IPointerExitHa
 			}
 			else if ( key.Equals(ChoiceTags.HIDDENENERGY) || key.Equals(ChoiceTags.HIDDENFATIGUE) )
 			{
-				energyCost = float.Parse(value) * (key.Equals(ChoiceTags.HIDDENENERGY) ? -1 : 1);
+				energyCost = float.Parse(value, CultureInfo.InvariantCulture) * (key.Equals(ChoiceTags.HIDDENENERGY) ? -1 : 1);
 				if ((energyCost <= 0 || MonoSingleton<Player>.Instance.playerState.Energy != 0) &&
 					(energyCost >= 0 || MonoSingleton<Player>.Instance.playerState.Energy != 100))
 				{

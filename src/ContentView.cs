@@ -178,6 +178,10 @@ public class ContentView : StoryElementView
 			// and this frame ends early. In both cases the saved size comes back and the flag
 			// clears.
 			int index = transform.GetSiblingIndex();
+			if(index + 1 >= transform.parent.childCount) {
+				name = $"pUHONP {name}";
+				return;
+			}
 			Transform nextSibling = transform.parent.GetChild(index + 1);
 
 			ContentView nextSiblingContentView = nextSibling.GetComponent<ContentView>();
@@ -366,7 +370,7 @@ public class ContentView : StoryElementView
 			} else if(useMultipleTexts) {
 				float requiredHeight = 0f;
 				foreach(var textMeshProUGUI in textmps) {
-					requiredHeight = Mathf.Max(requiredHeight, textMeshProUGUI.preferredHeight) - textMeshProUGUI.rectTransform.anchoredPosition.y;
+					requiredHeight = Mathf.Max(requiredHeight, textMeshProUGUI.preferredHeight - textMeshProUGUI.rectTransform.anchoredPosition.y);
 				}
 				layoutElement.preferredHeight = requiredHeight;
 			} else {
@@ -477,8 +481,7 @@ public class ContentView : StoryElementView
 	{
 		float t = 0.15f;
 		zoomTween.Tween (0.5f, 0f, t);
-		alphaTween.Tween (1f, 0f, t);
-		alphaTween.OnComplete += () => ObjectPool.Despawn (transform);
+		alphaTween.Tween (1f, 0f, t, onComplete: () => ObjectPool.Despawn (transform));
 	}
 
 	protected override void CompleteTyping ()
@@ -511,8 +514,7 @@ public class ContentView : StoryElementView
 
 	public void FadeOutAndDie ()
 	{
-		alphaTween.OnComplete += Die;
-		alphaTween.Tween (1, 0f, 1f);
+		alphaTween.Tween (1, 0f, 1f, onComplete: Die);
 	} 
 
 	void Die ()

@@ -127,6 +127,7 @@ public class RTAnimator : UIMonoBehaviour
 		
         if (waitForStoryLineEnd)
         {
+            Main.Instance.gameState.storyLayout.contentManager.onStoryLineEnd -= Animate2;
             Main.Instance.gameState.storyLayout.contentManager.onStoryLineEnd += Animate2;
         }
         else
@@ -145,6 +146,10 @@ public class RTAnimator : UIMonoBehaviour
 
     private void Animate2()
     {
+        if (waitForStoryLineEnd)
+        {
+            Main.Instance.gameState.storyLayout.contentManager.onStoryLineEnd -= Animate2;
+        }
         var delay = this.animDelay;
         _layout.Animate(this.animDuration, delay, () => {
             if (this.targetOffsetX != this.offsetx)

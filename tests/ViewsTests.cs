@@ -1,7 +1,8 @@
 // The rules the story views carry: tweens step to their target and complete once, a curve eases
 // the fraction (or holds the values against time), the typing thread holds a line until the
 // line before it has ended, an animated line types only after the pause that follows the line
-// before it, a choice is laid out in the group its @tag names and goes on from
+// before it, a pooled line shown again is not despawned by its old fade-out, an animation that waits
+// for the line end plays once, a choice is laid out in the group its @tag names and goes on from
 // there, and a saved game comes back with the lines read before.
 using UnityEngine;
 using Xunit;
@@ -96,6 +97,44 @@ public class ViewsTests
 		Assert.True(second.isTyping);
 		UnityHost.Run(1f);
 		Assert.False(second.isTyping);
+	}
+
+	[Fact]
+	public void PooledLineFadedOutAndShownAgainStays()
+	{
+		Rig.Build();
+		var prefab = new GameObject("Line", typeof(RectTransform));
+		prefab.SetActive(false);
+		new GameObject("Text", typeof(RectTransform), typeof(TMPro.TextMeshProUGUI)).transform.SetParent(prefab.transform, false);
+		prefab.AddComponent<ContentView>().effect = ContentEffect.fade;
+		var pool = Rig.Add<ObjectPool>(p => { p.prefab = prefab.transform; p.poolSize = 1; });
+		var column = new GameObject("Content", typeof(RectTransform)).transform;
+		var line = pool.Spawn<ContentView>(column);
+		line.LayoutText("The train leaves at dawn.");
+		UnityHost.Run(1f);
+		line.FadeOutAndDie();
+		UnityHost.Run(1.5f);
+
+		Assert.Same(line, pool.Spawn<ContentView>(column));
+		line.LayoutText("We wait on the platform.");
+		UnityHost.Run(1f);
+		Assert.True(line.gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void AnimationWaitingForTheLineEndPlaysOnce()
+	{
+		Rig.Build();
+		var anim = Rig.Add<RTAnimator>(a => a.waitForStoryLineEnd = true);
+		int played = 0;
+		anim.onComplete = () => played++;
+		anim.Animate();
+		var lines = Main.Instance.gameState.storyLayout.contentManager;
+		lines.OnLineEnded();
+		UnityHost.Run(1f);
+		lines.OnLineEnded();
+		UnityHost.Run(1f);
+		Assert.Equal(1, played);
 	}
 
 	[Fact]
