@@ -508,7 +508,7 @@ public class GameState : MainState
                     if(s.StartsWith("\"")) {
                         outputArgs[i - 1] = s.Substring(1, s.Length - 2);
                     } else if(s.Contains(".")) {
-                        outputArgs[i - 1] = float.Parse(s);
+                        outputArgs[i - 1] = float.Parse(s, CultureInfo.InvariantCulture);
                     } else {
                         outputArgs[i - 1] = int.Parse(s);
                     }
@@ -581,7 +581,7 @@ public class GameState : MainState
                     if(s.StartsWith("\"")) {
                         outputArgs[i - 1] = s.Substring(1, s.Length - 2);
                     } else if(s.Contains(".")) {
-                        outputArgs[i - 1] = float.Parse(s);
+                        outputArgs[i - 1] = float.Parse(s, CultureInfo.InvariantCulture);
                     } else {
                         outputArgs[i - 1] = int.Parse(s);
                     }
@@ -704,7 +704,7 @@ public class GameState : MainState
             if(text.StartsWith("->")) {
                 string id = text.Substring(2).Trim();
                 text = GetTextFromDivert(id, true);
-                text = text.Trim(' ', '\n');
+                text = text?.Trim(' ', '\n') ?? "";
             }
             if(text == "")
                 continue;
@@ -1173,6 +1173,7 @@ public class GameState : MainState
         if(storyJSON == null) {
             Debug.LogError("No story JSON to play.");
             enabled = false;
+            return;
         }
         story = new Story(storyJSON.text);
 
@@ -2100,6 +2101,9 @@ public class GameState : MainState
         story.ChoosePathString(divert, false);
         if(!story.canContinue) {
             Debug.LogError("GetTextFromDivert: divert has no content: " + divert);
+            if(saveState) {
+                story.state.jsonToken = state;
+            }
             return null;
         }
         while(storyCanContinue()) {
@@ -2110,6 +2114,9 @@ public class GameState : MainState
 
             if(story.currentChoices.Count > 0) {
                 Debug.LogError("GetTextFromDivert: choices are not acceptable in a divert used to gather text content: " + divert + " " + story.state.currentPathString);
+                if(saveState) {
+                    story.state.jsonToken = state;
+                }
                 return null;
             }
 
@@ -2164,8 +2171,8 @@ public class GameState : MainState
                 res.isValid = true;
                 res.isOnPath = movement != null;
                 res.latlon = coord;
-                res.t = movement.CurrentPos;
-                res.dist = movement.CurrentDist;
+                res.t = movement ? movement.CurrentPos : 0f;
+                res.dist = movement ? movement.CurrentDist : 0f;
             } else {
                 LatLon coord = GetLatLonFromString(loc);
                 res.isValid = coord != LatLon.zero;
@@ -2210,10 +2217,10 @@ public class GameState : MainState
 
             if(type == "after") {
                 t += tDelta;
-                dist += distDelta;
+                dist += 1000 * distDelta;
             } else if(type == "before") {
                 t -= tDelta;
-                dist -= distDelta;
+                dist -= 1000 * distDelta;
             } else {
                 Debug.LogError("use after or before: " + loc);
                 return res;
@@ -2484,6 +2491,7 @@ public class GameState : MainState
     IEnumerator cmdLoadTiles(string[] words) {
         if(words.Length != 2) {
             Debug.LogError("Invalid loadtiles command. Usage: loadtiles <cache_id>");
+            yield break;
         }
 
         string num = words[1];
@@ -3121,7 +3129,7 @@ public class GameState : MainState
         if(words.Length >= 3 && words[1] == "preset") {
             GlobeCamera cam = worldCamera.GetComponent<GlobeCamera>();
             NewGlobeCameraParams prms = GlobeCamera.GetPreset(words[2]);
-            for(int i = 4; i < words.Length; i++) {
+            for(int i = 3; i < words.Length; i++) {
                 ParseCameraParam(prms, words[i]);
             }
             prms.forceUniformZoomLevel = -1;

@@ -1,6 +1,7 @@
 // Map (JOBS 5): the sample story's advice scene centres the camera, draws the route and the river,
 // puts up labels (one from the story's own text, one with an added line), constrains the map and
-// shows the zoom special button; thanking the owner hides them all and the camera takes the preset.
+// shows the zoom special button; thanking the owner hides them all and the camera takes the preset
+// (with the parameters after its name); a label's divert that offers choices leaves the story as it was.
 // `changezoom` sets the camera's field of view.
 using UnityEngine;
 using Xunit;
@@ -34,6 +35,15 @@ public class Job05MapTests
 		Assert.Equal(new Vector2(13.7563f, 100.5018f), camera.cur.latlon);
 		Assert.Equal(20f, camera.cur.dist);
 		Assert.False(game.map.constraintPositionEnabled);
+
+		// An instant preset takes the camera parameters after its name; a label's divert that offers
+		// choices gives no text and leaves the story where it was.
+		for (var run = game.ParseAndRunCommand("centermap preset bangkok no-correction"); run.MoveNext();) { }
+		GlobeCamera.newPresets.Remove("bangkok");
+		Assert.False(camera.cur.allowAutoCorrection);
+		var choices = game.story.currentChoices.Select(c => c.text).ToList();
+		Assert.Null(game.GetTextFromDivert("advice.options", true));
+		Assert.Equal(choices, game.story.currentChoices.Select(c => c.text));
 
 		// The story's `>>> changezoom to:X time:0` sets the map camera's field of view at once.
 		for (var run = game.ParseAndRunCommand("changezoom to:0.5 time:0"); run.MoveNext();) { }

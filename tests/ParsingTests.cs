@@ -1,5 +1,5 @@
-// The story's markup as the game reads it: coordinates, label and route settings, the ^"…" margin and
-// @output tags of a line, and the cost tags of a choice.
+// The story's markup as the game reads it: coordinates, label and route settings, path locations, the
+// ^"…" margin and @output tags of a line, and the cost tags of a choice.
 using UnityEngine;
 using Xunit;
 
@@ -48,6 +48,20 @@ public class ParsingTests
 
         Assert.Equal(2.5f, settings.duration);
         Assert.Equal(new Color(1f, 128f / 255f, 0f), settings.color);
+    }
+
+    [Fact]
+    public void PathLocationsAreInMetresWithOrWithoutATrip()
+    {
+        Rig.Build();
+        var game = Main.Instance.gameState;
+        Assert.Equal(0f, game.ParseTextLocation("@current").dist);
+
+        var trip = game.gameObject.AddComponent<PathMovement>();
+        trip.path = new PathDesc(new LineSettings(), new[] { new LatLon(13.7563f, 100.5018f), new LatLon(14.3532f, 100.5689f) });
+        var loc = game.ParseTextLocation("2km after @from");
+        Assert.Equal(2000f, loc.dist);
+        Assert.Equal(loc.dist, loc.t * trip.path.length, 1);
     }
 
     [Fact]
