@@ -262,6 +262,7 @@ public class IntroState : MainState
         if (WanderlustEditorSetup.GetDebugEditorGameMode() == DebugEditorGameMode.SimulateBuildIgnoringSave || WanderlustEditorSetup.GetDebugEditorGameMode() == DebugEditorGameMode.PlaySelectedStoryIgnoringSave)
         {
             yield return StartCoroutine(Main.Instance.DestroySave());
+            SaveExists = false;
         }
 
         // this code is executed when the game starts from scratch

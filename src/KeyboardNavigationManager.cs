@@ -126,6 +126,7 @@ public class KeyboardNavigationManager : MonoSingleton<KeyboardNavigationManager
 			var viewParent = view.transform.parent;
 			var oldGroup = viewParent.parent.GetComponent<ChoiceGroupContainerView>();
 			ChoiceView newActiveChoice = null;
+			activeChoice = null;
 			var siblingIndex = view.transform.GetSiblingIndex();
 			if ((newActiveChoice = FindInteractableChoice(viewParent, siblingIndex, MoveDirection.Up)) != null)
 			{
@@ -419,7 +420,7 @@ public class KeyboardNavigationManager : MonoSingleton<KeyboardNavigationManager
 		ChoiceGroupContainerView closest = null;
 		foreach (var cgcv in Main.Instance.gameState.choiceContainerViews.Values)
 		{
-			if (cgcv.groupView.choiceViews.Count == 0 || cgcv.groupView.choiceViews.Contains(originalChoice))
+			if ((cgcv == null) || (cgcv.groupView == null) || cgcv.groupView.choiceViews.Count == 0 || cgcv.groupView.choiceViews.Contains(originalChoice))
 			{
 				continue;
 			}

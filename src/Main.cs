@@ -749,7 +749,7 @@ public class Main : MonoSingleton<Main>
           if (commandParts.Length > 1) {
             for (int i = 1; i < commandParts.Length; i++) {
                 string[] parsedPart = commandParts[i].Split(':');
-                if (parsedPart.Length != 2) {
+                if (parsedPart.Length < 2) {
                     Debug.LogError("Invalid fmod command: " + cmd);
                     continue;
                 }
