@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using UnityEngine;
 
 [Serializable]
@@ -41,32 +42,32 @@ public class DescSettings
 
         if (arg == "offsetlon")
         {
-            offsetLatLon.y = Single.Parse(value);
+            offsetLatLon.y = Single.Parse(value, CultureInfo.InvariantCulture);
             return;
         }
         if (arg == "offsetlat")
         {
-            offsetLatLon.x = Single.Parse(value);
+            offsetLatLon.x = Single.Parse(value, CultureInfo.InvariantCulture);
             return;
         }
         if (arg == "offsetx")
         {
-            offsetUI.x = Single.Parse(value);
+            offsetUI.x = Single.Parse(value, CultureInfo.InvariantCulture);
             return;
         }
         if (arg == "offsety")
         {
-            offsetUI.y = Single.Parse(value);
+            offsetUI.y = Single.Parse(value, CultureInfo.InvariantCulture);
             return;
         }
         if (arg == "offsetx-vert")
         {
-            offsetUIVert.x = Single.Parse(value);
+            offsetUIVert.x = Single.Parse(value, CultureInfo.InvariantCulture);
             return;
         }
         if (arg == "offsety-vert")
         {
-            offsetUIVert.y = Single.Parse(value);
+            offsetUIVert.y = Single.Parse(value, CultureInfo.InvariantCulture);
             return;
         }
 

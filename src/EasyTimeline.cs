@@ -47,6 +47,7 @@ public class EasyTimeline : ScriptableObject
         if (keys.Length == 0)
         {
             Debug.LogErrorFormat("EasyTimeline {0} has no keys.", name);
+            Finish();
             return;
         }
 
@@ -199,7 +200,7 @@ public class EasyTimeline : ScriptableObject
 
         if (action.attachToMap != EasyKeyMode.ignore)
         {
-            player.mapAttacher.latLonOffset = action.latLonOffset;
+            latLonOffset = player.mapAttacher.latLonOffset = action.latLonOffset;
             if (action.useOffset != EasyKeyMode.ignore)
             {
                 offset = action.offset;

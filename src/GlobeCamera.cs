@@ -150,7 +150,7 @@ public class GlobeCamera : MonoBehaviour {
     }
 
     void Start() {
-        transform.position.Set(0, .1585089f + .4193611f, .68944f);
+        transform.position = new Vector3(0, .1585089f + .4193611f, .68944f);
         transform.rotation = Quaternion.Euler(40, 180, 0);
         useAnimator = false;
         modifierAnimator.OnChange += onChangeModifier;
@@ -213,7 +213,7 @@ public class GlobeCamera : MonoBehaviour {
             }
             newPresets[preset] = Instantiate(param);
         }
-        return newPresets[preset];
+        return Instantiate(newPresets[preset]);
     }
 
     public void SetParameters(string preset) {

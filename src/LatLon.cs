@@ -36,13 +36,13 @@ public struct LatLon {
 	}
 
 	public LatLon(float _lat, float _lon) {
-		this.lat = (_lat + 90f) % 180f - 90f;
-		this.lon = (_lon + 180f) % 360f - 180f;
+		this.lat = Mathf.Abs(_lat) <= 90f ? _lat : Mathf.Repeat(_lat + 90f, 180f) - 90f;
+		this.lon = Mathf.Repeat(_lon + 180f, 360f) - 180f;
 	}
 
 	public void Set(float _lat, float _lon) {
-		lat = (_lat + 90f) % 180f - 90f;
-		lon = (_lon + 180f) % 360f - 180f;
+		lat = Mathf.Abs(_lat) <= 90f ? _lat : Mathf.Repeat(_lat + 90f, 180f) - 90f;
+		lon = Mathf.Repeat(_lon + 180f, 360f) - 180f;
 	}
 
 	public static LatLon Lerp(LatLon a, LatLon b, float t) {

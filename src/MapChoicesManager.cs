@@ -50,6 +50,12 @@ public class MapChoicesManager : MonoBehaviour {
 		globeCamera.SettingsChanged += HandleGlobeCameraSettingsChanged;
 	}
 
+	private void OnDestroy() {
+		if (globeCamera) {
+			globeCamera.SettingsChanged -= HandleGlobeCameraSettingsChanged;
+		}
+	}
+
 	private void HandleGlobeCameraSettingsChanged(NewGlobeCameraParams camparams, bool immediate) {
 		isAnyMapChoiceActive = bool3.Unknown;
 	}

@@ -519,6 +519,7 @@ public class PathMovement : MonoBehaviour
 		{
 			TimeSpan timeSpan = dateTime - lastTime;
 			startTime += timeSpan;
+			lastTime = dateTime;
 			Debug.Log("Moved time forward by " + timeSpan.ToString());
 		}
 		if (posTween.tweening)

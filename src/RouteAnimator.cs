@@ -275,8 +275,9 @@ public class RouteAnimator : MonoBehaviour
             }
         }
 
-        // A new mesh is built on every call, which means every frame while the line is animating.
-        Mesh mesh = new Mesh();
+        // The mesh is refilled on every call, which means every frame while the line is animating.
+        Mesh mesh = _mf.mesh ? _mf.mesh : new Mesh();
+        mesh.Clear();
         _mf.mesh = mesh;
         mesh.SetVertices(vertices);
         mesh.SetNormals(normals);

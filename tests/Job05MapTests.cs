@@ -40,6 +40,23 @@ public class Job05MapTests
 		Assert.Equal(14.35f, game.worldCamera.fieldOfView, 3);
 	}
 
+	[Fact]
+	public void ASlowPresetLeavesThePresetAsLoadedAndARouteKeepsOneMesh()
+	{
+		Job06TravelTests.StartSample();
+		var game = Main.Instance.gameState;
+		for (var run = game.ParseAndRunCommand("centermapslow preset ayutthaya 2"); run.MoveNext();) { }
+		Assert.False(GlobeCamera.GetPreset("ayutthaya").disableAutoTranslation);
+
+		for (var run = game.ParseAndRunCommand("pathparams duration:2"); run.MoveNext();) { }
+		for (var run = game.ParseAndRunCommand("showpath road 13.7563,100.5018 14.3532,100.5689"); run.MoveNext();) { }
+		UnityHost.Step();
+		var filter = game.map.markersLayer.transform.Find("road").GetComponent<MeshFilter>();
+		var mesh = filter.mesh;
+		UnityHost.Step();
+		Assert.Same(mesh, filter.mesh);
+	}
+
 	static IEnumerable<string> Routes(GameState game) =>
 		Enumerable.Range(0, game.map.markersLayer.transform.childCount).Select(i => game.map.markersLayer.transform.GetChild(i).name);
 }

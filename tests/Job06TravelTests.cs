@@ -93,4 +93,18 @@ public class Job06TravelTests
 		Assert.True(RunUntil(() => !trip));
 		Assert.Equal(new[] { "left Bangkok", "a quarter", "near palace", "past palace" }, fired);
 	}
+
+	[Fact]
+	public void TimeSpentWhileTheCameraIsLockedCountsOnce()
+	{
+		var trip = Depart();
+		UnityHost.Run(1f);
+		trip.lockCamera = true;
+		Player.Instance.playerState.AddTime(1, 0);
+		var clock = Clock();
+		UnityHost.Run(1f);
+		trip.lockCamera = false;
+		UnityHost.Step();
+		Assert.InRange(Clock(), clock, clock.AddMinutes(10));
+	}
 }

@@ -36,4 +36,21 @@ public class Job09LookTests
 		Assert.Equal(0.957f, background.r, 3);
 		Assert.Equal(0.847f, background.b, 3);
 	}
+
+	[Fact]
+	public void AMapTimelineInterpolatesFromTheLastKeysOffset()
+	{
+		Job06TravelTests.StartSample();
+		var sign = new GameObject("sign", typeof(RectTransform));
+		sign.transform.SetParent(Main.Instance.gameState.mapUICanvas, false);
+		var attacher = sign.AddComponent<MapAttacher>();
+		var timeline = ScriptableObject.CreateInstance<EasyTimeline>();
+		timeline.target = sign;
+		timeline.keys = new EasyActionList();
+		foreach (var time in new[] { 0f, 1f })
+			timeline.keys.Add(new EasyAction { absTime = time, attachToMap = EasyKeyMode.interpolate, latLonOffset = new Vector2(1f, 0f), loc = "13.7563,100.5018" });
+		timeline.Play();
+		UnityHost.Run(.5f);
+		Assert.Equal(new Vector2(1f, 0f), attacher.latLonOffset);
+	}
 }

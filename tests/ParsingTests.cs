@@ -13,6 +13,16 @@ public class ParsingTests
     }
 
     [Fact]
+    public void LatLonKeepsThePolesAndWrapsWestOfTheDateLine()
+    {
+        Assert.Equal(90f, new LatLon(90f, 0f).lat);
+        Assert.Equal(170f, new LatLon(0f, -190f).lon);
+        var set = new LatLon();
+        set.Set(90f, -190f);
+        Assert.Equal(new LatLon(90f, 170f), set);
+    }
+
+    [Fact]
     public void LocationsReadAsLatLonPairsOrKnownNames()
     {
         Assert.Equal(new Vector2(13.75f, 100.5f), GameState.GetLatLonFromString(" 13.75, 100.5"));
@@ -37,6 +47,20 @@ public class ParsingTests
         Assert.False(settings.showLabelInTravel);
         Assert.True(settings.disableGrayingWithDistance);
         Assert.Equal("train", settings.attachedToPath);
+    }
+
+    [Fact]
+    public void LabelOffsetsReadDecimalPointsUnderACommaCulture()
+    {
+        var culture = System.Globalization.CultureInfo.CurrentCulture;
+        System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+        try
+        {
+            var settings = new DescSettings();
+            settings.Parse("offsetlat", "0.5");
+            Assert.Equal(.5f, settings.offsetLatLon.x);
+        }
+        finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
     }
 
     [Fact]

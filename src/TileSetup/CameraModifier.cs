@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using WPM;
 
@@ -16,43 +17,43 @@ namespace TileSetup
                 var val = arg[1].Trim();
 
                 if ( param=="time" ) {
-                    time = float.Parse(val);
+                    time = float.Parse(val, CultureInfo.InvariantCulture);
                 }
                 else if ( param=="dist*" ) {
-                    modifier.distMult = float.Parse(val);
+                    modifier.distMult = float.Parse(val, CultureInfo.InvariantCulture);
                 }
                 else if ( param=="fov*" ) {
-                    modifier.fovMult = float.Parse(val);
+                    modifier.fovMult = float.Parse(val, CultureInfo.InvariantCulture);
                 }
                 else if ( param=="dist+" ) {
-                    modifier.distMod = float.Parse(val);
+                    modifier.distMod = float.Parse(val, CultureInfo.InvariantCulture);
                 }
                 else if ( param=="rotx+" ) {
-                    modifier.rotMod.x = float.Parse(val);
+                    modifier.rotMod.x = float.Parse(val, CultureInfo.InvariantCulture);
                 }
                 else if ( param=="roty+" ) {
-                    modifier.rotMod.y = float.Parse(val);
+                    modifier.rotMod.y = float.Parse(val, CultureInfo.InvariantCulture);
                 }
                 else if ( param=="rotz+" ) {
-                    modifier.rotMod.z = float.Parse(val);
+                    modifier.rotMod.z = float.Parse(val, CultureInfo.InvariantCulture);
                 }
                 else if ( param=="translx*" ) {
-                    modifier.translMult.x = float.Parse(val);
+                    modifier.translMult.x = float.Parse(val, CultureInfo.InvariantCulture);
                 }
                 else if ( param=="transly*" ) {
-                    modifier.translMult.y = float.Parse(val);
+                    modifier.translMult.y = float.Parse(val, CultureInfo.InvariantCulture);
                 }
                 else if ( param=="translz*" ) {
-                    modifier.translMult.z = float.Parse(val);
+                    modifier.translMult.z = float.Parse(val, CultureInfo.InvariantCulture);
                 }
                 else if ( param=="translx+" ) {
-                    modifier.translMod.x = float.Parse(val);
+                    modifier.translMod.x = float.Parse(val, CultureInfo.InvariantCulture);
                 }
                 else if ( param=="transly+" ) {
-                    modifier.translMod.y = float.Parse(val);
+                    modifier.translMod.y = float.Parse(val, CultureInfo.InvariantCulture);
                 }
                 else if ( param=="translz+" ) {
-                    modifier.translMod.z = float.Parse(val);
+                    modifier.translMod.z = float.Parse(val, CultureInfo.InvariantCulture);
                 }
                 else {
                     Debug.LogError( "invalid argument to cammodifier: " + symbols[i] );

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using UnityEngine;
 using WPM;
@@ -34,7 +35,7 @@ namespace TileSetup
             	}
             	else if ( param == "forward" ) {
             		float dist = movement.CurrentDist;
-            		float distToCover = float.Parse(arg[1])*1000f;
+            		float distToCover = float.Parse(arg[1], CultureInfo.InvariantCulture)*1000f;
             		float frac = Mathf.Clamp( (dist+distToCover)/movement.path.length, 0f, movement.GetPathFinishFraction() );
             		movement.from = frac;
             	}

@@ -31,7 +31,7 @@ namespace TileSetup
 		{
 			var result = new ParsedCommands(filePath);
 
-			var reader = new StreamReader(filePath);
+			using var reader = new StreamReader(filePath);
 			string line;
 			while((line = reader.ReadLine()) != null)
 			{
@@ -87,7 +87,7 @@ namespace TileSetup
 			var argumentsString = line.Substring(
 				leftParenthesisIndex + 1, rightParenthesisIndex - leftParenthesisIndex - 1);
 
-			var defineOrRouteIndex = line.IndexOf('T');
+			var defineOrRouteIndex = line.IndexOf("TRAVEL_", StringComparison.Ordinal);
 			var commandName = line.Substring(defineOrRouteIndex, leftParenthesisIndex - defineOrRouteIndex);
 			var result = new List<string> { commandName };
 

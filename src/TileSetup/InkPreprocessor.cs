@@ -18,7 +18,7 @@ namespace TileSetup
 		{
 			foreach(var file in files)
 			{
-				var reader = new StreamReader(file);
+				using var reader = new StreamReader(file);
 				string line;
 				while((line = reader.ReadLine()) != null)
 				{

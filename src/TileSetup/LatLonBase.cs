@@ -91,7 +91,7 @@ namespace TileSetup {
 			}
 			else if ( s.StartsWith( "%" ) ) {
 				var args = s.Split ( ',' );
-				float dist = float.Parse(args[0].Substring(1));
+				float dist = float.Parse(args[0].Substring(1), CultureInfo.InvariantCulture);
 				var path = paths[args[1]];
 				return path.GetPositionOnPath( dist );
 			}

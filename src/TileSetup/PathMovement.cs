@@ -102,7 +102,7 @@ namespace TileSetup {
         public void Reinit() {
             if (string.IsNullOrEmpty(pathId)) {
                 Debug.LogErrorFormat("Path {0} not initialized!", pathId);
-                completed = true;
+                OnComplete();
                 return;
             }
             if (backwards) {
@@ -112,7 +112,7 @@ namespace TileSetup {
             }
             if (path == null) {
                 Debug.LogErrorFormat("Path {0} not found!", pathId);
-                completed = true;
+                OnComplete();
                 return;
             }
 

@@ -10,6 +10,8 @@ namespace TileSetup
 	private readonly string newLocation;
 
 	public static PlayerLocation Parse(List<string> symbols) {
+	    if (symbols.Count == 0)
+		return null;
 	    if (symbols [0] == "none" || symbols [0] == ".")
 		return new PlayerLocation (null);
 	    return new PlayerLocation (symbols [0]);

@@ -93,7 +93,7 @@ namespace TileSetup {
 
 		public bool UpdateAndCheckIfFinished(float deltaTime)
 		{
-			if (globe.tileConcurrentLoads == 0 && !tilesBeingReset)
+			if (!waitingForDecision && globe.tileConcurrentLoads == 0 && !tilesBeingReset)
 			{
 				ResetTiles();
 			}
