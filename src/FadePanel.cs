@@ -136,7 +136,7 @@ public class FadePanel : MonoSingleton<FadePanel>
 
 
 		AnimationCurve ac = AnimationCurve.EaseInOut(0, canvasGroup.alpha, 1f, 0f);
-        alphaTween.Tween(0, 1, 1.0f, ac);
+        alphaTween.Tween(0, 1.0f, ac);
     }
 
     private void FadeOut_Complete()
@@ -177,7 +177,7 @@ public class FadePanel : MonoSingleton<FadePanel>
 
     /// <summary>
     /// Stops any fade and clears at once. Setting fadeOutLoadingProgress first makes ChangeAlpha(0)
-    /// also hide the progress.
+    /// also hide the progress, unless hideLoadingProgress is false.
     /// </summary>
     public void Hide(bool hideLoadingProgress = true)
     {
@@ -186,7 +186,7 @@ public class FadePanel : MonoSingleton<FadePanel>
         this.alphaTween.Stop();
         this.fadeEnabled = false;
 
-        this.fadeOutLoadingProgress = true;
+        this.fadeOutLoadingProgress = hideLoadingProgress;
 
 
         ChangeAlpha(0f);

@@ -271,7 +271,7 @@ public class Palettes : MonoSingleton<Palettes> {
             map.shouldCheckTiles = true;
         }
 
-        onCurrentPaletteChanged();
+        onCurrentPaletteChanged?.Invoke();
     }
 
     void ApplyCalc(NewPalette p) {

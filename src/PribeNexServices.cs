@@ -7,7 +7,7 @@ public static class PribeNexServices
     public class AdButtonData
     {
         public bool Show;
-        public string Link = "http:/storylinks.example";
+        public string Link = "http://storylinks.example";
         public string horizText = "MORE STORIES…";
         public string vertText = "MORE…";
     }
@@ -38,7 +38,7 @@ public static class PribeNexServices
 
             foreach (string line in resp.Split('\n'))
             {
-                string[] kv = line.Split('=');
+                string[] kv = line.Split(new[] { '=' }, 2);
                 if (kv.Length >= 2)
                 {
                     string key = kv[0];

@@ -92,7 +92,7 @@ public class WanderlustDebugParadise : MonoSingleton<WanderlustDebugParadise>
         if (enabledTile == tile)
             enabledTile = -1;
 
-        Destroy(universalViewer.GetComponentInChildren<DebugPanel>());
+        Destroy(universalViewer.GetComponentInChildren<DebugPanel>(true));
         switcher.gameObject.SetActive(false);
 
         if (WanderlustPlatform.keyboardControl)

@@ -1,6 +1,7 @@
 // Look and layout (JOBS 9): the market scene of the sample story switches to the travel layout, shows
 // the traveller's HUD through its snapshot, colours the scene from the day palette at once and plays
-// the market sign's timeline.
+// the market sign's timeline; a fade-out asked for twice ends on time, and a palette changes while
+// nothing listens.
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -35,5 +36,22 @@ public class Job09LookTests
 		var background = game.storyLayout.backgroundCanvasGroup.GetComponent<Image>().color;
 		Assert.Equal(0.957f, background.r, 3);
 		Assert.Equal(0.847f, background.b, 3);
+	}
+
+	[Fact]
+	public void APaletteChangesWithNoViewListeningAndASecondFadeOutKeepsTheFirst()
+	{
+		Play.Fresh("job09fade");
+		var fade = FadePanel.Instance;
+		fade.Show();
+		fade.FadeOut();
+		UnityHost.Run(.5f);
+		fade.FadeOut();
+		UnityHost.Run(.6f);
+		Assert.False(fade.IsFading);
+
+		Rig.Build();
+		Palettes.Instance.SetCurrentPalette("day", true);
+		Assert.Equal("day", Palettes.Instance.currentPalette);
 	}
 }

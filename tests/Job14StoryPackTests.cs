@@ -25,7 +25,7 @@ public class Job14StoryPackTests
 		server.BeginGetContext(r => {
 			var context = server.EndGetContext(r);
 			asked = context.Request.Url.PathAndQuery;
-			var body = Encoding.UTF8.GetBytes("show=show\nlink=https://stories.example/more\nhoriz=MORE STORIES\n");
+			var body = Encoding.UTF8.GetBytes("show=show\nlink=https://stories.example/more?from=game\nhoriz=MORE STORIES\n");
 			context.Response.OutputStream.Write(body);
 			context.Response.Close();
 		}, null);
@@ -43,6 +43,7 @@ public class Job14StoryPackTests
 		}
 		Assert.StartsWith("/query.php?query=storelink&platform=Mac&source=travelstories", asked);
 		Assert.Contains("New stories available", Host.Screen());
+		Assert.Equal("https://stories.example/more?from=game", PribeNexServices.adButtonData.Link);
 
 		Assert.True(Host.Click("MORE STORIES"));
 		Host.Settle();

@@ -33,6 +33,8 @@ public class Job18DebugTests
 		UnityHost.Step(2);
 		Assert.Contains("[Ink variables]", Host.Screen());
 		Assert.DoesNotContain("money = ", Host.Screen());
+		// The player panel that X closed is gone: one panel on the viewer.
+		Assert.Single(WanderlustDebugParadise.Instance.GetComponentsInChildren<DebugPanel>());
 
 		Host.Press(KeyCode.S);
 		Assert.Single(Directory.GetFiles(Path.Combine(data, "Saves"), "Wanderlust_*.json"));

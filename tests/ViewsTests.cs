@@ -29,7 +29,7 @@ public class ViewsTests
 	[Fact]
 	public void CurveEasesTheFractionBetweenTheValues()
 	{
-		// FadePanel's fade-out: 0 to 1 along a curve that carries the alpha from .8 down to 0.
+		// A fade-out: 0 to 1 along a curve that carries the alpha from .8 down to 0.
 		var tween = new FloatTween();
 		tween.Tween(0f, 1f, 1f, AnimationCurve.EaseInOut(0f, .8f, 1f, 0f));
 
