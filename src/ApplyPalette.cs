@@ -34,6 +34,10 @@ public class ApplyPalette : MonoBehaviour
 	/// </summary>
 	List<ApplyColorDelegate> applyColorDelegates = new List<ApplyColorDelegate>();
 	delegate void ApplyColorDelegate();
+	/// <summary>
+	/// The renderer's own material instance that Gather made, destroyed with this component.
+	/// </summary>
+	Material rendererMaterial;
 
 	/// <summary>
 	/// Fraction removed from each RGB channel: 0 keeps the palette colour, 0.25 turns a channel of
@@ -97,13 +101,14 @@ public class ApplyPalette : MonoBehaviour
                     // Reading renderer.material gives this renderer its own material instance, and
                     // the closure captures that instance.
                     Material mat = renderer.material;
+                    rendererMaterial = mat;
                     applyColorDelegates.Add(delegate
                     {
                         var col = GetColor(colorName);
                         // A property missing on the shader is skipped on every call, not rejected
                         // at gather time.
                         if(mat.HasProperty(splitPath[1]))
-                        mat.SetColor(splitPath[1], mat.color.setRGB(col));
+                        mat.SetColor(splitPath[1], mat.GetColor(splitPath[1]).setRGB(col));
                     });
                         
                 }
@@ -118,7 +123,7 @@ public class ApplyPalette : MonoBehaviour
                         {
                             var col = GetColor(colorName);
                             if (mat.HasProperty(splitPath[1]))
-                            mat.SetColor(splitPath[1], mat.color.setRGB(col));
+                            mat.SetColor(splitPath[1], mat.GetColor(splitPath[1]).setRGB(col));
                         });
                     }
                     
@@ -136,7 +141,7 @@ public class ApplyPalette : MonoBehaviour
                         {
                             var col = GetColor(colorName);
                             if (mat.HasProperty(splitPath[1]))
-                            mat.SetColor(splitPath[1], mat.color.setRGB(col));
+                            mat.SetColor(splitPath[1], mat.GetColor(splitPath[1]).setRGB(col));
                         });
                     }
                 }
@@ -268,7 +273,7 @@ public class ApplyPalette : MonoBehaviour
 
 	/// <summary>
 	/// Handles segments reached through a field. The closure reads the parent field's value, writes
-	/// the colour field inside it and stores that value back, which carries the change into a
+	/// the colour field or property inside it and stores that value back, which carries the change into a
 	/// struct held in a field.
 	/// </summary>
 	void GatherFromMember(int depth, string[] path, object obj, MemberInfo prop, string colorName, MemberInfo parentProp, object parentObj)
@@ -280,10 +285,13 @@ public class ApplyPalette : MonoBehaviour
 				//update struct which is wrapped in its parent object
 				var parentValue = (parentProp as FieldInfo).GetValue(parentObj);
 
-				var objPreviousCol = (Color)(prop as FieldInfo).GetValue(parentValue);
+				var objPreviousCol = (Color)(prop is PropertyInfo ? (prop as PropertyInfo).GetValue(parentValue) : (prop as FieldInfo).GetValue(parentValue));
 
 				var col = GetColor(colorName);
-				(prop as FieldInfo).SetValue(parentValue, objPreviousCol.setRGB(col));
+				if (prop is PropertyInfo)
+					(prop as PropertyInfo).SetValue(parentValue, objPreviousCol.setRGB(col));
+				else
+					(prop as FieldInfo).SetValue(parentValue, objPreviousCol.setRGB(col));
 
 				//and wrap it in its parent object again
 				(parentProp as FieldInfo).SetValue(parentObj, parentValue);
@@ -423,5 +431,7 @@ public class ApplyPalette : MonoBehaviour
 		// Instance is touched only when the singleton exists.
 		if(Palettes.isInitialized)
 			Palettes.Instance.onCurrentPaletteChanged -= RevealTrueColors;
+		if (rendererMaterial)
+			Destroy(rendererMaterial);
 	}
 }

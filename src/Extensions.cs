@@ -68,14 +68,14 @@ public static class Extensions
         return new Vector3(v.x, f, v.z);
     }
 
-    public static void Round(this Vector3 v)
+    public static void Round(this ref Vector3 v)
     {
         v.x = Mathf.Round(v.x);
         v.y = Mathf.Round(v.y);
         v.z = Mathf.Round(v.z);
     }
 
-    public static void Clamp(this Vector3 v, Vector3 a, Vector3 b)
+    public static void Clamp(this ref Vector3 v, Vector3 a, Vector3 b)
     {
         v.x = Mathf.Clamp(v.x, a.x, b.x);
         v.y = Mathf.Clamp(v.y, a.y, b.y);

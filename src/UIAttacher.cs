@@ -74,7 +74,7 @@ public class UIAttacher : MonoBehaviour, IPoolable {
             } else if (anchor == TextAnchor.MiddleRight) {
 
                 rectTransform.pivot = new Vector2(0f, 0.5f);
-                var pos = attach.anchoredPosition + new Vector2(rect.xMax, rect.yMax + rect.height / 2) + offset;
+                var pos = attach.anchoredPosition + new Vector2(rect.xMax, rect.center.y) + offset;
                 rectTransform.anchoredPosition = pos;
 
                 rectTransform.SetHeight(Mathf.Max(rectTransform.GetHeight(), attach.GetHeight()));

@@ -220,6 +220,8 @@ public class WanderlustAssets : MonoSingleton<WanderlustAssets>
     w.status =  AssetBundleStatus.loading;
     int attempt = 0;
     bool tryToLoadFromStreamingAssets = false;
+    var bundleDefinition = Array.Find(def.bundleDefinitions, d => d.bundleName == w.bundleName);
+    bool hasSDVersion = bundleDefinition == null || bundleDefinition.generateSDVersion;
 
     ++attempt;
     Debug.Log("Repeating "+attempt);
@@ -232,8 +234,8 @@ public class WanderlustAssets : MonoSingleton<WanderlustAssets>
     {
       ++attempt;
 
-      bundlePath = tryToLoadFromStreamingAssets ? GetBundlePath(GetBundleName(w.bundleName, true, WanderlustPlatform.vertical, true), true) :
-        GetBundlePath(GetBundleName(w.bundleName, true, WanderlustPlatform.vertical, false), false); //forceStreamingAssets = false, will try ODR too.
+      bundlePath = tryToLoadFromStreamingAssets ? GetBundlePath(GetBundleName(w.bundleName, hasSDVersion, WanderlustPlatform.vertical, true), true) :
+        GetBundlePath(GetBundleName(w.bundleName, hasSDVersion, WanderlustPlatform.vertical, false), false); //forceStreamingAssets = false, will try ODR too.
       Debug.Log("[bundle] Load bundle " + bundlePath);
       string error = null;
 
@@ -258,12 +260,12 @@ public class WanderlustAssets : MonoSingleton<WanderlustAssets>
       bool repeat = false;
       while(true)
       {
-        if(lreq.isDone == false)
+        if(lreq != null && lreq.isDone == false)
           yield return StartCoroutine(Main.Instance.ShowProgress(lreq, true));
 
         yield return null;
 
-        if(lreq.assetBundle != null)
+        if(lreq != null && lreq.assetBundle != null)
           break;
 
         if (string.IsNullOrEmpty(error))
@@ -279,7 +281,7 @@ public class WanderlustAssets : MonoSingleton<WanderlustAssets>
           yield return ShowRetryPanel(RetryReason.LoadFailed, error);
         }
 
-        if (lreq.isDone)
+        if (lreq == null || lreq.isDone)
         {
           repeat = true;
           break;
@@ -339,8 +341,9 @@ public class WanderlustAssets : MonoSingleton<WanderlustAssets>
         return loadedAsset;
       }
     }
-    catch(Exception)
+    catch(Exception e)
     {
+      Debug.LogException(e);
     }
     return null;
   }

@@ -2,7 +2,8 @@
 // the fraction (or holds the values against time), the typing thread holds a line until the
 // line before it has ended, an animated line types only after the pause that follows the line
 // before it, a choice is laid out in the group its @tag names and goes on from
-// there, and a saved game comes back with the lines read before.
+// there, a margin sits beside the middle of its choice (a vector rounds and clamps in place), and a
+// saved game comes back with the lines read before.
 using UnityEngine;
 using Xunit;
 
@@ -47,6 +48,23 @@ public class ViewsTests
 		Assert.Equal(5f, tween.Loop(1f), 3);
 		Assert.Equal(9f, tween.Loop(1f), 3);
 		Assert.False(tween.tweening);
+	}
+
+	[Fact]
+	public void MarginSitsBesideTheMiddleOfItsChoiceAndVectorsRoundAndClampInPlace()
+	{
+		UnityHost.Reset();
+		var choice = new GameObject("Choice", typeof(RectTransform));
+		((RectTransform)choice.transform).sizeDelta = new Vector2(200f, 40f);
+		var margin = new GameObject("Margin", typeof(RectTransform)).AddComponent<UIAttacher>();
+		margin.anchor = TextAnchor.MiddleRight;
+		margin.attach = (RectTransform)choice.transform;
+		Assert.Equal(new Vector2(100f, 0f), ((RectTransform)margin.transform).anchoredPosition);
+
+		var v = new Vector3(1.4f, 2.6f, -7f);
+		v.Round();
+		v.Clamp(Vector3.zero, new Vector3(2f, 2f, 2f));
+		Assert.Equal(new Vector3(1f, 2f, 0f), v);
 	}
 
 	[Fact]
