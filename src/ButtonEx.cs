@@ -114,12 +114,9 @@ public class ButtonEx : Button
 	{
 		base.OnPointerExit(eventData);
 
-		if (!interactable)
-			return;
-		
 		foreach (var graphic in extraTargetGraphics)
 		{
-			graphic.color = colors.normalColor;
+			graphic.color = interactable ? colors.normalColor : colors.disabledColor;
 
 			if (showExtraTargetGraphicsOnlyOnMouseover)
 			{

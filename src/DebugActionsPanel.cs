@@ -28,8 +28,8 @@ public class DebugActionsPanel : DebugPanel
 		AddAction(AddViewer("5x speed"), "->", delegate() { MonoSingleton<WanderlustDebugParadise>.Instance.ChangeTimeScale(5f);});
 		AddAction(AddViewer("Export save"), "->", delegate() { MonoSingleton<WanderlustDebugParadise>.Instance.ExportSave();});
 		AddAction(AddViewer("Press Chevron"), "->", delegate() { MonoSingleton<WanderlustDebugParadise>.Instance.PressChevron(); MonoSingleton<WanderlustDebugParadise>.Instance.TogglePanel(-1);});
-		AddAction(AddViewer("Toggle FPS Counter"), "->", delegate() { fpsCounter.SetActive(! fpsCounter.activeSelf); });
-		AddAction(AddViewer("Toggle Loading Log"), "->", delegate() { loadingLog.SetActive(! loadingLog.activeSelf); });
+		AddAction(AddViewer("Toggle FPS Counter"), "->", delegate() { if( fpsCounter ) fpsCounter.SetActive(! fpsCounter.activeSelf); });
+		AddAction(AddViewer("Toggle Loading Log"), "->", delegate() { if( loadingLog ) loadingLog.SetActive(! loadingLog.activeSelf); });
 	}
 	
 	IEnumerator DeleteCloudSaves()

@@ -12,7 +12,7 @@ public class DebugPanel : MonoBehaviour
 
 	void OnEnable()
 	{
-		GetComponentInChildren<InputField>().onValueChanged.AddListener(s => SetFilter(s));
+		GetComponentInChildren<InputField>().onValueChanged.AddListener(SetFilter);
 
 		viewersParent = transform.Find("Scroll View/Viewport/List");
 	
@@ -28,6 +28,11 @@ public class DebugPanel : MonoBehaviour
 
 		// filter initialized on enable, this will make sure that the panel is also filtered from the start
 		SetFilter(MonoSingleton<WanderlustDebugParadise>.Instance.inputField.text);
+	}
+
+	void OnDisable()
+	{
+		GetComponentInChildren<InputField>(true).onValueChanged.RemoveListener(SetFilter);
 	}
 
 	protected virtual void InitElements()

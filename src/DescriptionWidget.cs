@@ -79,6 +79,7 @@ public class DescriptionWidget : MonoBehaviour
 
 		if (fast) {
             // fast jumps straight to the target alpha, which is half for disabled labels.
+            alphaTween.Stop();
             myAlpha = disabled ? 0.5f : 1f;
 		} else {
 			Show ();

@@ -31,7 +31,7 @@ public class PlayerViewerDebugPanel : DebugPanel
 		AddViewer("backpack space", ()=> player.playerState.GetBackpackFreeSpace().ToString());
 		AddViewer("backpack size",  ()=> player.playerState.maxBackpackSize.ToString());
 		AddViewer("backpack content",  ()=> string.Join(",",player.playerState.backpackList.ToArray()));
-		AddViewer("map constraint", ()=> WPM.WorldMapGlobe.instance.constraintPositionEnabled.ToString());
+		AddViewer("map constraint", ()=> WPM.WorldMapGlobe.instance != null ? WPM.WorldMapGlobe.instance.constraintPositionEnabled.ToString() : "WPM NOT INITIALIZED");
 
 		AddViewer("timescale", ()=> Time.timeScale.ToString());
 

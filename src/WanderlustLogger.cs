@@ -59,7 +59,8 @@ public class WanderlustLogger : MonoSingleton<WanderlustLogger>
             File.Delete(logPath);
         Debug.unityLogger.logEnabled = true;
         Application.logMessageReceived += HandleLog;
-        File.AppendAllText(logPath, "WanderlustLogger.Init executing.\n");
+        if (WanderlustPlatform.logToFile)
+            File.AppendAllText(logPath, "WanderlustLogger.Init executing.\n");
         Debug.Log("[WanderlustLogger initialized]");
     }
 
