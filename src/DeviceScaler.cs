@@ -30,6 +30,11 @@ public class DeviceScaler : MonoBehaviour
     [HideInInspector]
     public bool fitCameraFovToAspectRatio = true;
 
+    /// <summary>
+    /// The offset the last Refresh added to each fitter, taken off again before the next rebuild.
+    /// </summary>
+    float appliedOffset;
+
     void Awake()
     {
     }
@@ -136,15 +141,19 @@ public class DeviceScaler : MonoBehaviour
 
 		// The rebuild applies the fitter's size at once, and disabling the fitter keeps it from
 		// undoing the offset. On vertical platforms the height grows by 80 and the position rises
-		// by 40, which with a centred pivot leaves the bottom edge in place.
+		// by 40, which with a centred pivot leaves the bottom edge in place; the last Refresh's offset
+		// is taken off first, so repeated calls don't add up.
 		foreach (var fitter in aspectRatioFitters)
 		{
 			RectTransform transform = (RectTransform)fitter.transform;
+			transform.anchoredPosition -= new Vector2(0, appliedOffset/2f);
+			transform.sizeDelta -= new Vector2(0, appliedOffset);
 			LayoutRebuilder.ForceRebuildLayoutImmediate(transform);
 			fitter.enabled = false;
 
 			transform.anchoredPosition += new Vector2(0, offset/2f);
 			transform.sizeDelta += new Vector2(0, offset);
 		}
+		appliedOffset = offset;
 	}
 }
