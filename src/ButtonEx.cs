@@ -114,9 +114,12 @@ public class ButtonEx : Button
 	{
 		base.OnPointerExit(eventData);
 
+		if (!interactable)
+			return;
+		
 		foreach (var graphic in extraTargetGraphics)
 		{
-			graphic.color = interactable ? colors.normalColor : colors.disabledColor;
+			graphic.color = colors.normalColor;
 
 			if (showExtraTargetGraphicsOnlyOnMouseover)
 			{
