@@ -1,6 +1,7 @@
 // Look and layout (JOBS 9): the market scene of the sample story switches to the travel layout, shows
 // the traveller's HUD through its snapshot, colours the scene from the day palette at once and plays
-// the market sign's timeline.
+// the market sign's timeline; a map timeline goes on from its last key's offset, a fade-out asked for
+// twice ends on time, and a palette changes while nothing listens.
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -52,5 +53,22 @@ public class Job09LookTests
 		timeline.Play();
 		UnityHost.Run(.5f);
 		Assert.Equal(new Vector2(1f, 0f), attacher.latLonOffset);
+	}
+
+	[Fact]
+	public void APaletteChangesWithNoViewListeningAndASecondFadeOutKeepsTheFirst()
+	{
+		Play.Fresh("job09fade");
+		var fade = FadePanel.Instance;
+		fade.Show();
+		fade.FadeOut();
+		UnityHost.Run(.5f);
+		fade.FadeOut();
+		UnityHost.Run(.6f);
+		Assert.False(fade.IsFading);
+
+		Rig.Build();
+		Palettes.Instance.SetCurrentPalette("day", true);
+		Assert.Equal("day", Palettes.Instance.currentPalette);
 	}
 }

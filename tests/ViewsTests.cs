@@ -3,7 +3,8 @@
 // line before it has ended, an animated line types only after the pause that follows the line
 // before it, a pooled line shown again is not despawned by its old fade-out, an animation that waits
 // for the line end plays once, a choice is laid out in the group its @tag names and goes on from
-// there, and a saved game comes back with the lines read before.
+// there, a margin sits beside the middle of its choice (a vector rounds and clamps in place), and a
+// saved game comes back with the lines read before.
 using UnityEngine;
 using Xunit;
 
@@ -30,7 +31,7 @@ public class ViewsTests
 	[Fact]
 	public void CurveEasesTheFractionBetweenTheValues()
 	{
-		// FadePanel's fade-out: 0 to 1 along a curve that carries the alpha from .8 down to 0.
+		// A fade-out: 0 to 1 along a curve that carries the alpha from .8 down to 0.
 		var tween = new FloatTween();
 		tween.Tween(0f, 1f, 1f, AnimationCurve.EaseInOut(0f, .8f, 1f, 0f));
 
@@ -48,6 +49,23 @@ public class ViewsTests
 		Assert.Equal(5f, tween.Loop(1f), 3);
 		Assert.Equal(9f, tween.Loop(1f), 3);
 		Assert.False(tween.tweening);
+	}
+
+	[Fact]
+	public void MarginSitsBesideTheMiddleOfItsChoiceAndVectorsRoundAndClampInPlace()
+	{
+		UnityHost.Reset();
+		var choice = new GameObject("Choice", typeof(RectTransform));
+		((RectTransform)choice.transform).sizeDelta = new Vector2(200f, 40f);
+		var margin = new GameObject("Margin", typeof(RectTransform)).AddComponent<UIAttacher>();
+		margin.anchor = TextAnchor.MiddleRight;
+		margin.attach = (RectTransform)choice.transform;
+		Assert.Equal(new Vector2(100f, 0f), ((RectTransform)margin.transform).anchoredPosition);
+
+		var v = new Vector3(1.4f, 2.6f, -7f);
+		v.Round();
+		v.Clamp(Vector3.zero, new Vector3(2f, 2f, 2f));
+		Assert.Equal(new Vector3(1f, 2f, 0f), v);
 	}
 
 	[Fact]
