@@ -39,7 +39,6 @@ public class Job05MapTests
 		// An instant preset takes the camera parameters after its name; a label's divert that offers
 		// choices gives no text and leaves the story where it was.
 		for (var run = game.ParseAndRunCommand("centermap preset bangkok no-correction"); run.MoveNext();) { }
-		GlobeCamera.newPresets.Remove("bangkok");
 		Assert.False(camera.cur.allowAutoCorrection);
 		var choices = game.story.currentChoices.Select(c => c.text).ToList();
 		Assert.Null(game.GetTextFromDivert("advice.options", true));

@@ -1,6 +1,5 @@
 // Tile setup tool (JOBS 19): the tool's scene reads the sample story's .ink, replays its map
 // commands against the globe (the `ui tiles=` line switches the tile bundle) and finishes.
-using System.Globalization;
 using UnityEngine;
 using Xunit;
 
@@ -49,9 +48,7 @@ public class Job19TileSetupTests
 	[Fact]
 	public void DecimalsReadTheSameUnderACommaCulture()
 	{
-		var culture = CultureInfo.CurrentCulture;
-		CultureInfo.CurrentCulture = new CultureInfo("de-DE");
-		try
+		ParsingTests.UnderADecimalComma(() =>
 		{
 			UnityHost.Reset();
 			var env = new GameObject("Environment").AddComponent<TileSetup.Environment>();
@@ -63,7 +60,6 @@ public class Job19TileSetupTests
 			trip.Execute(env, null, null);
 			TileSetup.ChangeMove.Parse(new List<string> { "changemove", "forward:0.5" }).Execute(env, null, null);
 			Assert.Equal(500f / trip.path.length, trip.from, 6);
-		}
-		finally { CultureInfo.CurrentCulture = culture; }
+		});
 	}
 }

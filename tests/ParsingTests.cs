@@ -52,14 +52,17 @@ public class ParsingTests
     [Fact]
     public void LabelOffsetsReadDecimalPointsUnderACommaCulture()
     {
+        var settings = new DescSettings();
+        UnderADecimalComma(() => settings.Parse("offsetlat", "0.5"));
+        Assert.Equal(.5f, settings.offsetLatLon.x);
+    }
+
+    // Runs the code under a culture that writes decimals with a comma, then puts the culture back.
+    internal static void UnderADecimalComma(Action run)
+    {
         var culture = System.Globalization.CultureInfo.CurrentCulture;
         System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
-        try
-        {
-            var settings = new DescSettings();
-            settings.Parse("offsetlat", "0.5");
-            Assert.Equal(.5f, settings.offsetLatLon.x);
-        }
+        try { run(); }
         finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
     }
 

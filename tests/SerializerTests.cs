@@ -1,6 +1,5 @@
 // Every kind of value the game saves goes through the save file (persistentDataPath/Saves) and comes
 // back the same after a restart: the file keeps ints, floats and strings apart by their form alone.
-using System.Globalization;
 using Ink.Runtime;
 using UnityEngine;
 using Xunit;
@@ -156,14 +155,9 @@ public class SerializerTests
     [Fact]
     public void AudioParamsComeBackUnderADecimalComma()
     {
-        var was = CultureInfo.CurrentCulture;
-        var comma = (CultureInfo)CultureInfo.InvariantCulture.Clone();
-        comma.NumberFormat.NumberDecimalSeparator = ",";
         var audio = new Dictionary<string, Dictionary<string, Main.Audio.DelayedParamData>>
             { ["event:/music"] = new() { ["intensity"] = new Main.Audio.DelayedParamData { paramValue = .5f } } };
-        CultureInfo.CurrentCulture = comma;
-        try { RoundTrip(s => s.Serialize("audio", ref audio), () => audio = new()); }
-        finally { CultureInfo.CurrentCulture = was; }
+        ParsingTests.UnderADecimalComma(() => RoundTrip(s => s.Serialize("audio", ref audio), () => audio = new()));
 
         Assert.Equal(.5f, audio["event:/music"]["intensity"].paramValue);
     }
