@@ -223,25 +223,25 @@ public class Settings : MonoSingleton<Settings> {
             bool foundDefault = false;
             _resolutions = new int[Screen.resolutions.Length][];
             _resolution = 0;
-            int num = 0;
+            int resolutionCount = 0;
 
             for (int i = 0; i < Screen.resolutions.Length; i++) {
                 // skip duplicates
-                if (num > 0 &&
-                    (Screen.resolutions[i].width == _resolutions[num - 1][0] && Screen.resolutions[i].height == _resolutions[num - 1][1])) continue;
+                if (resolutionCount > 0 &&
+                    (Screen.resolutions[i].width == _resolutions[resolutionCount - 1][0] && Screen.resolutions[i].height == _resolutions[resolutionCount - 1][1])) continue;
                 // skip lower resolutions
                 if (Screen.resolutions[i].width < 1024 || Screen.resolutions[i].height < 768) continue;
-                _resolutions[num] = new int[] { Screen.resolutions[i].width, Screen.resolutions[i].height, Screen.resolutions[i].refreshRate};
+                _resolutions[resolutionCount] = new int[] { Screen.resolutions[i].width, Screen.resolutions[i].height, Screen.resolutions[i].refreshRate};
                 if (Screen.resolutions[i].width == defaultWidth && Screen.resolutions[i].height == defaultHeight) {
                     foundDefault = true;
-                    _resolution = num;
+                    _resolution = resolutionCount;
                 }
-                num++;
+                resolutionCount++;
             }
 
-            Array.Resize(ref _resolutions, num);
+            Array.Resize(ref _resolutions, resolutionCount);
 
-            if (!foundDefault) _resolution = num - 1;
+            if (!foundDefault) _resolution = resolutionCount - 1;
         }
 
         if (_resolution < 0) {
