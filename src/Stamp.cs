@@ -21,8 +21,8 @@ public class Stamp : UIMonoBehaviour {
 				maskUV [i] = UnityEngine.Random.Range (0f, 1f);
 		GetComponent<Image> ().material.SetColor("_MaskUV", maskUV);
 
-		StringList arr = Main.Instance.gameState.unlockedStamps;
-		if (!arr.Contains (stampId)) {
+		StringList unlockedStamps = Main.Instance.gameState.unlockedStamps;
+		if (!unlockedStamps.Contains (stampId)) {
 			gameObject.SetActive (false);
 			return;
 		}
@@ -35,7 +35,7 @@ public class Stamp : UIMonoBehaviour {
 				return;
 			}
 		} else if (showOnlyIfLatest) {
-			if (arr.Length == 0 || arr [arr.Length - 1] != stampId) {
+			if (unlockedStamps.Length == 0 || unlockedStamps [unlockedStamps.Length - 1] != stampId) {
 				gameObject.SetActive (false);
 				return;
 			}

@@ -21,11 +21,11 @@ public class StoryChooserState : MainState {
         var opers = new List<AsyncOperation>();
 
         for (int i = SceneManager.sceneCount - 1; i >= 0; i--) {
-            var x = SceneManager.GetSceneAt(i);
-            if (x.name.StartsWith("!")) continue;
-            if (x.name.StartsWith("story")) { 
-                Debug.Log("unloading scene " + x.name);
-                var oper = SceneManager.UnloadSceneAsync(x.name);
+            var scene = SceneManager.GetSceneAt(i);
+            if (scene.name.StartsWith("!")) continue;
+            if (scene.name.StartsWith("story")) { 
+                Debug.Log("unloading scene " + scene.name);
+                var oper = SceneManager.UnloadSceneAsync(scene.name);
                 opers.Add(oper);
             }
         }
