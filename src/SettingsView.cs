@@ -291,7 +291,7 @@ public class SettingsView : MonoBehaviour {
 			} else {
 				// storyProgress is treated as a percentage: 50 gives prog 0.5, the text "50%" and
 				// a half-filled bar.
-				float prog = (float)Player.Instance.playerState.storyProgress / 100f;
+				float prog = Player.Instance.playerState.storyProgress / 100f;
 				desc.text = string.Format ("<i>{0}</i>\nby {1}", storyDef.Name, storyDef.Protagonist);
 				perc.text = string.Format ("{0}%", Mathf.FloorToInt (prog * 100f));
 				percBar.fillAmount = prog;
