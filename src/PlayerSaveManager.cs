@@ -604,8 +604,8 @@ public static class PlayerSaveManager
     byte[] bytes;
     using (var stream = new MemoryStream())
     {
-      var br = new BinaryWriter(stream);
-      br.Write(json);
+      var bw = new BinaryWriter(stream);
+      bw.Write(json);
       stream.Close();
       bytes = stream.GetBuffer();
     }
