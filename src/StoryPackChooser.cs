@@ -28,8 +28,8 @@ public class StoryPackChooser : MonoSingleton<StoryPackChooser>
     public static bool ShouldShowChooser()
     {
         var defs = MonoSingleton<InitializerData>.Instance.product.storyPacks.storypackDefinitions;
-        var firstTime = MonoSingleton<Settings>.Instance.specialTags.Contains(defs[0].completionTag);
-        return defs.Where(p => IsValid(p)).ToArray().Length > 1 && firstTime;
+        var firstPackCompleted = MonoSingleton<Settings>.Instance.specialTags.Contains(defs[0].completionTag);
+        return defs.Where(p => IsValid(p)).ToArray().Length > 1 && firstPackCompleted;
     }
 
     public static IEnumerator Show()
