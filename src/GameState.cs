@@ -175,10 +175,10 @@ public class GameState : MainState
     private BackgroundAnim currentAnim = BackgroundAnim.Default;
 
     private ContentView ShowContent_result;
-    public string LastUICommands(string val) {
-        if(!lastUICommands.ContainsKey(val))
+    public string LastUICommands(string key) {
+        if(!lastUICommands.ContainsKey(key))
             return "";
-        return lastUICommands[val];
+        return lastUICommands[key];
     }
 
     [HideInInspector]
@@ -307,8 +307,8 @@ public class GameState : MainState
             if(cmdNoTrim == "")
                 continue;
 
-            IEnumerable<string> words1 = Regex.Matches(lastCommand, @"\""(\""\""|[^\""])+\""|[^ ]+", RegexOptions.IgnorePatternWhitespace).Cast<Match>().Select(m => m.Value);
-            string[] words = words1.Select(m => m.StartsWith("\"") ? m.Substring(1, m.Length - 2).Replace("\"\"", "\"") : m).ToArray();
+            IEnumerable<string> rawWords = Regex.Matches(lastCommand, @"\""(\""\""|[^\""])+\""|[^ ]+", RegexOptions.IgnorePatternWhitespace).Cast<Match>().Select(m => m.Value);
+            string[] words = rawWords.Select(m => m.StartsWith("\"") ? m.Substring(1, m.Length - 2).Replace("\"\"", "\"") : m).ToArray();
             Debug.Log("Calling: " + lastCommand);
             CommandDelegate value = null;
             if(registeredCommands.TryGetValue(words[0], out value)) { 
@@ -476,8 +476,8 @@ public class GameState : MainState
             yield break;
         }
 
-        IEnumerable<string> words1 = Regex.Matches(command, @"\""(\""\""|[^\""])+\""|[^ ]+", RegexOptions.IgnorePatternWhitespace).Cast<Match>().Select(m => m.Value);
-        string[] words = words1.Select(m => m.StartsWith("\"") ? m.Substring(1, m.Length-2).Replace("\"\"", "\"") : m).ToArray();
+        IEnumerable<string> rawWords = Regex.Matches(command, @"\""(\""\""|[^\""])+\""|[^ ]+", RegexOptions.IgnorePatternWhitespace).Cast<Match>().Select(m => m.Value);
+        string[] words = rawWords.Select(m => m.StartsWith("\"") ? m.Substring(1, m.Length-2).Replace("\"\"", "\"") : m).ToArray();
 
         if(words.Length == 0) {
             Debug.LogError(">>> used improperly - no command");
@@ -500,8 +500,8 @@ public class GameState : MainState
         } else {
             try {
                 //custom functions in ink
-                IEnumerable<string> words2 = Regex.Matches(command, @"\""(\""\""|[^\""])+\""|[^ ]+", RegexOptions.IgnorePatternWhitespace).Cast<Match>().Select(m => m.Value);
-                string[] args = words2.Select(m => m.StartsWith("\"") ? m.Replace("\"\"", "\"") : m).ToArray();
+                IEnumerable<string> rawArgs = Regex.Matches(command, @"\""(\""\""|[^\""])+\""|[^ ]+", RegexOptions.IgnorePatternWhitespace).Cast<Match>().Select(m => m.Value);
+                string[] args = rawArgs.Select(m => m.StartsWith("\"") ? m.Replace("\"\"", "\"") : m).ToArray();
                 object[] outputArgs = new object[args.Length - 1];
                 for(int i = 1; i < args.Length; i++) {
                     string s = args[i];
@@ -516,9 +516,9 @@ public class GameState : MainState
 
                 Debug.Log("Command: " + command);
 
-                Ink.Runtime.Story.ExternalFunction outputValue = null;
-                if(story._externals.TryGetValue(words[0], out outputValue)) {
-                    outputValue(outputArgs);
+                Ink.Runtime.Story.ExternalFunction externalFunction = null;
+                if(story._externals.TryGetValue(words[0], out externalFunction)) {
+                    externalFunction(outputArgs);
                 } else {
                     story.EvaluateFunction(words[0], outputArgs);
                 }
@@ -589,9 +589,9 @@ public class GameState : MainState
 
                 Debug.Log("Command: " + command);
 
-                Ink.Runtime.Story.ExternalFunction outputValue = null;
-                if(story._externals.TryGetValue(words[0], out outputValue)) {
-                    outputValue(outputArgs);
+                Ink.Runtime.Story.ExternalFunction externalFunction = null;
+                if(story._externals.TryGetValue(words[0], out externalFunction)) {
+                    externalFunction(outputArgs);
                 } else {
                     story.EvaluateFunction(words[0], outputArgs);
                 }
@@ -712,8 +712,8 @@ public class GameState : MainState
             string[] texts = text.Split('\n');
             
             foreach(string t in texts) {
-                string text1 = t.Replace("\\n", "\n");
-                DescriptionWidget w = ShowPathDescription(choiceGroupId, label.GetLatLon(), text1, i == 0 ? choiceGroupId : null, label.texts[i].showInTravel, label.texts[i].header, label.texts[i].icon);
+                string lineText = t.Replace("\\n", "\n");
+                DescriptionWidget w = ShowPathDescription(choiceGroupId, label.GetLatLon(), lineText, i == 0 ? choiceGroupId : null, label.texts[i].showInTravel, label.texts[i].header, label.texts[i].icon);
                 w.myPathDesc = pathDesc;
             }
         }
@@ -1094,8 +1094,8 @@ public class GameState : MainState
             Player.Instance.playerState.storyProgress = f;
             return f;
         });
-        story.BindExternalFunction("addProgress", (float val, float max) => {
-            float res = Mathf.Min(Player.Instance.playerState.storyProgress + val, max);
+        story.BindExternalFunction("addProgress", (float amount, float max) => {
+            float res = Mathf.Min(Player.Instance.playerState.storyProgress + amount, max);
             Player.Instance.playerState.storyProgress = res;
             return res;
         });
@@ -1801,7 +1801,7 @@ public class GameState : MainState
     }
 
     public ContentView CreateContentView(string content, bool instant = false) {
-        string content1 = content;
+        string originalContent = content;
         debugChoicesVisible = false;
         content = content.Replace("$EMPTY$", "");
         if(content.Trim() == "")
@@ -1859,7 +1859,7 @@ public class GameState : MainState
         }
 
         ContentView element = Instantiate(prefab);
-        element.originalContent = content1;
+        element.originalContent = originalContent;
         element.name = content;
         element.transform.SetParent(storyLayout.contentParent, false);
         element.transform.SetSiblingIndex(storyLayout.contentParent.childCount - 2);
@@ -2013,15 +2013,15 @@ public class GameState : MainState
         storyLayout.visibilityTween.Tween(f, 0.0f, 0.5f);
     }
 
-    static Regex regex1 = new Regex("\\^\\\"(.*?)\\\"", RegexOptions.IgnoreCase | RegexOptions.Singleline);
-    static Regex regex2 = new Regex("@(\\S*)", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+    static Regex marginTagRegex = new Regex("\\^\\\"(.*?)\\\"", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+    static Regex outputTagRegex = new Regex("@(\\S*)", RegexOptions.IgnoreCase | RegexOptions.Singleline);
     public static void ParseChoiceOrContent(string text, out DecipheredChoiceOrContent output) {
         output = new DecipheredChoiceOrContent() {
             outputTagParams = new string[] { }
         };
 
         // margin tag
-        MatchCollection matches = regex1.Matches(text);
+        MatchCollection matches = marginTagRegex.Matches(text);
 
         if(matches.Count > 0) {
             Match match = matches[0];
@@ -2030,7 +2030,7 @@ public class GameState : MainState
         }
 
         // output tag
-        matches = regex2.Matches(text);
+        matches = outputTagRegex.Matches(text);
 
         if(matches.Count > 0) {
             Match match = matches[0];
@@ -2109,8 +2109,8 @@ public class GameState : MainState
         while(storyCanContinue()) {
             string originalChoicePath = story.state.currentPathString;
 
-            string s1 = storyContinue();
-            LogInkErrors(originalChoicePath, s1);
+            string newContent = storyContinue();
+            LogInkErrors(originalChoicePath, newContent);
 
             if(story.currentChoices.Count > 0) {
                 Debug.LogError("GetTextFromDivert: choices are not acceptable in a divert used to gather text content: " + divert + " " + story.state.currentPathString);
@@ -2120,9 +2120,9 @@ public class GameState : MainState
                 return null;
             }
 
-            bool wasCommand = ProcessCommandsNow(s1);
+            bool wasCommand = ProcessCommandsNow(newContent);
             if(!wasCommand) {
-                content += s1 + "\n";
+                content += newContent + "\n";
             }
         }
         content = content.Trim(' ', '\n');
@@ -2494,8 +2494,8 @@ public class GameState : MainState
             yield break;
         }
 
-        string num = words[1];
-        WorldMapGlobe.instance.LoadCache(num);
+        string cacheId = words[1];
+        WorldMapGlobe.instance.LoadCache(cacheId);
         yield break;
     }
 
@@ -2619,15 +2619,15 @@ public class GameState : MainState
             } else if(kk == "reset") {
                 ClearContent();
             } else if(kk == "snapshot") {
-                foreach(UILayoutSnapshot val in snapshots) {
-                    if(val.name == vv) {
+                foreach(UILayoutSnapshot snapshot in snapshots) {
+                    if(snapshot.name == vv) {
                         Debug.Log("Using snapshot " + vv);
 
-                        foreach(GameObject go in val.hide) {
+                        foreach(GameObject go in snapshot.hide) {
                             if(go)
                                 go.SetActive(false);
                         }
-                        foreach(GameObject go in val.show) {
+                        foreach(GameObject go in snapshot.show) {
                             if(go)
                                 go.SetActive(true);
                         }
@@ -2646,8 +2646,8 @@ public class GameState : MainState
                 string[] psplit = vv.Split(',');
                 GameObject.Find(psplit[0]).GetComponent<TextMeshProUGUI>().text = psplit[1];
             } else if(kk == "enable-pause-button") {
-                bool val = (vv == "true" || vv == "1");
-                Main.Instance.gameState.settingsButton.SetInteractable(val);
+                bool interactable = (vv == "true" || vv == "1");
+                Main.Instance.gameState.settingsButton.SetInteractable(interactable);
             } else if(kk == "title-page") {
                 if(WanderlustEditorSetup.GetDebugEditorGameMode() != DebugEditorGameMode.PlaySelectedStoryIgnoringSave) {
                     if(allowFadeOut) {
@@ -2734,17 +2734,17 @@ public class GameState : MainState
     }
 
     void AddSnapshotToLastUICommands(string value) {
-        List<string> l1 = null;
+        List<string> commandWords = null;
         if(lastUICommands.ContainsKey("snapshots")) {
-            l1 = lastUICommands["snapshots"].Split(' ').ToList();
+            commandWords = lastUICommands["snapshots"].Split(' ').ToList();
         } else {
-            l1 = new List<string>();
-            l1.Add("ui");
+            commandWords = new List<string>();
+            commandWords.Add("ui");
         }
-        l1.Add("\"snapshot=" + value + "\"");
-        if(l1.Count > 6)
-            l1.RemoveAt(1);
-        lastUICommands["snapshots"] = string.Join(" ", l1);
+        commandWords.Add("\"snapshot=" + value + "\"");
+        if(commandWords.Count > 6)
+            commandWords.RemoveAt(1);
+        lastUICommands["snapshots"] = string.Join(" ", commandWords);
     }
 
     void ChangeLayout(string newLayoutID) {
@@ -2902,17 +2902,17 @@ public class GameState : MainState
             } else if(arg == "force-hide") {
                 HideTravelStoryView();
             } else if(arg == "bkg-show") {
-                string val = args[1].ToLower().Trim();
-                if(val != lastBackground) {
-                    lastBackground = val;
+                string backgroundName = args[1].ToLower().Trim();
+                if(backgroundName != lastBackground) {
+                    lastBackground = backgroundName;
 
                     yield return Resources.UnloadUnusedAssets();
                     System.GC.Collect();
 
-                    yield return StartCoroutine(WanderlustAssets.LoadBundleForAsset(ResourceGroup.ArtBackgrounds, val + ".asset"));
-                    ImageWrapper gew = WanderlustAssets.LoadAsset<ImageWrapper>(ResourceGroup.ArtBackgrounds, val + ".asset");
+                    yield return StartCoroutine(WanderlustAssets.LoadBundleForAsset(ResourceGroup.ArtBackgrounds, backgroundName + ".asset"));
+                    ImageWrapper gew = WanderlustAssets.LoadAsset<ImageWrapper>(ResourceGroup.ArtBackgrounds, backgroundName + ".asset");
                     if(gew == null) {
-                        Debug.LogError("Can't find wrapper: " + val);
+                        Debug.LogError("Can't find wrapper: " + backgroundName);
                     } else {
                         if(gew.Palette != null && gew.CustomPostprocessAllowed()) {
                             Palettes.Instance.SetCurrentPalette(gew.Palette, false, true, false);
@@ -2924,11 +2924,11 @@ public class GameState : MainState
                             ShowTravelStoryViewBackground(gew);
                         }
                         else {
-                            Debug.LogErrorFormat("Wrapper {0} has no sprite attached!", val);
+                            Debug.LogErrorFormat("Wrapper {0} has no sprite attached!", backgroundName);
                         }
                     }
 
-                    lastUICommands["bkg"] = string.Format("story \"{0}={1}\"", arg, val);
+                    lastUICommands["bkg"] = string.Format("story \"{0}={1}\"", arg, backgroundName);
                 }
             } else if(arg == "bkg-hide") {
                 lastBackground = "";
@@ -3145,16 +3145,16 @@ public class GameState : MainState
             camParams.transl = Vector3.zero;
             camParams.vertDistMult = 1f;
 
-            int num = 1;
+            int locationCount = 1;
             float dist = float.Parse(words[1]);
             Vector2 loc = GetLatLonFromString(words[2]);
             for(int i = 3; i < words.Length; i++) {
                 if(!ParseCameraParam(camParams, words[i])) {
                     loc += GetLatLonFromString(words[i]);
-                    num++;
+                    locationCount++;
                 }
             }
-            loc /= num;
+            loc /= locationCount;
 
             map.constraintPositionEnabled = false;
             camParams.dist = dist;
@@ -3207,17 +3207,17 @@ public class GameState : MainState
             camParams.rot = Vector3.zero;
             camParams.transl = Vector3.zero;
 
-            int num = 1;
+            int locationCount = 1;
             float dist = float.Parse(words[1]);
             float time = float.Parse(words[2]);
             Vector2 loc = GetLatLonFromString(words[3]);
             for(int i = 4; i < words.Length; i++) {
                 if(!ParseCameraParam(camParams, words[i])) {
                     loc += GetLatLonFromString(words[i]);
-                    num++;
+                    locationCount++;
                 }
             }
-            loc /= num;
+            loc /= locationCount;
 
             map.constraintPositionEnabled = false;
             camParams.dist = dist;
@@ -3280,13 +3280,13 @@ public class GameState : MainState
         foreach(MapPathLabel d in labels) {
             if(WanderlustPlatform.vertical && !d.settings.showInVerticalLayout)
                 continue;
-            DescSettings settings2 = d.settings;
-            if(settings2.showWithRoute) {
+            DescSettings labelSettings = d.settings;
+            if(labelSettings.showWithRoute) {
                 d.mapPath = mp;
-                settings2.attachedToPath = t;
-                settings2.immediate = settings.duration == 0f;
+                labelSettings.attachedToPath = t;
+                labelSettings.immediate = settings.duration == 0f;
 
-                ShowPathDescription(d.name, d, settings2, desc);
+                ShowPathDescription(d.name, d, labelSettings, desc);
             }
         }
     }
@@ -3600,7 +3600,7 @@ public class GameState : MainState
         float forwardMovementTime = 0f;
 
         bool durationChange = false;
-        bool durationChange1 = false;
+        bool durationGiven = false;
         bool restart = true;
         bool recalcDuration = true;
         for(int i = 1; i < words.Length; i++) {
@@ -3614,7 +3614,7 @@ public class GameState : MainState
             if(first == "from" || first == "to") {
                 durationChange = true;
             } else if(first == "duration") {
-                durationChange1 = true;
+                durationGiven = true;
             }
 
             cmdMovePlayerOnPath_ParseArg(movement, first, item, words[i]);
@@ -3656,7 +3656,7 @@ public class GameState : MainState
             }
         }
 
-        if(durationChange && !durationChange1 && recalcDuration) {
+        if(durationChange && !durationGiven && recalcDuration) {
             float factor = (movement.to - movement.from) / (originalTo - originalFrom);
             Debug.Log("Duration was " + movement.duration + ", now is " + movement.duration * factor);
             movement.duration = movement.duration * factor;
