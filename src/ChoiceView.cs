@@ -612,7 +612,7 @@ public class ChoiceView : StoryElementView, IPointerEnterHandler, IPointerExitHa
 				LatLon latlon = (gameState.Paths.ContainsKey(origTag)) ? gameState.Paths[origTag].latlons[0] : gameState.playerLocation;
 				float distance = float.Parse(nearArgs[0], CultureInfo.InvariantCulture) * 1000f;
 				if (nearArgs.Length > 1)
-					latlon = (LatLon)GameState.GetLatLonFromString(nearArgs[1], true);
+					latlon = GameState.GetLatLonFromString(nearArgs[1], true);
 				pm.RegisterToEvent(new MovementEventData(MovementEventType.CloserThan, latlon, distance, ShowChoice));
 				pm.RegisterToEvent(new MovementEventData(MovementEventType.FurtherThan, latlon, distance, HideChoice));
 

@@ -1020,7 +1020,7 @@ public class GameState : MainState
             if(mov == null) {
                 return (object)0f;
             }
-            return (float)mov.CurrentDist / 1000f;
+            return mov.CurrentDist / 1000f;
         });
         story.BindExternalFunction("currentPathDuration", () => {
             PathMovement mov = GetComponent<PathMovement>();
@@ -1136,7 +1136,7 @@ public class GameState : MainState
         if(mov == null) {
             return 0f;
         }
-        return (float)mov.CurrentDist / 1000f;
+        return mov.CurrentDist / 1000f;
     }
 
     public override void Enter() {
@@ -1438,7 +1438,7 @@ public class GameState : MainState
                     }
                 }
             } else if(loc.Length == 1 && Main.Instance.gameState.Paths.ContainsKey(loc[0])) {
-                return (Vector2)Main.Instance.gameState.Paths[loc[0]].latlons[0];
+                return Main.Instance.gameState.Paths[loc[0]].latlons[0];
             } else {
                 PathMovement mov = Main.Instance.gameState.GetComponent<PathMovement>();
                 float percentage = 0f;
@@ -3579,7 +3579,7 @@ public class GameState : MainState
         movement.Init();
 
         Debug.LogFormat("PathMovement.MovePlayerOnPath: duration {0} currentdist {1} currentloc {2} from {3} to {4}",
-            movement.duration, (float)movement.CurrentDist / 1000, movement.CurrentPos, movement.from, movement.to);
+            movement.duration, movement.CurrentDist / 1000, movement.CurrentPos, movement.from, movement.to);
         yield break;
     }
 
@@ -3592,7 +3592,7 @@ public class GameState : MainState
 
         float timePassedBefore = (movement.CurrentPos - movement.from) / (movement.to - movement.from) * movement.duration;
         Debug.LogFormat("{6} PathMovement.ChangeMove (before): duration {0} currentdist {1} currentloc {2} from {3} to {4} timePassed {5}",
-            movement.duration, (float)movement.CurrentDist / 1000, movement.CurrentPos, movement.from, movement.to, timePassedBefore, Player.Instance.playerState.GetTimeString());
+            movement.duration, movement.CurrentDist / 1000, movement.CurrentPos, movement.from, movement.to, timePassedBefore, Player.Instance.playerState.GetTimeString());
 
         float originalFrom = movement.from;
         float originalTo = movement.to;
@@ -3667,7 +3667,7 @@ public class GameState : MainState
 
         float timePassedAfter = (movement.CurrentPos - movement.from) / (movement.to - movement.from) * movement.duration;
         Debug.LogFormat("{6} PathMovement.ChangeMove (after): duration {0} currentdist {1} currentloc {2} from {3} to {4} timePassed {5}",
-            movement.duration, (float)movement.CurrentDist / 1000, movement.CurrentPos, movement.from, movement.to, timePassedAfter, Player.Instance.playerState.GetTimeString());
+            movement.duration, movement.CurrentDist / 1000, movement.CurrentPos, movement.from, movement.to, timePassedAfter, Player.Instance.playerState.GetTimeString());
     }
 
     FloatTween fovTween = new FloatTween();

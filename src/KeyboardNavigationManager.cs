@@ -379,7 +379,7 @@ public class KeyboardNavigationManager : MonoSingleton<KeyboardNavigationManager
 			down = parent.GetChild(i + 1).GetComponent<ChoiceView>();
 		}
 
-		LatLon mapLatlon = (LatLon)parent.GetComponentInParent<ChoiceGroupContainerView>()
+		LatLon mapLatlon = parent.GetComponentInParent<ChoiceGroupContainerView>()
 			.GetComponent<UIAttacher>().attach.GetComponent<MapAttacher>().latlon;
 		if (LOG)
 		{

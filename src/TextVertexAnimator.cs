@@ -134,7 +134,7 @@ public class TextVertexAnimator : MonoBehaviour
             t0 = 0;
 
             Color32 color;
-            color = new Color32((byte)(255f * text.color.r), (byte)(255f * text.color.g), (byte)(255f * text.color.b), (byte)255);
+            color = new Color32((byte)(255f * text.color.r), (byte)(255f * text.color.g), (byte)(255f * text.color.b), 255);
 
             for (int i = 0; i < text.textInfo.characterCount; i++) {
 				SetCharacterColor (i, color);
