@@ -47,10 +47,10 @@ public class KeyboardNavigationManager : MonoSingleton<KeyboardNavigationManager
 		}
 	}
 
-	public static void SetSelectedGameElement(GameObject obj)
+	public static void SetSelectedGameElement(GameObject element)
 	{
-		EventSystem.current.SetSelectedGameObject(obj);
-		Instance.lastSelectedGameElement = obj;
+		EventSystem.current.SetSelectedGameObject(element);
+		Instance.lastSelectedGameElement = element;
 	}
 
 	public void OnChoiceAdded(ChoiceView view)
@@ -203,35 +203,34 @@ public class KeyboardNavigationManager : MonoSingleton<KeyboardNavigationManager
 
 		ChoiceGroupContainerView group = parent.GetComponentInParent<ChoiceGroupContainerView>();
 		Vector3[] viewportCorners = new Vector3[4];
-		Camera camera2 = group.transform.GetComponentInParent<Canvas>().worldCamera;
-		Rect chocieViewInScreenSpace = c.rectTransform.GetRectInViewportSpace(camera2, viewportCorners);
+		Camera groupCamera = group.transform.GetComponentInParent<Canvas>().worldCamera;
+		Rect choiceRectInViewportSpace = c.rectTransform.GetRectInViewportSpace(groupCamera, viewportCorners);
 		if (LOG)
 		{
-			Debug.Log("[select] current choice rect " + chocieViewInScreenSpace);
+			Debug.Log("[select] current choice rect " + choiceRectInViewportSpace);
 		}
 
 		if (i == 0)
 		{
-			var choiceView = FindChoice(group, chocieViewInScreenSpace, MoveDirection.Up);
+			var choiceView = FindChoice(group, choiceRectInViewportSpace, MoveDirection.Up);
 			up = choiceView?.button;
 		}
 
 		if (i == parent.childCount - 1)
 		{
-			var choiceView = FindChoice(group, chocieViewInScreenSpace, MoveDirection.Down);
+			var choiceView = FindChoice(group, choiceRectInViewportSpace, MoveDirection.Down);
 			down = choiceView?.button;
 		}
 
 		{
-			var choiceView = FindChoice(group, chocieViewInScreenSpace, MoveDirection.Left);
+			var choiceView = FindChoice(group, choiceRectInViewportSpace, MoveDirection.Left);
 			left = choiceView?.button;
 		}
 
 		{
-			var choiceView = MonoSingleton<PackingPanel>.Instance.IsVisible
-				? FindPackingPanelEntry(c.button, chocieViewInScreenSpace)
-				: FindChoice(group, chocieViewInScreenSpace, MoveDirection.Right)?.button;
-			right = choiceView;
+			right = MonoSingleton<PackingPanel>.Instance.IsVisible
+				? FindPackingPanelEntry(c.button, choiceRectInViewportSpace)
+				: FindChoice(group, choiceRectInViewportSpace, MoveDirection.Right)?.button;
 		}
 
 		c.button.navigation = new Navigation()
@@ -499,12 +498,12 @@ public class KeyboardNavigationManager : MonoSingleton<KeyboardNavigationManager
 	{
 		Camera camera = MonoSingleton<Main>.Instance.gameState.uiCamera;
 		var buffer = new Vector3[4];
-		Rect r1 = ((RectTransform)source.transform).GetRectInViewportSpace(camera, buffer);
+		Rect sourceRect = ((RectTransform)source.transform).GetRectInViewportSpace(camera, buffer);
 		float lowestDistance = float.MaxValue;
 		Selectable closest = null;
 		foreach (var s in selectables)
 		{
-			var distance = ((RectTransform)s.transform).GetRectInViewportSpace(camera, buffer).Distance(r1);
+			var distance = ((RectTransform)s.transform).GetRectInViewportSpace(camera, buffer).Distance(sourceRect);
 			if (distance < lowestDistance)
 			{
 				lowestDistance = distance;
