@@ -258,8 +258,8 @@ public class ChoiceGroupContainerView : UIMonoBehaviour, IPoolable {
 		}
 		if (groupChildAlignment == TextAnchor.LowerCenter || groupChildAlignment == TextAnchor.MiddleCenter ||
 			groupChildAlignment == TextAnchor.UpperCenter) {
-			foreach (RectTransform cv in groupView.transform) {
-				cv.pivot = new Vector2(.5f, .5f);
+			foreach (RectTransform child in groupView.transform) {
+				child.pivot = new Vector2(.5f, .5f);
 			}
 		}
 	}

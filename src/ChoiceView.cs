@@ -595,10 +595,10 @@ public class ChoiceView : StoryElementView, IPointerEnterHandler, IPointerExitHa
 			string eventName = "";
 			if (split.Length > 1)
 			{
-				string[] split2 = split[1].Split('!');
-				value = split2[0];
-				if (split2.Length > 1)
-					eventName = split2[1];
+				string[] valueAndEvent = split[1].Split('!');
+				value = valueAndEvent[0];
+				if (valueAndEvent.Length > 1)
+					eventName = valueAndEvent[1];
 			}
 			if (key.Equals(ChoiceTags.NEAR))
 			{

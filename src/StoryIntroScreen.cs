@@ -40,12 +40,12 @@ public class StoryIntroScreen : MonoBehaviour {
 		
 		title.text = def.titlePage__Name;
 
-        var img = WanderlustAssets.LoadAsset<ImageWrapper>(ResourceGroup.ArtTitles, def.titlePage__Image+".asset", true);
-		if (img != null) 
+        var wrapper = WanderlustAssets.LoadAsset<ImageWrapper>(ResourceGroup.ArtTitles, def.titlePage__Image+".asset", true);
+		if (wrapper != null) 
 		{
-			this.img.sprite = img.Sprite;
+			this.img.sprite = wrapper.Sprite;
             this.img.color = new Color(1f, 1f, 1f, def.titlePage__imageAlpha / 255f);
-            attributionText.text = GameState.GetAttributionString(img.Attribution, true);
+            attributionText.text = GameState.GetAttributionString(wrapper.Attribution, true);
 			location.text = def.storyChooser__Location.ToUpper ();
 		}
 

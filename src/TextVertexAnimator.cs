@@ -86,25 +86,25 @@ public class TextVertexAnimator : MonoBehaviour
 		UpdateText ();
 	}
 
-	float endTime;
+	float previousLineTypingLastTime;
 	bool CanAnimate() {
         if (contentView && contentView.blocked) { return false; }
         if (waitForPreviousLine )
         {
 			var myIndex = transform.GetSiblingIndex();
-			Transform prevText = myIndex > 0 ? transform.parent.GetChild(myIndex - 1) : null;
-			if (prevText)
+			Transform previousSibling = myIndex > 0 ? transform.parent.GetChild(myIndex - 1) : null;
+			if (previousSibling)
 			{
-				var cv = prevText.GetComponent<ContentView>();
-				if (cv)
+				var previousLine = previousSibling.GetComponent<ContentView>();
+				if (previousLine)
 				{
-					if (cv.isTyping) {
-						endTime = Time.time;
+					if (previousLine.isTyping) {
+						previousLineTypingLastTime = Time.time;
 						return false;
 					}
 					else
 					{
-						if (Time.time < endTime + MonoSingleton<Main>.Instance.gameState.GetTimeBetweenParagraphs(cv))
+						if (Time.time < previousLineTypingLastTime + MonoSingleton<Main>.Instance.gameState.GetTimeBetweenParagraphs(previousLine))
 						{
 							return false;
 						}
