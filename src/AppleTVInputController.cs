@@ -11,9 +11,9 @@ public class AppleTVInputController : MonoSingleton<AppleTVInputController>
     {
         get
         {
-            bool ret = !submitPressedLastFrame && submitPressedThisFrame;
-            if(ret) submitPressedLastFrame = true;
-            return ret;
+            bool pressed = !submitPressedLastFrame && submitPressedThisFrame;
+            if(pressed) submitPressedLastFrame = true;
+            return pressed;
         }
     }
 

@@ -18,13 +18,13 @@ public class DivertButton : Button
 		onClick.AddListener (() => {
             if(VariableAssignments.Trim()!="")
             {
-                var tmparr = VariableAssignments.Trim().Split(';');
-                foreach(var tmp in tmparr)
+                var assignments = VariableAssignments.Trim().Split(';');
+                foreach(var assignment in assignments)
                 {
-                    var varass = tmp.Trim().Split('=');
-                    if(varass.Length==2)
+                    var nameAndValue = assignment.Trim().Split('=');
+                    if(nameAndValue.Length==2)
                     {
-                        MonoSingleton<Main>.Instance.gameState.story.variablesState[varass[0].Trim()] = varass[1].Trim();
+                        MonoSingleton<Main>.Instance.gameState.story.variablesState[nameAndValue[0].Trim()] = nameAndValue[1].Trim();
                     }
                 }
             }

@@ -501,10 +501,10 @@ public class Main : MonoSingleton<Main>
                 ev.getParameterByIndex(i, out param);
                 FMOD.Studio.PARAMETER_DESCRIPTION paramDesc;
                 param.getDescription(out paramDesc);
-                float val = 0;
-                param.getValue(out val);
+                float paramValue = 0;
+                param.getValue(out paramValue);
 
-                sb.AppendFormat(",{0}:{1}", (string) paramDesc.name, val);
+                sb.AppendFormat(",{0}:{1}", (string) paramDesc.name, paramValue);
               }
               sb.Append(";");
             }
@@ -548,9 +548,9 @@ public class Main : MonoSingleton<Main>
       private void StopFModEvent(string key, FMOD.Studio.EventInstance value) {
         Debug.Log("[FMOD] stopping event " + key);
         if (pausableEvents.ContainsKey(key)) {
-            int value2;
-            value.getTimelinePosition(out value2);
-            pausableEvents[key] = value2;
+            int timelinePosition;
+            value.getTimelinePosition(out timelinePosition);
+            pausableEvents[key] = timelinePosition;
         }
 
         value.stop(FMOD.Studio.STOP_MODE.ALLOWFADEOUT);

@@ -127,12 +127,12 @@ public class RTAnimator : UIMonoBehaviour
 		
         if (waitForStoryLineEnd)
         {
-            Main.Instance.gameState.storyLayout.contentManager.onStoryLineEnd -= Animate2;
-            Main.Instance.gameState.storyLayout.contentManager.onStoryLineEnd += Animate2;
+            Main.Instance.gameState.storyLayout.contentManager.onStoryLineEnd -= AnimateToTargets;
+            Main.Instance.gameState.storyLayout.contentManager.onStoryLineEnd += AnimateToTargets;
         }
         else
         {
-            Animate2();
+            AnimateToTargets();
         }
     }
 
@@ -140,15 +140,15 @@ public class RTAnimator : UIMonoBehaviour
     {
         if (Main.isInitialized && Main.Instance != null && Main.Instance.gameState != null && Main.Instance.gameState.storyLayout != null && Main.Instance.gameState.storyLayout.contentManager != null)
         {
-            Main.Instance.gameState.storyLayout.contentManager.onStoryLineEnd -= Animate2;
+            Main.Instance.gameState.storyLayout.contentManager.onStoryLineEnd -= AnimateToTargets;
         }
     }
 
-    private void Animate2()
+    private void AnimateToTargets()
     {
         if (waitForStoryLineEnd)
         {
-            Main.Instance.gameState.storyLayout.contentManager.onStoryLineEnd -= Animate2;
+            Main.Instance.gameState.storyLayout.contentManager.onStoryLineEnd -= AnimateToTargets;
         }
         var delay = this.animDelay;
         _layout.Animate(this.animDuration, delay, () => {

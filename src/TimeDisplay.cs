@@ -48,17 +48,17 @@ public class TimeDisplay : MonoBehaviour
         time %= 24f;
         if (showExactTime)
         {
-            int timeInSingleDigits = Mathf.FloorToInt(time);
+            int hourOfDay = Mathf.FloorToInt(time);
             int minutes = Mathf.RoundToInt((time % 1f) * 60);
             if (minutes == 60) {
                 minutes = 0;
-                timeInSingleDigits = (timeInSingleDigits + 1) % 24;
+                hourOfDay = (hourOfDay + 1) % 24;
             }
-            int hour = timeInSingleDigits % 12;
+            int hour = hourOfDay % 12;
             if (hour == 0) {
                 hour = 12;
             }
-            TimeText.text = string.Format("{0}:{1:00} {2}", hour, minutes, (timeInSingleDigits < 12) ? "AM" : "PM");
+            TimeText.text = string.Format("{0}:{1:00} {2}", hour, minutes, (hourOfDay < 12) ? "AM" : "PM");
         }
         else
         {
