@@ -990,13 +990,13 @@ public class GameState : MainState
         panel.Hide();
     }
 
-    void MarkTravelText(string val) {
-        TravelTextDict[val] = CurrentTravelTextNumber;
+    void MarkTravelText(string mark) {
+        TravelTextDict[mark] = CurrentTravelTextNumber;
     }
 
-    int TravelTextSince(string val) {
+    int TravelTextSince(string mark) {
         int textNum;
-        if(TravelTextDict.TryGetValue(val, out textNum)) {
+        if(TravelTextDict.TryGetValue(mark, out textNum)) {
             return CurrentTravelTextNumber - textNum;
         }
         return -1;
@@ -3423,9 +3423,9 @@ public class GameState : MainState
         HidePath(objName);
         List<Vector2> loc = new List<Vector2>();
         for(int i = 2; i < words.Length; i++) {
-            Vector2 loc1 = GetLatLonFromString(words[i]);
-            if(loc1 != Vector2.zero)
-                loc.Add(loc1);
+            Vector2 location = GetLatLonFromString(words[i]);
+            if(location != Vector2.zero)
+                loc.Add(location);
         }
         ShowPath(t, loc);
         yield break;
