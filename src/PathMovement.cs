@@ -56,18 +56,18 @@ public class LineSettings
 		}
 		if (arg == "duration")
 		{
-			string[] array = value.Split(new char[]
+			string[] parts = value.Split(new char[]
 			{
 				','
 			});
-			if (array.Length == 1)
+			if (parts.Length == 1)
 			{
 				duration = float.Parse(value, System.Globalization.CultureInfo.InvariantCulture);
 				return;
 			}
-			if (array.Length == 2)
+			if (parts.Length == 2)
 			{
-				duration = float.Parse(array[0], System.Globalization.CultureInfo.InvariantCulture) + float.Parse(array[1], System.Globalization.CultureInfo.InvariantCulture) / 60f;
+				duration = float.Parse(parts[0], System.Globalization.CultureInfo.InvariantCulture) + float.Parse(parts[1], System.Globalization.CultureInfo.InvariantCulture) / 60f;
 				return;
 			}
 		}
@@ -92,74 +92,72 @@ public class PathDesc
 		for (int i = 0; i < latlons.Length - 1; i++)
 		{
 			segmentDistance[i] = LatLon.Distance(latlons[i], latlons[i + 1]);
-			length += (float)segmentDistance[i];
+			length += segmentDistance[i];
 		}
 	}
 
 	public float GetFractionOfPath(string coords)
 	{
-		Vector2 latLonFromString = GameState.GetLatLonFromString(coords, true);
-		return GetFractionOfPath(latLonFromString);
+		return GetFractionOfPath(GameState.GetLatLonFromString(coords, true));
 	}
 
 	private float GetStep()
 	{
-		float num = 100f;
-		if ((double)length > 10000.0)
+		float step = 100f;
+		if (length > 10000f)
 		{
-			num = 1000f;
+			step = 1000f;
 		}
-		return num;
+		return step;
 	}
 
 	public float GetFractionOfPath(Vector2 pos)
 	{
-		float num = 3.40282347E+38f;
-		float num2 = 0f;
+		float minDistance = float.MaxValue;
+		float pathDistanceAtMin = 0f;
 		float step = GetStep();
-		float num3 = 0f;
+		float distanceSoFar = 0f;
 		for (int i = 0; i < latlons.Length - 1; i++)
 		{
-			float num4 = segmentDistance[i];
-			float num5 = num3 + num4;
+			float segmentLength = segmentDistance[i];
+			float segmentEnd = distanceSoFar + segmentLength;
 			float j = 0f;
-			while (j <= num4)
+			while (j <= segmentLength)
 			{
-				float t = j / num4;
-				if (Vector2.Distance((Vector2)(latlons[i] + (latlons[i + 1] - latlons[i]) * t), pos) < num)
+				float t = j / segmentLength;
+				if (Vector2.Distance(latlons[i] + (latlons[i + 1] - latlons[i]) * t, pos) < minDistance)
 				{
-					num = Vector2.Distance((Vector2)(latlons[i] + (latlons[i + 1] - latlons[i]) * t), pos);
-					num2 = num3 + j;
+					minDistance = Vector2.Distance(latlons[i] + (latlons[i + 1] - latlons[i]) * t, pos);
+					pathDistanceAtMin = distanceSoFar + j;
 				}
-				if (j == num4)
+				if (j == segmentLength)
 				{
 					break;
 				}
-				j += Mathf.Min(step, num4 - j);
+				j += Mathf.Min(step, segmentLength - j);
 			}
-			num3 = num5;
+			distanceSoFar = segmentEnd;
 		}
-		return num2 / length;
+		return pathDistanceAtMin / length;
 	}
 
 	public float GetDistanceOnPath(Vector2 pos)
 	{
-		float num = length;
-		float num2 = 3.40282347E+38f;
-		float result = 0f;
+		float minDistance = float.MaxValue;
+		float pathDistanceAtMin = 0f;
 		float step = GetStep();
-		float num3 = 0f;
-		while (num3 <= num)
+		float pathDistance = 0f;
+		while (pathDistance <= length)
 		{
-			float num4 = Vector2.Distance(GetPositionOnPath(num3 / num), pos);
-			if (num4 < num2)
+			float distance = Vector2.Distance(GetPositionOnPath(pathDistance / length), pos);
+			if (distance < minDistance)
 			{
-				num2 = num4;
-				result = num3;
+				minDistance = distance;
+				pathDistanceAtMin = pathDistance;
 			}
-			num3 += step;
+			pathDistance += step;
 		}
-		return result;
+		return pathDistanceAtMin;
 	}
 
 	public float GetDistanceOnPath(float pos)
@@ -172,18 +170,18 @@ public class PathDesc
 		{
 			return length;
 		}
-		float num = 0f;
+		float distanceSoFar = 0f;
 		for (int i = 0; i < latlons.Length - 1; i++)
 		{
-			float num2 = num;
-			float num3 = segmentDistance[i];
-			float num4 = num + num3;
-			if (pos <= num4 / length)
+			float segmentStart = distanceSoFar;
+			float segmentLength = segmentDistance[i];
+			float segmentEnd = distanceSoFar + segmentLength;
+			if (pos <= segmentEnd / length)
 			{
-				float num5 = (pos * length - num2) / num3;
-				return num2 + num3 * num5;
+				float segmentFraction = (pos * length - segmentStart) / segmentLength;
+				return segmentStart + segmentLength * segmentFraction;
 			}
-			num = num4;
+			distanceSoFar = segmentEnd;
 		}
 		return length;
 	}
@@ -198,19 +196,19 @@ public class PathDesc
 		{
 			return latlons[0];
 		}
-		float num = length * perc;
-		float num2 = 0f;
+		float targetDistance = length * perc;
+		float distanceSoFar = 0f;
 		for (int i = 0; i < latlons.Length - 1; i++)
 		{
-			float num3 = num2;
-			float num4 = segmentDistance[i];
-			float num5 = num2 + num4;
-			if (num <= num5)
+			float segmentStart = distanceSoFar;
+			float segmentLength = segmentDistance[i];
+			float segmentEnd = distanceSoFar + segmentLength;
+			if (targetDistance <= segmentEnd)
 			{
-				float t = (num - num3) / num4;
+				float t = (targetDistance - segmentStart) / segmentLength;
 				return latlons[i] + (latlons[i + 1] - latlons[i]) * t;
 			}
-			num2 = num5;
+			distanceSoFar = segmentEnd;
 		}
 		return latlons[latlons.Length - 1];
 	}
@@ -221,17 +219,17 @@ public class PathDesc
 		{
 			return new Vector2(1f, 0f);
 		}
-		float num = length * perc;
-		float num2 = 0f;
+		float targetDistance = length * perc;
+		float distanceSoFar = 0f;
 		for (int i = 0; i < latlons.Length - 1; i++)
 		{
-			float num3 = segmentDistance[i];
-			float num4 = num2 + num3;
-			if (num <= num4)
+			float segmentLength = segmentDistance[i];
+			float segmentEnd = distanceSoFar + segmentLength;
+			if (targetDistance <= segmentEnd)
 			{
 				return (latlons[i + 1] - latlons[i]).normalized;
 			}
-			num2 = num4;
+			distanceSoFar = segmentEnd;
 		}
 		return (latlons[latlons.Length - 1] - latlons[latlons.Length - 2]).normalized;
 	}
@@ -243,18 +241,18 @@ public class PathDesc
 		{
 			return latlons[0];
 		}
-		float num = 0f;
+		float distanceSoFar = 0f;
 		for (int i = 0; i < latlons.Length - 1; i++)
 		{
-			float num2 = num;
-			float num3 = segmentDistance[i];
-			float num4 = num + num3;
-			if (myDist <= num4)
+			float segmentStart = distanceSoFar;
+			float segmentLength = segmentDistance[i];
+			float segmentEnd = distanceSoFar + segmentLength;
+			if (myDist <= segmentEnd)
 			{
-				float t = (myDist - num2) / num3;
+				float t = (myDist - segmentStart) / segmentLength;
 				return latlons[i] + (latlons[i + 1] - latlons[i]) * t;
 			}
-			num = num4;
+			distanceSoFar = segmentEnd;
 		}
 		return latlons[latlons.Length - 1];
 	}
