@@ -396,17 +396,17 @@ public class PathMovement : MonoBehaviour
 	public void Reinit()
 	{
 		posTween.Stop();
-		float num2 = (to - from) * path.length / 1000f;
-		float num3 = 0f;
+		float distanceKm = (to - from) * path.length / 1000f;
+		float time = 0f;
 		if (numoftexts > 0f)
 		{
-			num3 = (numoftexts + 1f) * travelTextUpdateInterval + myState.pathMovement_standardDelayForTraveltext;
-			Debug.Log("Reinit: text2time = " + num3);
-			speed = num2 / num3;
+			time = (numoftexts + 1f) * travelTextUpdateInterval + myState.pathMovement_standardDelayForTraveltext;
+			Debug.Log("Reinit: text2time = " + time);
+			speed = distanceKm / time;
 		}
 		else
 		{
-			num3 = num2 / speed;
+			time = distanceKm / speed;
 		}
 		lastTime = (startTime = MonoSingleton<Player>.Instance.playerState.GetDateTime());
 		if (startNow)
@@ -417,7 +417,7 @@ public class PathMovement : MonoBehaviour
 			if (from < to)
 			{
 				InitOverlappingGuard();
-				posTween.Tween(from, to, num3, MonoSingleton<Prefabs>.Instance.movementCurve, null, null, null);
+				posTween.Tween(from, to, time, MonoSingleton<Prefabs>.Instance.movementCurve, null, null, null);
 				currentT = from;
 				lastTime = (startTime = MonoSingleton<Player>.Instance.playerState.GetDateTime());
 				InitCamParams();
@@ -438,9 +438,9 @@ public class PathMovement : MonoBehaviour
 
 	internal void InitOverlappingGuard()
 	{
-		DescriptionWidget[] componentsInChildren = myState.mapChoicesManager.transform.parent.GetComponentsInChildren<DescriptionWidget>();
-		RecalculatePathPosition(componentsInChildren);
-		myState.mapChoicesManager.overlappingGuard?.Initialize(componentsInChildren, from);
+		DescriptionWidget[] widgets = myState.mapChoicesManager.transform.parent.GetComponentsInChildren<DescriptionWidget>();
+		RecalculatePathPosition(widgets);
+		myState.mapChoicesManager.overlappingGuard?.Initialize(widgets, from);
 	}
 
 	private void RecalculatePathPosition(DescriptionWidget[] widgets)
@@ -505,10 +505,10 @@ public class PathMovement : MonoBehaviour
 			return;
 		}
 		IsRunning = true;
-		float num = currentTime;
+		float previousTime = currentTime;
 		currentTime += Time.deltaTime;
-		float num2 = currentTime - num;
-		if (num2 == 0f)
+		float deltaTime = currentTime - previousTime;
+		if (deltaTime == 0f)
 		{
 			return;
 		}
@@ -522,7 +522,7 @@ public class PathMovement : MonoBehaviour
 		}
 		if (posTween.tweening)
 		{
-			posTween.Loop(num2);
+			posTween.Loop(deltaTime);
 		}
 		if (updateChoicesCoroutineRunning)
 		{
@@ -575,31 +575,31 @@ public class PathMovement : MonoBehaviour
 			{
 				lastChoiceUpdate = currentTime - choiceUpdateInterval + 1f;
 			}
-			float num3 = travelTextUpdateInterval;
+			float textInterval = travelTextUpdateInterval;
 			if (numoftexts > 0f)
 			{
 				if (posTween.tweenTimer == null)
 				{
-					num3 = 0f;
+					textInterval = 0f;
 				}
 				else if (textsPlayed < (int)numoftexts)
 				{
-					num3 = Mathf.Min(travelTextUpdateInterval, (posTween.tweenTimer.targetTime - posTween.tweenTimer.currentTime) / (numoftexts - (float)textsPlayed + 1f));
+					textInterval = Mathf.Min(travelTextUpdateInterval, (posTween.tweenTimer.targetTime - posTween.tweenTimer.currentTime) / (numoftexts - textsPlayed + 1f));
 				}
 				else
 				{
-					num3 = 0f;
+					textInterval = 0f;
 				}
 			}
-			if (num3 > 0f && currentTime > lastTravelTextUpdate + num3)
+			if (textInterval > 0f && currentTime > lastTravelTextUpdate + textInterval)
 			{
 				Debug.LogFormat("This is {2} text out of {3}, update interval was {0}, standard is {1}, texts left {4}, time left {5}", new object[]
 				{
-					num3,
+					textInterval,
 					travelTextUpdateInterval,
 					1 + textsPlayed,
 					numoftexts,
-					numoftexts - (float)textsPlayed - 1f,
+					numoftexts - textsPlayed - 1f,
 					posTween.tweenTimer.targetTime - posTween.tweenTimer.currentTime
 				});
 				lastTravelTextUpdate = currentTime;
@@ -636,13 +636,13 @@ public class PathMovement : MonoBehaviour
 		string stackTrace = Environment.StackTrace;
 		myState.inkRunningCounter.Add(stackTrace);
 		myState.story.ResetCallstack();
-		Ink.Runtime.Choice[] array = myState.GetChoicesFromDivert(onChoices);
+		Ink.Runtime.Choice[] choices = myState.GetChoicesFromDivert(onChoices);
 		myState.inkRunningCounter.Remove(stackTrace);
-		if (array == null)
+		if (choices == null)
 		{
-			array = new Ink.Runtime.Choice[0];
+			choices = new Ink.Runtime.Choice[0];
 		}
-		UpdateAllChoices(array);
+		UpdateAllChoices(choices);
 		updateChoicesCoroutineRunning = false;
 		yield break;
 	}
@@ -665,7 +665,7 @@ public class PathMovement : MonoBehaviour
 			updateTravelTextCoroutineRunning = false;
 			yield break;
 		}
-		if (numoftexts > 0f && (float)textsPlayed >= numoftexts)
+		if (numoftexts > 0f && textsPlayed >= numoftexts)
 		{
 			updateTravelTextCoroutineRunning = false;
 			yield break;
@@ -753,8 +753,8 @@ public class PathMovement : MonoBehaviour
 
 	private void UpdateAllChoices(Ink.Runtime.Choice[] enabledChoices)
 	{
-		List<ChoiceView> list = myState.UpdateChoiceGroupViews(enabledChoices);
-		myState.RenderChoices(list);
+		List<ChoiceView> choiceViews = myState.UpdateChoiceGroupViews(enabledChoices);
+		myState.RenderChoices(choiceViews);
 	}
 
 	public float GetPathStartFraction()
