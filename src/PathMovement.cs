@@ -795,13 +795,13 @@ public class PathMovement : MonoBehaviour
 			myState.mapChoicesManager.overlappingGuard?.UpdatePlayerLocation(currentT);
 			if (path.settings.arcElevation > 0f)
 			{
-				Vector3 spherePointFromLatLon = WPM.Conversion.GetSpherePointFromLatLon(path.GetPositionOnPath(from));
-				Vector3 spherePointFromLatLon2 = WPM.Conversion.GetSpherePointFromLatLon(path.GetPositionOnPath(to));
-				float magnitude = spherePointFromLatLon.magnitude;
-				float magnitude2 = spherePointFromLatLon2.magnitude;
-				float num = Mathf.Sin(t * 3.1415927f) * path.settings.arcElevation;
-				float d = Mathf.Lerp(magnitude, magnitude2, t);
-				Vector3 loc = Vector3.Lerp(spherePointFromLatLon, spherePointFromLatLon2, t).normalized * d * (1f + num);
+				Vector3 sphereFrom = WPM.Conversion.GetSpherePointFromLatLon(path.GetPositionOnPath(from));
+				Vector3 sphereTo = WPM.Conversion.GetSpherePointFromLatLon(path.GetPositionOnPath(to));
+				float startElevation = sphereFrom.magnitude;
+				float endElevation = sphereTo.magnitude;
+				float currentSegmentElevation = Mathf.Sin(t * Mathf.PI) * path.settings.arcElevation;
+				float currentEndElevation = Mathf.Lerp(startElevation, endElevation, t);
+				Vector3 loc = Vector3.Lerp(sphereFrom, sphereTo, t).normalized * currentEndElevation * (1f + currentSegmentElevation);
 				myState.SetPlayerLocation(positionOnPath, loc, true, true);
 			}
 			else
@@ -809,14 +809,14 @@ public class PathMovement : MonoBehaviour
 				myState.SetPlayerLocation(positionOnPath, true, true);
 			}
 		}
-		float num2 = (t - posTween.startValue) / (posTween.targetValue - posTween.startValue) * duration;
+		float elapsedHours = (t - posTween.startValue) / (posTween.targetValue - posTween.startValue) * duration;
 		if (posTween.targetValue <= posTween.startValue)
 		{
 			Debug.LogWarning("Something wrong here with values.");
-			num2 = 0f;
+			elapsedHours = 0f;
 			return;
 		}
-		TimeSpan timeSpan = new TimeSpan(0, Mathf.FloorToInt(num2 * 60f), 0);
+		TimeSpan timeSpan = new TimeSpan(0, Mathf.FloorToInt(elapsedHours * 60f), 0);
 		MonoSingleton<Player>.Instance.playerState.AdvanceToTime(startTime + timeSpan);
 		lastTime = MonoSingleton<Player>.Instance.playerState.GetDateTime();
 	}
@@ -846,16 +846,16 @@ public class PathMovement : MonoBehaviour
 		{
 			for (int i = 0; i < camParams.Count - 1; i++)
 			{
-				CameraKey cameraKey2 = camParams[i];
-				CameraKey cameraKey3 = camParams[i + 1];
-				debug_key1 = ((cameraKey2.camparams != null) ? cameraKey2.camparams.name : "");
-				debug_key2 = ((cameraKey3.camparams != null) ? cameraKey3.camparams.name : "");
-				if (currentT >= cameraKey2.t && currentT <= cameraKey3.t)
+				CameraKey firstKey = camParams[i];
+				CameraKey secondKey = camParams[i + 1];
+				debug_key1 = ((firstKey.camparams != null) ? firstKey.camparams.name : "");
+				debug_key2 = ((secondKey.camparams != null) ? secondKey.camparams.name : "");
+				if (currentT >= firstKey.t && currentT <= secondKey.t)
 				{
-					float t = (currentT - cameraKey2.t) / (cameraKey3.t - cameraKey2.t);
-					NewGlobeCameraParams newGlobeCameraParams = NewGlobeCameraParams.Lerp(cameraKey2.camparams, cameraKey3.camparams, t);
-					newGlobeCameraParams.allowAutoCorrection = false;
-					globeCam.SetParameters(newGlobeCameraParams, true, true);
+					float t = (currentT - firstKey.t) / (secondKey.t - firstKey.t);
+					NewGlobeCameraParams parameters = NewGlobeCameraParams.Lerp(firstKey.camparams, secondKey.camparams, t);
+					parameters.allowAutoCorrection = false;
+					globeCam.SetParameters(parameters, true, true);
 					return;
 				}
 			}
@@ -909,18 +909,18 @@ public class PathMovement : MonoBehaviour
 		{
 			if (events[i].type == MovementEventType.CloserThan)
 			{
-				bool flag = calc.Distance(oldPos, events[i].locArg) < (double)events[i].floatArg;
-				bool flag2 = calc.Distance(newPos, events[i].locArg) < (double)events[i].floatArg;
-				if (!flag && flag2)
+				bool wasInside = calc.Distance(oldPos, events[i].locArg) < events[i].floatArg;
+				bool isInside = calc.Distance(newPos, events[i].locArg) < events[i].floatArg;
+				if (!wasInside && isInside)
 				{
 					events[i].action();
 				}
 			}
 			else if (events[i].type == MovementEventType.FurtherThan)
 			{
-				bool flag3 = calc.Distance(oldPos, events[i].locArg) < (double)events[i].floatArg;
-				bool flag4 = calc.Distance(newPos, events[i].locArg) < (double)events[i].floatArg;
-				if (flag3 && !flag4)
+				bool wasInside = calc.Distance(oldPos, events[i].locArg) < events[i].floatArg;
+				bool isInside = calc.Distance(newPos, events[i].locArg) < events[i].floatArg;
+				if (wasInside && !isInside)
 				{
 					events[i].action();
 				}
@@ -937,10 +937,10 @@ public class PathMovement : MonoBehaviour
 			}
 			else if (events[i].type == MovementEventType.WaitForEvent && myState.story.state.VisitCountAtPathString(events[i].stringArg) > 0)
 			{
-				Action action2 = events[i].action;
+				Action action = events[i].action;
 				events.RemoveAt(i);
 				i--;
-				action2();
+				action();
 			}
 		}
 	}
@@ -952,11 +952,11 @@ public class PathMovement : MonoBehaviour
 
 	public Vector2 GetProperTravelTextOffsetBasedOnPath(Vector2 pos, Rect contentRect)
 	{
-		Vector2 vector = path.GetDirectionOnPath(CurrentPos);
-		Vector2 vector2 = GameState.LatlonToScreenpos(pos);
-		Vector2 normalized = (GameState.LatlonToScreenpos(pos + vector) - vector2).normalized;
-		Vector2 vector3 = new Vector2(normalized.y, -normalized.x);
-		return new Vector2(vector3.x * contentRect.width * 0.9f, vector3.y * contentRect.height * 0.9f);
+		Vector2 direction = path.GetDirectionOnPath(CurrentPos);
+		Vector2 screenPos = GameState.LatlonToScreenpos(pos);
+		Vector2 screenDirection = (GameState.LatlonToScreenpos(pos + direction) - screenPos).normalized;
+		Vector2 perpendicular = new Vector2(screenDirection.y, -screenDirection.x);
+		return new Vector2(perpendicular.x * contentRect.width * 0.9f, perpendicular.y * contentRect.height * 0.9f);
 	}
 
 	internal int GetTextsLeft()
