@@ -115,7 +115,7 @@ public class MapIndicator : MonoBehaviour, IPoolable {
 	}
 
 	private Vector2 FindPositionOnRect() {
-		Vector2 distanceToCenter = (Vector2)target.rectTransform.anchoredPosition - placementBounds.center;
+		Vector2 distanceToCenter = target.rectTransform.anchoredPosition - placementBounds.center;
 
 		// Two unit vectors double length of distanceToCenter and see how close you are to Rect
 		float distanceFromCenterRatioX = distanceToCenter.x / placementBounds.width * 2;
