@@ -56,18 +56,18 @@ public class LineSettings
 		}
 		if (arg == "duration")
 		{
-			string[] array = value.Split(new char[]
+			string[] parts = value.Split(new char[]
 			{
 				','
 			});
-			if (array.Length == 1)
+			if (parts.Length == 1)
 			{
 				duration = float.Parse(value, System.Globalization.CultureInfo.InvariantCulture);
 				return;
 			}
-			if (array.Length == 2)
+			if (parts.Length == 2)
 			{
-				duration = float.Parse(array[0], System.Globalization.CultureInfo.InvariantCulture) + float.Parse(array[1], System.Globalization.CultureInfo.InvariantCulture) / 60f;
+				duration = float.Parse(parts[0], System.Globalization.CultureInfo.InvariantCulture) + float.Parse(parts[1], System.Globalization.CultureInfo.InvariantCulture) / 60f;
 				return;
 			}
 		}
@@ -92,74 +92,72 @@ public class PathDesc
 		for (int i = 0; i < latlons.Length - 1; i++)
 		{
 			segmentDistance[i] = LatLon.Distance(latlons[i], latlons[i + 1]);
-			length += (float)segmentDistance[i];
+			length += segmentDistance[i];
 		}
 	}
 
 	public float GetFractionOfPath(string coords)
 	{
-		Vector2 latLonFromString = GameState.GetLatLonFromString(coords, true);
-		return GetFractionOfPath(latLonFromString);
+		return GetFractionOfPath(GameState.GetLatLonFromString(coords, true));
 	}
 
 	private float GetStep()
 	{
-		float num = 100f;
-		if ((double)length > 10000.0)
+		float step = 100f;
+		if (length > 10000f)
 		{
-			num = 1000f;
+			step = 1000f;
 		}
-		return num;
+		return step;
 	}
 
 	public float GetFractionOfPath(Vector2 pos)
 	{
-		float num = 3.40282347E+38f;
-		float num2 = 0f;
+		float minDistance = float.MaxValue;
+		float pathDistanceAtMin = 0f;
 		float step = GetStep();
-		float num3 = 0f;
+		float distanceSoFar = 0f;
 		for (int i = 0; i < latlons.Length - 1; i++)
 		{
-			float num4 = segmentDistance[i];
-			float num5 = num3 + num4;
+			float segmentLength = segmentDistance[i];
+			float segmentEnd = distanceSoFar + segmentLength;
 			float j = 0f;
-			while (j <= num4)
+			while (j <= segmentLength)
 			{
-				float t = j / num4;
-				if (Vector2.Distance((Vector2)(latlons[i] + (latlons[i + 1] - latlons[i]) * t), pos) < num)
+				float t = j / segmentLength;
+				if (Vector2.Distance(latlons[i] + (latlons[i + 1] - latlons[i]) * t, pos) < minDistance)
 				{
-					num = Vector2.Distance((Vector2)(latlons[i] + (latlons[i + 1] - latlons[i]) * t), pos);
-					num2 = num3 + j;
+					minDistance = Vector2.Distance(latlons[i] + (latlons[i + 1] - latlons[i]) * t, pos);
+					pathDistanceAtMin = distanceSoFar + j;
 				}
-				if (j == num4)
+				if (j == segmentLength)
 				{
 					break;
 				}
-				j += Mathf.Min(step, num4 - j);
+				j += Mathf.Min(step, segmentLength - j);
 			}
-			num3 = num5;
+			distanceSoFar = segmentEnd;
 		}
-		return num2 / length;
+		return pathDistanceAtMin / length;
 	}
 
 	public float GetDistanceOnPath(Vector2 pos)
 	{
-		float num = length;
-		float num2 = 3.40282347E+38f;
-		float result = 0f;
+		float minDistance = float.MaxValue;
+		float pathDistanceAtMin = 0f;
 		float step = GetStep();
-		float num3 = 0f;
-		while (num3 <= num)
+		float pathDistance = 0f;
+		while (pathDistance <= length)
 		{
-			float num4 = Vector2.Distance(GetPositionOnPath(num3 / num), pos);
-			if (num4 < num2)
+			float distance = Vector2.Distance(GetPositionOnPath(pathDistance / length), pos);
+			if (distance < minDistance)
 			{
-				num2 = num4;
-				result = num3;
+				minDistance = distance;
+				pathDistanceAtMin = pathDistance;
 			}
-			num3 += step;
+			pathDistance += step;
 		}
-		return result;
+		return pathDistanceAtMin;
 	}
 
 	public float GetDistanceOnPath(float pos)
@@ -172,18 +170,18 @@ public class PathDesc
 		{
 			return length;
 		}
-		float num = 0f;
+		float distanceSoFar = 0f;
 		for (int i = 0; i < latlons.Length - 1; i++)
 		{
-			float num2 = num;
-			float num3 = segmentDistance[i];
-			float num4 = num + num3;
-			if (pos <= num4 / length)
+			float segmentStart = distanceSoFar;
+			float segmentLength = segmentDistance[i];
+			float segmentEnd = distanceSoFar + segmentLength;
+			if (pos <= segmentEnd / length)
 			{
-				float num5 = (pos * length - num2) / num3;
-				return num2 + num3 * num5;
+				float segmentFraction = (pos * length - segmentStart) / segmentLength;
+				return segmentStart + segmentLength * segmentFraction;
 			}
-			num = num4;
+			distanceSoFar = segmentEnd;
 		}
 		return length;
 	}
@@ -198,19 +196,19 @@ public class PathDesc
 		{
 			return latlons[0];
 		}
-		float num = length * perc;
-		float num2 = 0f;
+		float targetDistance = length * perc;
+		float distanceSoFar = 0f;
 		for (int i = 0; i < latlons.Length - 1; i++)
 		{
-			float num3 = num2;
-			float num4 = segmentDistance[i];
-			float num5 = num2 + num4;
-			if (num <= num5)
+			float segmentStart = distanceSoFar;
+			float segmentLength = segmentDistance[i];
+			float segmentEnd = distanceSoFar + segmentLength;
+			if (targetDistance <= segmentEnd)
 			{
-				float t = (num - num3) / num4;
+				float t = (targetDistance - segmentStart) / segmentLength;
 				return latlons[i] + (latlons[i + 1] - latlons[i]) * t;
 			}
-			num2 = num5;
+			distanceSoFar = segmentEnd;
 		}
 		return latlons[latlons.Length - 1];
 	}
@@ -221,17 +219,17 @@ public class PathDesc
 		{
 			return new Vector2(1f, 0f);
 		}
-		float num = length * perc;
-		float num2 = 0f;
+		float targetDistance = length * perc;
+		float distanceSoFar = 0f;
 		for (int i = 0; i < latlons.Length - 1; i++)
 		{
-			float num3 = segmentDistance[i];
-			float num4 = num2 + num3;
-			if (num <= num4)
+			float segmentLength = segmentDistance[i];
+			float segmentEnd = distanceSoFar + segmentLength;
+			if (targetDistance <= segmentEnd)
 			{
 				return (latlons[i + 1] - latlons[i]).normalized;
 			}
-			num2 = num4;
+			distanceSoFar = segmentEnd;
 		}
 		return (latlons[latlons.Length - 1] - latlons[latlons.Length - 2]).normalized;
 	}
@@ -243,18 +241,18 @@ public class PathDesc
 		{
 			return latlons[0];
 		}
-		float num = 0f;
+		float distanceSoFar = 0f;
 		for (int i = 0; i < latlons.Length - 1; i++)
 		{
-			float num2 = num;
-			float num3 = segmentDistance[i];
-			float num4 = num + num3;
-			if (myDist <= num4)
+			float segmentStart = distanceSoFar;
+			float segmentLength = segmentDistance[i];
+			float segmentEnd = distanceSoFar + segmentLength;
+			if (myDist <= segmentEnd)
 			{
-				float t = (myDist - num2) / num3;
+				float t = (myDist - segmentStart) / segmentLength;
 				return latlons[i] + (latlons[i + 1] - latlons[i]) * t;
 			}
-			num = num4;
+			distanceSoFar = segmentEnd;
 		}
 		return latlons[latlons.Length - 1];
 	}
@@ -398,17 +396,17 @@ public class PathMovement : MonoBehaviour
 	public void Reinit()
 	{
 		posTween.Stop();
-		float num2 = (to - from) * path.length / 1000f;
-		float num3 = 0f;
+		float distanceKm = (to - from) * path.length / 1000f;
+		float time = 0f;
 		if (numoftexts > 0f)
 		{
-			num3 = (numoftexts + 1f) * travelTextUpdateInterval + myState.pathMovement_standardDelayForTraveltext;
-			Debug.Log("Reinit: text2time = " + num3);
-			speed = num2 / num3;
+			time = (numoftexts + 1f) * travelTextUpdateInterval + myState.pathMovement_standardDelayForTraveltext;
+			Debug.Log("Reinit: text2time = " + time);
+			speed = distanceKm / time;
 		}
 		else
 		{
-			num3 = num2 / speed;
+			time = distanceKm / speed;
 		}
 		lastTime = (startTime = MonoSingleton<Player>.Instance.playerState.GetDateTime());
 		if (startNow)
@@ -419,7 +417,7 @@ public class PathMovement : MonoBehaviour
 			if (from < to)
 			{
 				InitOverlappingGuard();
-				posTween.Tween(from, to, num3, MonoSingleton<Prefabs>.Instance.movementCurve, null, null, null);
+				posTween.Tween(from, to, time, MonoSingleton<Prefabs>.Instance.movementCurve, null, null, null);
 				currentT = from;
 				lastTime = (startTime = MonoSingleton<Player>.Instance.playerState.GetDateTime());
 				InitCamParams();
@@ -440,9 +438,9 @@ public class PathMovement : MonoBehaviour
 
 	internal void InitOverlappingGuard()
 	{
-		DescriptionWidget[] componentsInChildren = myState.mapChoicesManager.transform.parent.GetComponentsInChildren<DescriptionWidget>();
-		RecalculatePathPosition(componentsInChildren);
-		myState.mapChoicesManager.overlappingGuard?.Initialize(componentsInChildren, from);
+		DescriptionWidget[] widgets = myState.mapChoicesManager.transform.parent.GetComponentsInChildren<DescriptionWidget>();
+		RecalculatePathPosition(widgets);
+		myState.mapChoicesManager.overlappingGuard?.Initialize(widgets, from);
 	}
 
 	private void RecalculatePathPosition(DescriptionWidget[] widgets)
@@ -507,10 +505,10 @@ public class PathMovement : MonoBehaviour
 			return;
 		}
 		IsRunning = true;
-		float num = currentTime;
+		float previousTime = currentTime;
 		currentTime += Time.deltaTime;
-		float num2 = currentTime - num;
-		if (num2 == 0f)
+		float deltaTime = currentTime - previousTime;
+		if (deltaTime == 0f)
 		{
 			return;
 		}
@@ -524,7 +522,7 @@ public class PathMovement : MonoBehaviour
 		}
 		if (posTween.tweening)
 		{
-			posTween.Loop(num2);
+			posTween.Loop(deltaTime);
 		}
 		if (updateChoicesCoroutineRunning)
 		{
@@ -577,31 +575,31 @@ public class PathMovement : MonoBehaviour
 			{
 				lastChoiceUpdate = currentTime - choiceUpdateInterval + 1f;
 			}
-			float num3 = travelTextUpdateInterval;
+			float textInterval = travelTextUpdateInterval;
 			if (numoftexts > 0f)
 			{
 				if (posTween.tweenTimer == null)
 				{
-					num3 = 0f;
+					textInterval = 0f;
 				}
 				else if (textsPlayed < (int)numoftexts)
 				{
-					num3 = Mathf.Min(travelTextUpdateInterval, (posTween.tweenTimer.targetTime - posTween.tweenTimer.currentTime) / (numoftexts - (float)textsPlayed + 1f));
+					textInterval = Mathf.Min(travelTextUpdateInterval, (posTween.tweenTimer.targetTime - posTween.tweenTimer.currentTime) / (numoftexts - textsPlayed + 1f));
 				}
 				else
 				{
-					num3 = 0f;
+					textInterval = 0f;
 				}
 			}
-			if (num3 > 0f && currentTime > lastTravelTextUpdate + num3)
+			if (textInterval > 0f && currentTime > lastTravelTextUpdate + textInterval)
 			{
 				Debug.LogFormat("This is {2} text out of {3}, update interval was {0}, standard is {1}, texts left {4}, time left {5}", new object[]
 				{
-					num3,
+					textInterval,
 					travelTextUpdateInterval,
 					1 + textsPlayed,
 					numoftexts,
-					numoftexts - (float)textsPlayed - 1f,
+					numoftexts - textsPlayed - 1f,
 					posTween.tweenTimer.targetTime - posTween.tweenTimer.currentTime
 				});
 				lastTravelTextUpdate = currentTime;
@@ -638,13 +636,13 @@ public class PathMovement : MonoBehaviour
 		string stackTrace = Environment.StackTrace;
 		myState.inkRunningCounter.Add(stackTrace);
 		myState.story.ResetCallstack();
-		Ink.Runtime.Choice[] array = myState.GetChoicesFromDivert(onChoices);
+		Ink.Runtime.Choice[] choices = myState.GetChoicesFromDivert(onChoices);
 		myState.inkRunningCounter.Remove(stackTrace);
-		if (array == null)
+		if (choices == null)
 		{
-			array = new Ink.Runtime.Choice[0];
+			choices = new Ink.Runtime.Choice[0];
 		}
-		UpdateAllChoices(array);
+		UpdateAllChoices(choices);
 		updateChoicesCoroutineRunning = false;
 		yield break;
 	}
@@ -667,7 +665,7 @@ public class PathMovement : MonoBehaviour
 			updateTravelTextCoroutineRunning = false;
 			yield break;
 		}
-		if (numoftexts > 0f && (float)textsPlayed >= numoftexts)
+		if (numoftexts > 0f && textsPlayed >= numoftexts)
 		{
 			updateTravelTextCoroutineRunning = false;
 			yield break;
@@ -755,8 +753,8 @@ public class PathMovement : MonoBehaviour
 
 	private void UpdateAllChoices(Ink.Runtime.Choice[] enabledChoices)
 	{
-		List<ChoiceView> list = myState.UpdateChoiceGroupViews(enabledChoices);
-		myState.RenderChoices(list);
+		List<ChoiceView> choiceViews = myState.UpdateChoiceGroupViews(enabledChoices);
+		myState.RenderChoices(choiceViews);
 	}
 
 	public float GetPathStartFraction()
@@ -797,13 +795,13 @@ public class PathMovement : MonoBehaviour
 			myState.mapChoicesManager.overlappingGuard?.UpdatePlayerLocation(currentT);
 			if (path.settings.arcElevation > 0f)
 			{
-				Vector3 spherePointFromLatLon = WPM.Conversion.GetSpherePointFromLatLon(path.GetPositionOnPath(from));
-				Vector3 spherePointFromLatLon2 = WPM.Conversion.GetSpherePointFromLatLon(path.GetPositionOnPath(to));
-				float magnitude = spherePointFromLatLon.magnitude;
-				float magnitude2 = spherePointFromLatLon2.magnitude;
-				float num = Mathf.Sin(t * 3.1415927f) * path.settings.arcElevation;
-				float d = Mathf.Lerp(magnitude, magnitude2, t);
-				Vector3 loc = Vector3.Lerp(spherePointFromLatLon, spherePointFromLatLon2, t).normalized * d * (1f + num);
+				Vector3 sphereFrom = WPM.Conversion.GetSpherePointFromLatLon(path.GetPositionOnPath(from));
+				Vector3 sphereTo = WPM.Conversion.GetSpherePointFromLatLon(path.GetPositionOnPath(to));
+				float startElevation = sphereFrom.magnitude;
+				float endElevation = sphereTo.magnitude;
+				float currentSegmentElevation = Mathf.Sin(t * Mathf.PI) * path.settings.arcElevation;
+				float currentEndElevation = Mathf.Lerp(startElevation, endElevation, t);
+				Vector3 loc = Vector3.Lerp(sphereFrom, sphereTo, t).normalized * currentEndElevation * (1f + currentSegmentElevation);
 				myState.SetPlayerLocation(positionOnPath, loc, true, true);
 			}
 			else
@@ -811,14 +809,14 @@ public class PathMovement : MonoBehaviour
 				myState.SetPlayerLocation(positionOnPath, true, true);
 			}
 		}
-		float num2 = (t - posTween.startValue) / (posTween.targetValue - posTween.startValue) * duration;
+		float elapsedHours = (t - posTween.startValue) / (posTween.targetValue - posTween.startValue) * duration;
 		if (posTween.targetValue <= posTween.startValue)
 		{
 			Debug.LogWarning("Something wrong here with values.");
-			num2 = 0f;
+			elapsedHours = 0f;
 			return;
 		}
-		TimeSpan timeSpan = new TimeSpan(0, Mathf.FloorToInt(num2 * 60f), 0);
+		TimeSpan timeSpan = new TimeSpan(0, Mathf.FloorToInt(elapsedHours * 60f), 0);
 		MonoSingleton<Player>.Instance.playerState.AdvanceToTime(startTime + timeSpan);
 		lastTime = MonoSingleton<Player>.Instance.playerState.GetDateTime();
 	}
@@ -848,16 +846,16 @@ public class PathMovement : MonoBehaviour
 		{
 			for (int i = 0; i < camParams.Count - 1; i++)
 			{
-				CameraKey cameraKey2 = camParams[i];
-				CameraKey cameraKey3 = camParams[i + 1];
-				debug_key1 = ((cameraKey2.camparams != null) ? cameraKey2.camparams.name : "");
-				debug_key2 = ((cameraKey3.camparams != null) ? cameraKey3.camparams.name : "");
-				if (currentT >= cameraKey2.t && currentT <= cameraKey3.t)
+				CameraKey firstKey = camParams[i];
+				CameraKey secondKey = camParams[i + 1];
+				debug_key1 = ((firstKey.camparams != null) ? firstKey.camparams.name : "");
+				debug_key2 = ((secondKey.camparams != null) ? secondKey.camparams.name : "");
+				if (currentT >= firstKey.t && currentT <= secondKey.t)
 				{
-					float t = (currentT - cameraKey2.t) / (cameraKey3.t - cameraKey2.t);
-					NewGlobeCameraParams newGlobeCameraParams = NewGlobeCameraParams.Lerp(cameraKey2.camparams, cameraKey3.camparams, t);
-					newGlobeCameraParams.allowAutoCorrection = false;
-					globeCam.SetParameters(newGlobeCameraParams, true, true);
+					float t = (currentT - firstKey.t) / (secondKey.t - firstKey.t);
+					NewGlobeCameraParams parameters = NewGlobeCameraParams.Lerp(firstKey.camparams, secondKey.camparams, t);
+					parameters.allowAutoCorrection = false;
+					globeCam.SetParameters(parameters, true, true);
 					return;
 				}
 			}
@@ -911,18 +909,18 @@ public class PathMovement : MonoBehaviour
 		{
 			if (events[i].type == MovementEventType.CloserThan)
 			{
-				bool flag = calc.Distance(oldPos, events[i].locArg) < (double)events[i].floatArg;
-				bool flag2 = calc.Distance(newPos, events[i].locArg) < (double)events[i].floatArg;
-				if (!flag && flag2)
+				bool wasInside = calc.Distance(oldPos, events[i].locArg) < events[i].floatArg;
+				bool isInside = calc.Distance(newPos, events[i].locArg) < events[i].floatArg;
+				if (!wasInside && isInside)
 				{
 					events[i].action();
 				}
 			}
 			else if (events[i].type == MovementEventType.FurtherThan)
 			{
-				bool flag3 = calc.Distance(oldPos, events[i].locArg) < (double)events[i].floatArg;
-				bool flag4 = calc.Distance(newPos, events[i].locArg) < (double)events[i].floatArg;
-				if (flag3 && !flag4)
+				bool wasInside = calc.Distance(oldPos, events[i].locArg) < events[i].floatArg;
+				bool isInside = calc.Distance(newPos, events[i].locArg) < events[i].floatArg;
+				if (wasInside && !isInside)
 				{
 					events[i].action();
 				}
@@ -939,10 +937,10 @@ public class PathMovement : MonoBehaviour
 			}
 			else if (events[i].type == MovementEventType.WaitForEvent && myState.story.state.VisitCountAtPathString(events[i].stringArg) > 0)
 			{
-				Action action2 = events[i].action;
+				Action action = events[i].action;
 				events.RemoveAt(i);
 				i--;
-				action2();
+				action();
 			}
 		}
 	}
@@ -954,11 +952,11 @@ public class PathMovement : MonoBehaviour
 
 	public Vector2 GetProperTravelTextOffsetBasedOnPath(Vector2 pos, Rect contentRect)
 	{
-		Vector2 vector = path.GetDirectionOnPath(CurrentPos);
-		Vector2 vector2 = GameState.LatlonToScreenpos(pos);
-		Vector2 normalized = (GameState.LatlonToScreenpos(pos + vector) - vector2).normalized;
-		Vector2 vector3 = new Vector2(normalized.y, -normalized.x);
-		return new Vector2(vector3.x * contentRect.width * 0.9f, vector3.y * contentRect.height * 0.9f);
+		Vector2 direction = path.GetDirectionOnPath(CurrentPos);
+		Vector2 screenPos = GameState.LatlonToScreenpos(pos);
+		Vector2 screenDirection = (GameState.LatlonToScreenpos(pos + direction) - screenPos).normalized;
+		Vector2 perpendicular = new Vector2(screenDirection.y, -screenDirection.x);
+		return new Vector2(perpendicular.x * contentRect.width * 0.9f, perpendicular.y * contentRect.height * 0.9f);
 	}
 
 	internal int GetTextsLeft()
