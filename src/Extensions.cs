@@ -152,11 +152,11 @@ public static class Extensions
     /// </summary>
     public static Rect Intersect(this Rect a, Rect b)
     {
-        float num = Mathf.Max(a.x, b.x);
-        float num2 = Mathf.Min(a.x + a.width, b.x + b.width);
-        float num3 = Mathf.Max(a.y, b.y);
-        float num4 = Mathf.Min(a.y + a.height, b.y + b.height);
-        return new Rect(num, num3, num2 - num, num4 - num3);
+        float xMin = Mathf.Max(a.x, b.x);
+        float xMax = Mathf.Min(a.x + a.width, b.x + b.width);
+        float yMin = Mathf.Max(a.y, b.y);
+        float yMax = Mathf.Min(a.y + a.height, b.y + b.height);
+        return new Rect(xMin, yMin, xMax - xMin, yMax - yMin);
     }
 
     /// <summary>
