@@ -176,14 +176,14 @@ public class WanderlustAssets : MonoSingleton<WanderlustAssets>
   IEnumerator ShowRetryPanel(RetryReason reason, string error)
   {
     var product = InitializerData.Instance.product;
-    var string1 = string.Format("\n\n<i>[ver. {0}]</i> Code: {1} {2}",
+    var details = string.Format("\n\n<i>[ver. {0}]</i> Code: {1} {2}",
       "1.1 (R3/20.03.27/14:10)",
       (int)reason,
       (string.IsNullOrEmpty(error) ? "" : "\n\n<i>" + error + "</i>"));
-    var string2 = "<b><i>" + product.gameName + "</i> needs to download content" + (WanderlustPlatform.useOnDemandResources ? " from the internet" : "") + ", but there was a problem.</b>";
+    var headline = "<b><i>" + product.gameName + "</i> needs to download content" + (WanderlustPlatform.useOnDemandResources ? " from the internet" : "") + ", but there was a problem.</b>";
     var tmp = Main.Instance.retryPanel.GetComponentInChildren<TextMeshProUGUI>();
     if (tmp)
-      tmp.text = string2 + string1;
+      tmp.text = headline + details;
 
     Main.Instance.retryPanel.alpha = 1;
     bool buttonClicked = false;
@@ -252,9 +252,9 @@ public class WanderlustAssets : MonoSingleton<WanderlustAssets>
         w.status = AssetBundleStatus.unloaded;
         error = string.Format("Exception while loading {0}: {1}", bundlePath, e.ToString());
         if (!tryToLoadFromStreamingAssets)
-          Debug.LogErrorFormat("[bundle] " + error, Array.Empty<object>());
+          Debug.LogErrorFormat("[bundle] " + error);
         else
-          Debug.LogFormat("[bundle] " + error, Array.Empty<object>());
+          Debug.LogFormat("[bundle] " + error);
       }
 
       bool repeat = false;
@@ -389,9 +389,9 @@ public class WanderlustAssets : MonoSingleton<WanderlustAssets>
 
   IEnumerator LoadAssetInternalTest(AssetBundle bundle, string fileName)
   {
-      var z = bundle.LoadAssetWithSubAssets<ImageWrapper>(fileName);
+      var assets = bundle.LoadAssetWithSubAssets<ImageWrapper>(fileName);
 
-      Debug.Log("Loaded " + z.Length + " assets");
+      Debug.Log("Loaded " + assets.Length + " assets");
 
       var req = bundle.LoadAssetAsync<ImageWrapper>(fileName);
 
