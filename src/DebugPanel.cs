@@ -77,13 +77,13 @@ public class DebugPanel : MonoBehaviour
 		element.transform.SetParent(viewersParent, false);
 		element.name = name;
 
-		var var = new VariableViewer()
+		var viewer = new VariableViewer()
 		{
 			element = element,
 			name = name,
 			getter = getter
 		};
-		viewers.Add(var);
+		viewers.Add(viewer);
 
 		if( sort )
 		{

@@ -5,14 +5,14 @@ public class InkViewerDebugPanel : DebugPanel
 {
 	protected override void InitElements()
 	{
-		var _instance = MonoSingleton<Main>.Instance.gameState.story;
-		if( _instance == null )
+		var story = MonoSingleton<Main>.Instance.gameState.story;
+		if( story == null )
 			return;
 
-		foreach(var v in _instance.variablesState)
+		foreach(var v in story.variablesState)
 		{
 			var name = v;			
-			AddViewer(name,delegate() { return _instance.variablesState[name].ToString(); });
+			AddViewer(name,delegate() { return story.variablesState[name].ToString(); });
 		}
 	}
 }

@@ -75,8 +75,8 @@ public class WanderlustDebugParadise : MonoSingleton<WanderlustDebugParadise>
         tileGo.transform.SetParent(switcher, false);
         var button = tileGo.GetComponent<Button>();
         tileGo.GetComponentInChildren<Text>().text = name;
-        var randomId = switcherTileNames.Count;
-        button.onClick.AddListener(() => TogglePanel(randomId));
+        var tileIndex = switcherTileNames.Count;
+        button.onClick.AddListener(() => TogglePanel(tileIndex));
 
         switcherTileNames.Add(name);
         switcherTiles.Add(tileGo.transform);
