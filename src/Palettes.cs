@@ -332,8 +332,8 @@ public class Palettes : MonoSingleton<Palettes> {
         // loop, because a HashSet can't be changed while it is being enumerated.
         var destroyedMats = new List<Material>();
 
-        var _col1 = GetColor("map dark");
-        var _col2 = GetColor("map light");
+        var mapDark = GetColor("map dark");
+        var mapLight = GetColor("map light");
 
         foreach (var m in dynamicMaterials) {
             if (m == null) {
@@ -341,7 +341,7 @@ public class Palettes : MonoSingleton<Palettes> {
                 continue;
             }
 
-            SetDynamicMaterialColors(m, _col1, _col2);
+            SetDynamicMaterialColors(m, mapDark, mapLight);
 
         }
 
