@@ -17,9 +17,10 @@ public class CustomSizeFitter : UIBehaviour, ILayoutController, ILayoutSelfContr
             var rt = rectTransforms[i];
             if (rt.gameObject.activeSelf)
             {
+                // GetWorldCorners fills bottom-left, top-left, top-right, bottom-right.
                 rt.GetWorldCorners(points);
-                min = min == null ? points[(int)UnityEngine.RectTransform.Corner.BottomLeft] : UnityEngine.Vector3.Min(min.Value, points[(int)UnityEngine.RectTransform.Corner.BottomLeft]);
-                max = max == null ? points[(int)UnityEngine.RectTransform.Corner.TopRight] : UnityEngine.Vector3.Max(max.Value, points[(int)UnityEngine.RectTransform.Corner.TopRight]);
+                min = min == null ? points[0] : UnityEngine.Vector3.Min(min.Value, points[0]);
+                max = max == null ? points[2] : UnityEngine.Vector3.Max(max.Value, points[2]);
             }
         }
 

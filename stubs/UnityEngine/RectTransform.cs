@@ -4,9 +4,6 @@ namespace UnityEngine
 {
     public partial class RectTransform : Transform
     {
-        // Indices into the corners GetWorldCorners gives.
-        public enum Corner { BottomLeft = 0, TopRight = 2 }
-
         public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
         public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
         public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
