@@ -147,9 +147,9 @@ public class FadePanel : MonoSingleton<FadePanel>
         this.fadeEnabled = false;
     }
 
-    private void Fade3()
+    private void Fade_Complete()
     {
-        alphaTween.OnComplete -= Fade3;
+        alphaTween.OnComplete -= Fade_Complete;
         MonoSingleton<Main>.Instance.gameState.storyBlockedByUI = false;
     }
 
